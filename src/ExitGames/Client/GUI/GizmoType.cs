@@ -1,0 +1,13 @@
+namespace ExitGames.Client.GUI
+{
+    /// <summary>
+    /// Shapes for drawing a gizmo, as wire or solid.
+    /// </summary>
+    public enum GizmoType
+    {
+        WireSphere,
+        Sphere,
+        WireCube,
+        Cube,
+    }
+}

@@ -1,0 +1,12 @@
+namespace InControl
+{
+    /// <summary>
+    /// Axis along which a drag is measured.
+    /// </summary>
+    public enum DragAxis
+    {
+        Both,
+        Horizontal,
+        Vertical,
+    }
+}

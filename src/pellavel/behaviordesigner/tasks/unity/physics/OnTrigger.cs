@@ -1,0 +1,83 @@
+using System.Collections.Generic;
+using UnityEngine;
+using BehaviorDesigner.Runtime;
+using BehaviorDesigner.Runtime.Tasks;
+
+namespace pellavel.behaviordesigner.tasks.unity.physics
+{
+    [TaskDescription ("Returns success when an object enters the trigger or exit trigger.")]
+    [TaskCategory ("Nightowl/Unity/Physics")]
+    public class OnTrigger : Conditional
+    {
+        [SerializeField]
+        private SharedBool _DetectEnter;
+        [SerializeField]
+        private SharedBool _DetectExit;
+
+        [SerializeField]
+        private SharedStringList _Layers;
+
+        private List<int> m_layers = new List<int> ();
+        private bool m_enteredTrigger = false;
+        private bool m_exitedTrigger = false;
+
+        public override void OnAwake ()
+        {
+            if (_Layers.Value != null)
+            {
+                foreach (string lName in _Layers.Value)
+                {
+                    m_layers.Add (LayerMask.NameToLayer (lName));
+                }
+            }
+        }
+
+        public override TaskStatus OnUpdate ()
+        {
+            // Events are recorded even when detection is off, so enabling it mid-run reacts to
+            // earlier events.
+            if (m_enteredTrigger && _DetectEnter.Value)
+            {
+                return TaskStatus.Success;
+            }
+
+            if (m_exitedTrigger && _DetectExit.Value)
+            {
+                return TaskStatus.Success;
+            }
+
+            return TaskStatus.Failure;
+        }
+
+        public override void OnEnd ()
+        {
+            m_enteredTrigger = false;
+            m_exitedTrigger = false;
+        }
+
+        public override void OnTriggerEnter (Collider c)
+        {
+            if (m_layers.Count == 0 || m_layers.Contains (c.gameObject.layer))
+            {
+                m_enteredTrigger = true;
+            }
+        }
+
+        public override void OnTriggerExit (Collider c)
+        {
+            if (m_layers.Count == 0 || m_layers.Contains (c.gameObject.layer))
+            {
+                m_exitedTrigger = true;
+            }
+        }
+
+        public override void OnReset ()
+        {
+            m_layers.Clear ();
+            m_enteredTrigger = false;
+            m_exitedTrigger = false;
+            _DetectEnter = null;
+            _DetectExit = null;
+        }
+    }
+}

@@ -1,0 +1,19 @@
+#define WRITELOG
+
+using UnityEngine;
+using pellavel;
+using rpg.game;
+using rpg.location;
+using UnityEngine.Events;
+using rpg.ui;
+using rpg.ui.HUD;
+
+namespace rpg.gameobject
+{
+	/// <summary>
+	/// Adds nothing to the base interaction object.
+	/// </summary>
+	public class HIO_Torch : HeroInteractionObject
+	{
+	}
+}

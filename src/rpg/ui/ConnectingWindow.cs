@@ -1,0 +1,19 @@
+using System;
+using UnityEngine;
+using pellavel.gui;
+
+namespace rpg.ui {
+public class ConnectingWindow : Window {
+    public Action onCancel;
+        
+    /// <summary>
+    /// Does nothing when no handler is set.
+    /// </summary>
+    public void UI_Cancel() {
+        if (onCancel != null) {
+            onCancel();
+        }
+    }
+} // class ConnectingWindow
+
+} // namespace rpg.ui
