@@ -10,11 +10,10 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Linq;
 using rpg.gameitem;
+using Hero = rpg.gameitem.Hero;
 using UnityEngine;
 using System.Threading;
 using UnityEngine.SceneManagement;
-using pellavel.unity.trees;
-using rpg.game.serializers;
 using rpg.bd;
 using DunGen;
 
@@ -60,8 +59,8 @@ public class App
 	private const string CHANGELOG_URL = "http://game-config.example/quest_hunter_changelog.txt";
 	private const string TIME_SERVER_URL = "http://google.com";
 
-	private const string PP = "PASSWORD_PART_PLACEHOLDER";
-	private const string KP = "PASSWORD_KEY_PLACEHOLDER";
+	private const string PP = "";
+	private const string KP = "";
 
 	private const string GAME_SAVE_NAME = "quest_hunter_save";
 	
@@ -439,7 +438,7 @@ public class App
 
 	private static void SetLanguageInt(string language)
 	{
-		var langFont = Resources.Load<Font>("Game/Fonts/" + language);
+		var langFont = UnityEngine.Resources.Load<Font>("Game/Fonts/" + language);
 		var langFallback = new Dictionary<string, string> {
 			{"uk", "ru"},
 			{"ua", "ru"},
@@ -512,7 +511,7 @@ public class App
 	private static void LoadGame(IDataProviderExt saveProvider)
 	{
 		// load game
-		var gameReader = new DataReader<string>(new AssetDataReader(), m_serializer);
+		var gameReader = new DataReader<string>(new AssetDataReader(string.Empty), m_serializer);
 		m_game = saveProvider.Load<Game>(GAME_SUBPATH);
 		if (m_game == null) {
 			m_game = new Game();
@@ -576,7 +575,7 @@ public class App
 			} else {
 				// A fresh game enters the tutorial. Solo play shows the intro scene first, while
 				// coop goes straight to the tutorial level.
-				game.EnterLocation("level_tutorial_v2");
+				game.EnterLocation("level_tutorial_v2", null);
 				if (!isCoop) {
 					nextLocationID = "intro";
 				} else {
@@ -880,7 +879,7 @@ public class App
 
 	public static void ReinitServer()
 	{
-		m_server.Disconnect();
+		m_server.Disconnect(null);
 
 		if (m_coop != null) {
 			m_coop.Dispose();

@@ -1,7 +1,5 @@
 using UnityEngine;
-using pellavel.secure;
 using pellavel.store;
-using pellavel.store.ui;
 using pellavel.social;
 
 namespace rpg

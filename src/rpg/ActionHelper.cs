@@ -2,7 +2,6 @@ using UnityEngine;
 using pellavel.unity;
 using rpg.ui;
 using rpg.game;
-using Coop;
 
 namespace rpg
 {

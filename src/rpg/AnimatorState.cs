@@ -16,7 +16,7 @@ namespace rpg
         /// is set, so two requested triggers are never left pending together. Null animators are
         /// ignored.
         /// </summary>
-        public static void SetState(Animator animator, StateHash newStateHash)
+        public static void SetState(this Animator animator, StateHash newStateHash)
         {
             if(!animator) return;
 
@@ -40,7 +40,7 @@ namespace rpg
                 onNewState(animator, newStateHash);
         }
 
-        public static StateHash GetStateHash(Animator animator)
+        public static StateHash GetStateHash(this Animator animator)
         {
             // 0 stands for unknown: a null animator, or one that never had a state set.
             if(!animator) return 0;

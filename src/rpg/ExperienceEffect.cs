@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using RSG;
 using pellavel.unity;
 
 namespace rpg

@@ -9,7 +9,7 @@ namespace rpg
 {
     public static class GameHelpers
     {
-        public static SceneTarget GetSceneTarget(Collider c)
+        public static SceneTarget GetSceneTarget(this Collider c)
         {
             // Searches the collider's object and its parents, and returns null when no
             // GameItemObject is found.

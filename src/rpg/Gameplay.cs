@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using rpg.game;
 using pellavel;
-using pellavel.game;
 using pellavel.math;
 using pellavel.unity;
 using pellavel.ui;
@@ -146,7 +145,7 @@ namespace rpg
 				RaycastHit	raycastHit;
 				if(Physics.Raycast(ray, out raycastHit, 100f, layersMask))
 				{
-					TouchRaycastTarget target = raycastHit.collider.GetComponent<TouchRaycastTarget>();
+					gameobject.TouchRaycastTarget target = raycastHit.collider.GetComponent<gameobject.TouchRaycastTarget>();
 					if(target && target.gameItemObject)
 					{
 						gameobject.GameItemObject item = target.gameItemObject;
@@ -613,7 +612,7 @@ namespace rpg
 				QHEvents.ItemDroppedParams.Flags iFlags = 0;
 				
 				if(p.playSound)	iFlags |= QHEvents.ItemDroppedParams.Flags.PlaySound;
-				if(p.chest)	iFlags |= QHEvents.ItemDroppedParams.Flags.FlyFromChest;
+				if(p.chest)	iFlags |= QHEvents.ItemDroppedParams.Flags.Chest;
 				
 				iParams.flags = (byte)iFlags;
 
@@ -633,7 +632,7 @@ namespace rpg
 			Vector3 hpos = m_hero.transform.position;
 			
 			// Quest items always land on the hero's position, skipping the search.
-			if(GameGlobals.IsQuestItem(item.itemID))  // do not random position of quest item
+			if(rpg.game.Game.IsQuestItem(item.itemID))  // do not random position of quest item
 				downPos = hpos;
 			else if(downPos == Vector3.zero) // downPos is not predefined already
 			{

@@ -44,7 +44,7 @@ namespace rpg
         /// <summary>
         /// Direction from "from" to "to"
         /// </summary>
-        public static Vector3 GetDir3(Vector3 from, Vector3 to)
+        public static Vector3 GetDir3(this Vector3 from, Vector3 to)
         {
             // Flattened to XZ before normalizing. Points with equal x and z give a zero vector.
             Vector3 v = to - from;
@@ -101,19 +101,19 @@ namespace rpg
             return dir.z > 0 ? result : 2f * Mathf.PI - result;
         }
 
-        public static Vector2 To2D(Vector3 v3)
+        public static Vector2 To2D(this Vector3 v3)
         {
             // World x and z become 2D x and y, and height is dropped. To3D reverses this with y
             // set to 0.
             return new Vector2(v3.x, v3.z);
         }
 
-        public static Vector3 To3D(Vector2 v2)
+        public static Vector3 To3D(this Vector2 v2)
         {
             return new Vector3(v2.x, 0.0f, v2.y);
         }
 
-        public static Color SetAlpha(Color c, float a)
+        public static Color SetAlpha(this Color c, float a)
         {
             c.a = a;
             return c;

@@ -1,7 +1,5 @@
 using UnityEngine;
 using rpg.game;
-using rpg.gameconfig;
-using rpg.screen;
 
 using UnityEngine.PostProcessing;
 

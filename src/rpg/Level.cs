@@ -6,7 +6,6 @@ using rpg.location;
 using rpg.gameitem;
 using rpg.gameobject;
 
-using _PersistentDebug = pellavel.PersistentDebug;
 #pragma warning disable 0414
 
 

@@ -13,9 +13,10 @@ using rpg.game;
 using rpg.location;
 using rpg.gameitem;
 using rpg.gameobject;
+using Spawn = rpg.location.Spawn;
 
 
-using _PersistentDebug = pellavel.PersistentDebug;
+using pellavel;
 #pragma warning disable 0414
 
 

@@ -2,7 +2,6 @@ namespace rpg
 {
 	using DunGen;
 	using DunGen.Graph;
-	using IndependentLib;
 	using rpg.game;
 	using rpg.gameobject;
 	using rpg.gameitem;
@@ -52,7 +51,7 @@ namespace rpg
 			
 			// Reusing the stored seed rebuilds the same layout on revisit, so saved items and
 			// visited tiles still match their tiles.
-			DunGenParams p = levelStorage.GetVariable<DunGenParams>(PARAMS_VARIABLE_NAME);
+			DunGenParams p = levelStorage.GetVariable<DunGenParams>(PARAMS_VARIABLE_NAME, null);
 			// A new seed on regeneration also drops the visited-tile set, since a fresh
 			// DunGenParams starts with an empty one.
 			if (p == null || game.regenerateCurrentLocation)
@@ -240,7 +239,7 @@ namespace rpg
 		
 		void GenerateDungeon()
 		{
-			m_params = App.game.gameVariables.GetLevelVariables(App.game.currentLocationID).GetVariable<DunGenParams>(PARAMS_VARIABLE_NAME);
+			m_params = App.game.gameVariables.GetLevelVariables(App.game.currentLocationID).GetVariable<DunGenParams>(PARAMS_VARIABLE_NAME, null);
 			// A failed generation is logged only; later states still use m_dungeon and startPoint.
 			try
 			{

@@ -28,7 +28,7 @@ namespace rpg
 
         public static Achievement[] LoadAchievements()
         {
-            return Resources.LoadAll<Achievement>("Social/Achievements");
+            return UnityEngine.Resources.LoadAll<Achievement>("Social/Achievements");
         }
 
 		/// <summary>

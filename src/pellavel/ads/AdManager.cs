@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using pellavel.data;
 using pellavel.utils;
 
 namespace pellavel.ads

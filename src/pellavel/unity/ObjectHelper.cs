@@ -23,7 +23,7 @@ namespace pellavel.unity
     /// <summary>
     /// Destroys the component's whole GameObject, not just the component.
     /// </summary>
-    public static void Destroy<T>( T obj, float delay = 0.0f ) where T : Component
+    public static void Destroy<T>( this T obj, float delay = 0.0f ) where T : Component
     {
       if( obj )
       {
@@ -31,7 +31,7 @@ namespace pellavel.unity
       }
     }
 
-    public static void Destroy( GameObject obj, float delay = 0.0f )
+    public static void Destroy( this GameObject obj, float delay = 0.0f )
     {
       if( !obj )
       {
@@ -52,7 +52,7 @@ namespace pellavel.unity
     /// <summary>
     /// Removes the whole GameObject, not just the component.
     /// </summary>
-    public static void DestroyImmediate<T>( T obj ) where T : Component
+    public static void DestroyImmediate<T>( this T obj ) where T : Component
     {
       if( !obj )
       {

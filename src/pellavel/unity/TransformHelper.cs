@@ -15,7 +15,7 @@ namespace pellavel.unity
       t.position = pos;
     }
 
-    public static void SetY( Transform t, float y )
+    public static void SetY( this Transform t, float y )
     {
       var pos = t.position;
       pos.y = y;
@@ -36,7 +36,7 @@ namespace pellavel.unity
       t.localPosition = pos;
     }
 
-    public static void SetLocalY( Transform t, float y )
+    public static void SetLocalY( this Transform t, float y )
     {
       var pos = t.localPosition;
       pos.y = y;
@@ -53,7 +53,7 @@ namespace pellavel.unity
     /// <summary>
     /// Copies the world position and rotation only, not the scale.
     /// </summary>
-    public static void Set( Transform to, Transform from )
+    public static void Set( this Transform to, Transform from )
     {
       if( !to || !from )
       {

@@ -6,7 +6,7 @@ namespace pellavel.unity
 {
     public static class UnityTools
     {
-        public static string GetFullObjectPathName(UnityEngine.Object obj)
+        public static string GetFullObjectPathName(this UnityEngine.Object obj)
         {
             Transform t;
             // Unity's bool conversion is false for null and for destroyed objects.

@@ -48,7 +48,7 @@ namespace pellavel.utils
 		{
 			// Path.Combine returns path unchanged when it is already rooted, ignoring the data
 			// folder.
-			return Path.Combine(persistentDataFolder, path);
+			return System.IO.Path.Combine(persistentDataFolder, path);
 		}
 
 		public static bool Exist(string filePath)

@@ -6,7 +6,6 @@ using rpg.bd.tasks;
 using BehaviorDesigner.Runtime.Tasks;
 using pellavel;
 using pellavel.math;
-using pellavel.linq_ext;
 using pellavel.unity;
 using rpg.game;
 using Enemy_BD = rpg.gameobject.Enemy_BD;

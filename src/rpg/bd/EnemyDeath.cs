@@ -6,7 +6,6 @@ using rpg.bd.tasks;
 using rpg.game;
 using pellavel;
 using pellavel.utils;
-using pellavel.collections;
 using Enemy_BD = rpg.gameobject.Enemy_BD;
 using EnemySounds = rpg.gameobject.EnemySounds;
 using BehaviorDesignerAction = BehaviorDesigner.Runtime.Tasks.Action;

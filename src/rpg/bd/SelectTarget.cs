@@ -5,7 +5,6 @@ using BehaviorDesigner.Runtime.Tasks;
 
 using pellavel.unity;
 using pellavel.behaviordesigner.tasks.unity;
-using RSG;
 using rpg.gameobject;
 
 namespace rpg.bd

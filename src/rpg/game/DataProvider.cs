@@ -2,7 +2,6 @@ namespace rpg.game
 {
 	using System;
 	using pellavel;
-	using pellavel.bundles;
 	using pellavel.utils;
 
 	//=============================================================

@@ -40,7 +40,7 @@ namespace rpg.game
 				sub = m_pathModifier(sub);
 			// Backslashes become forward slashes so keys match on every platform, for example
 			// "a\b" and "a/b" give the same key.
-			return Path.Combine(m_subpath, sub).Replace('\\', '/');
+			return System.IO.Path.Combine(m_subpath, sub).Replace('\\', '/');
 		}
 
 		//=========================================================

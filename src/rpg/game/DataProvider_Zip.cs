@@ -4,7 +4,6 @@ namespace rpg.game
 	using System.IO;
 	using Ionic.Zip;
 	using pellavel;
-	using pellavel.bundles;
 	using pellavel.utils;
 
 	//============================================================================

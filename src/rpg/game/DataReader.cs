@@ -1,7 +1,6 @@
 namespace rpg.game
 {
 	using pellavel;
-	using pellavel.bundles;
 	using pellavel.utils;
 
 	/// <summary>

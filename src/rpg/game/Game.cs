@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using pellavel;
 using UnityEngine;
+using Hero = rpg.gameitem.Hero;
 
 namespace rpg.game
 {
@@ -771,7 +772,7 @@ namespace rpg.game
 				if (!gi)
 					break;
 				
-				var d = location.GetBehavior<Drop>(dropID);
+				var d = location.GetBehavior<rpg.location.Drop>(dropID);
 				if (!d || !d.dropItem || d.dropAmount < 1)
 					break;
 				
@@ -1640,7 +1641,7 @@ namespace rpg.game
 			                 		switch (lo.behaviorType)
 			                 		{
 			                 			case BehaviorType.HP:
-			                 				return (((HP)lo.behavior).alive);
+			                 				return (((rpg.location.HP)lo.behavior).alive);
 			                 			case BehaviorType.Enemy:
 			                 				return (((rpg.location.Enemy)lo.behavior).alive);
 			                 			default:

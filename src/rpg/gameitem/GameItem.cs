@@ -3,10 +3,7 @@ using System.Runtime.Serialization;
 using UnityEngine;
 using pellavel;
 using pellavel.store;
-using pellavel.offline;
-using rpg.client;
 using rpg.gameobject;
-using rpg.net;
 
 namespace rpg.gameitem
 {

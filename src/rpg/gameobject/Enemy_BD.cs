@@ -1,12 +1,12 @@
 using pellavel.unity;
 using UnityEngine;
 using rpg.gameitem;
+using Enemy = rpg.gameitem.Enemy;
 using rpg.game;
 using System;
 using System.Collections.Generic;
 using rpg.location;
 using pellavel;
-using pellavel.unity.xml;
 
 namespace rpg.gameobject
 {

@@ -6,9 +6,7 @@ using rpg.game;
 using rpg.location;
 using UnityEngine.Events;
 using rpg.ui;
-using rpg.ui.HUD;
 using BehaviorDesigner.Runtime;
-using boss;
 
 namespace rpg.gameobject
 {
@@ -36,7 +34,7 @@ namespace rpg.gameobject
 			// The start handler is attached before ExternalBehavior is assigned, so it is in place
 			// when the tree starts. Parameters come from a BehaviorDesignerParams on the same
 			// object, if there is one.
-			m_behaviorTree.OnBehaviorStart += delegate (Behavior behavior)
+			m_behaviorTree.OnBehaviorStart += delegate (BehaviorDesigner.Runtime.Behavior behavior)
 			{
 				var bdp = GetComponent<BehaviorDesignerParams>();
 				if (bdp)

@@ -7,7 +7,6 @@ using rpg.game;
 using rpg.location;
 using UnityEngine.Events;
 using rpg.ui;
-using rpg.ui.HUD;
 using UnityEngine.AI;
 
 namespace rpg.gameobject

@@ -6,7 +6,6 @@ using rpg.game;
 using rpg.location;
 using UnityEngine.Events;
 using rpg.ui;
-using rpg.ui.HUD;
 
 namespace rpg.gameobject
 {

@@ -6,7 +6,7 @@ using rpg.game;
 using rpg.location;
 using UnityEngine.Events;
 using rpg.ui;
-using rpg.ui.HUD;
+using static rpg.ui.HUD;
 
 namespace rpg.gameobject
 {

@@ -1,7 +1,6 @@
 using rpg.game;
 using rpg.gameitem;
 using rpg.location;
-using rpg.net;
 using pellavel;
 using pellavel.math;
 using pellavel.unity;

@@ -2,7 +2,6 @@ using UnityEngine;
 using pellavel;
 using System;
 using rpg.game;
-using rpg.ui.HUD;
 using rpg.location;
 using UnityEngine.Events;
 using rpg.ui;

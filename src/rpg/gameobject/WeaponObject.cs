@@ -4,7 +4,6 @@ using rpg.game;
 using rpg.location;
 using UnityEngine.Events;
 using rpg.ui;
-using rpg.ui.HUD;
 using rpg.gameitem;
 
 namespace rpg.gameobject

@@ -1,6 +1,5 @@
 using System.Runtime.Serialization;
 using Newtonsoft.Json;
-using rpg.walkable;
 
 namespace rpg.location {
     [DataContract]

@@ -2,11 +2,8 @@ using UnityEngine;
 using System.Runtime.Serialization;
 using pellavel.unity;
 using rpg.gameitem;
-using rpg.action;
-using pellavel.location;
 using pellavel;
 using rpg.location;
-using rpg.ai;
 
 namespace rpg.location
 {

@@ -1,11 +1,8 @@
 using UnityEngine;
 using pellavel.unity;
 using rpg.gameitem;
-using rpg.action;
-using pellavel.location;
 using pellavel;
 using rpg.location;
-using rpg.ai;
 
 namespace rpg.location
 {

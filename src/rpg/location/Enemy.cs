@@ -2,8 +2,6 @@ using UnityEngine;
 using System.Runtime.Serialization;
 using pellavel.unity;
 using rpg.gameitem;
-using rpg.action;
-using pellavel.location;
 using pellavel;
 using rpg.game;
 

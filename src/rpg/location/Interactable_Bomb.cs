@@ -1,7 +1,6 @@
 using rpg.game;
 using System.Runtime.Serialization;
 using pellavel;
-using pellavel.serialization;
 
 namespace rpg.location
 {

@@ -1,6 +1,5 @@
 using rpg.game;
 using rpg.gameitem;
-using pellavel.serialization;
 using System.Runtime.Serialization;
 
 namespace rpg.location

@@ -3,9 +3,6 @@ using System.Runtime.Serialization;
 using System;
 using rpg.game;
 using pellavel.math;
-using UnityUpdate=rpg.game.IUpdateable;
-using FixedUpdate=rpg.game.IFixedUpdateable;
-using rpg.netCode.sample;
 using rpg.core;
 
 namespace rpg.location {

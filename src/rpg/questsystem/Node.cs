@@ -78,7 +78,7 @@ namespace rpg.questsystem
 			get
 			{
 				// A node whose output slots are all empty counts as terminal.
-				return m_outNodes.Length == 0 || Array.Find(m_outNodes, n => n != null) == null;
+				return m_outNodes.Length == 0 || System.Array.Find(m_outNodes, n => n != null) == null;
 			}
 		}
 

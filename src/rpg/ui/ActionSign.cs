@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using pellavel.gui;
 using rpg.gameobject;
 
 namespace rpg.ui {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using pellavel.gui;
 using UnityEngine.UI;
 
 namespace rpg.ui {

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using pellavel.gui;
 
 namespace rpg.ui {
 public class ConnectingWindow : Window {

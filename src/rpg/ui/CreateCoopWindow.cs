@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using pellavel.gui;
 
 namespace rpg.ui {
 public class CreateCoopWindow : Window {

@@ -3,7 +3,6 @@ using rpg.gameobject;
 using UnityEngine;
 using UnityEngine.UI;
 using rpg.gameitem;
-using pellavel.gui;
 using pellavel;
 using pellavel.utils;
 

@@ -11,7 +11,7 @@ using rpg.questsystem;
 using Object = UnityEngine.Object;
 using Input = pellavel.input.Input;
 using Touch = pellavel.ui.Touch;
-using Coop;
+using static rpg.Coop;
 using pellavel;
 using pellavel.input;
 using pellavel.ui;
@@ -470,7 +470,7 @@ namespace rpg.ui
 				RebuildPlayers();
 			}
 
-			HUDState hudState = App.game.gameVariables.GetLevelVariables(App.game.currentLocationID).GetVariable<HUDState>("hud");
+			HUDState hudState = App.game.gameVariables.GetLevelVariables(App.game.currentLocationID).GetVariable<HUDState>("hud", null);
 			if (hudState != null)
 			{
 				if (hudState.tasks != null)
@@ -938,7 +938,7 @@ namespace rpg.ui
 					return;
 				}
 
-				_ShopWindow.Reset(shopData.shopName, items, Localization.GetSubstitution(shopData.npcName), shopData.npcIcon, shopData.allowUpgrade, shopData.allowSell, worldCamera:_Canvas.worldCamera);
+				_ShopWindow.Reset(shopData.shopName, items, Localization.GetSubstitution(shopData.npcName), shopData.npcIcon, shopData.allowUpgrade, shopData.allowSell, camera:_Canvas.worldCamera);
 				_ShopWindow.OpenWindow();
 			});
 			ClientEvents.PopEvents(EVENT_HANDLER_NAME, "open_window", delegate(object data)

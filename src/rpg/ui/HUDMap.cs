@@ -1,9 +1,7 @@
 using UnityEngine;
 using rpg.ui;
 using pellavel.input;
-using rpg.triggers;
 using rpg.gameitem;
-using rpg.pickup;
 using UnityEngine.UI;
 using pellavel;
 

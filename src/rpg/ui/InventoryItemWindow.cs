@@ -2,8 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using rpg.gameitem;
 using UnityEngine.Serialization;
-using rpg.ab;
-using rpg.quest;
 using rpg.game;
 using pellavel.unity;
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using pellavel;
 using pellavel.unity;
-using Coop;
 using rpg.game;
 
 namespace rpg.ui

@@ -283,7 +283,7 @@ namespace rpg.ui
 		/// </summary>
 		void ConnectCoop() {
 			m_connectionTime = GameTime.realTime;
-			if (!App.server.Connect(m_coopMode == CoopMode.Online ? PUNServer.ConnectionType.OnlineMaster : PUNServer.ConnectionType.Lan, delegate()
+			if (!App.server.Connect(m_coopMode == CoopMode.Online ? PUNServer.ConnectionType.Cloud : PUNServer.ConnectionType.Lan, delegate()
 			{
 				_ConnectingWindow.CloseWindow();
 				_CoopGames.gameObject.SetActive(true);
@@ -566,7 +566,7 @@ namespace rpg.ui
 				var g = game;
 				// Games already listed keep their existing slot, so a refresh only adds slots for
 				// new game IDs.
-				var found = m_coopGames.FirstOrDefault(cg => cg.game.gameID == g.gameID);
+				var found = m_coopGames.FirstOrDefault(c => c.game.gameID == g.gameID);
 
 				if (found != null)
 					continue;

@@ -1,34 +1,22 @@
 using System.Collections.Generic;
 using BansheeGz.BGSpline.Curve;
-using PUNServer;
-using rpg.config;
 using rpg.game;
 using Newtonsoft.Json;
-using rpg.quest;
-using rpg.skill;
 using pellavel;
-using pellavel.commands;
-using pellavel.movement;
 using pellavel.ui;
 using pellavel.unity;
 using pellavel.math;
-using pellavel.net;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Runtime.Serialization;
-using pellavel.net.Command;
-using pellavel.soundmanager;
-using rpg.skill_tree;
-using rpg.spell;
 using System.Linq;
 using System;
-using pellavel.json;
 using UnityEngine.EventSystems;
 using Random = pellavel.math.Random;
 using Type = System.Type;
 using Time = UnityEngine.Time;
 using Touch = pellavel.ui.Touch;
-using Event = PUNServer.Event;
+using Event = rpg.PUNServer.Event;
 
 namespace rpg.ui
 {
@@ -665,9 +653,9 @@ namespace rpg.ui
             App.CurrentSave_SaveCustomData<MapParams>("world_map", m_mapParams);
 
             if(levelID == "level_camp")
-                App.LoadCamp();
+                App.LoadCamp(false);
             else
-                App.LoadLevel(levelID);
+                App.LoadLevel(levelID, null);
         }
 
         private Road GetRoad(string level1, string level2)

@@ -557,9 +557,9 @@ namespace rpg.ui
             switch(mode)
             {
                 case ShopSlot.Mode.Buy:
-                    return gi.price;
+                    return gi.price as IStorePrice;
                 case ShopSlot.Mode.Sell:
-                    return Shop.CreateSellPrice(gi, m_shopName);
+                    return rpg.game.Shop.CreateSellPrice(gi, m_shopName);
                 case ShopSlot.Mode.Upgrade:
                     var ug = gi as UpgradableGameItem;
                     var upgradeParam = ug.GetParameter(ug.upgradeParameterName);

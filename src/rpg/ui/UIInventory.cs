@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using rpg.gameitem;
 using rpg.game;
-using HUD;
+using static rpg.ui.HUD;
 using pellavel.unity;
 
 namespace rpg.ui

@@ -1,5 +1,4 @@
 using DunGen;
-using rpg.extension;
 using rpg.game;
 using rpg.gameobject;
 using System;

@@ -1,4 +1,3 @@
-using rpg.extension;
 using UnityEngine;
 
 namespace rpg.ui

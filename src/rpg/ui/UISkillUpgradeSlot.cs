@@ -1,4 +1,3 @@
-using rpg.extension;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

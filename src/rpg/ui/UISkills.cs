@@ -252,7 +252,7 @@ namespace rpg.ui
             }
 
             var ui = ObjectCreator.CreateSlotItem();
-            ui.Init(null, gi);
+            ui.Init(null, gi, 1);
             return ui;
         }
 

@@ -11,7 +11,7 @@ namespace rpg.bd.tasks
 	[TaskDescription("Returns success if the specified name matches the name of the active state or transition.")]
 	public class IsEnemyInAnimationState : Conditional_OperatedObject
 	{
-		[Tooltip("The state name to compare")]
+		[BehaviorDesigner.Runtime.Tasks.Tooltip("The state name to compare")]
 		[SerializeField] private SharedEnemyAnimation _State;
 
 		private int m_state;

@@ -4,7 +4,6 @@ using BehaviorDesigner.Runtime.Tasks;
 
 using rpg.gameitem;
 using rpg.location;
-using rpg.framework;
 using rpg.game;
 
 namespace rpg.bd.tasks

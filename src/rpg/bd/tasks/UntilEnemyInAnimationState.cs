@@ -16,7 +16,7 @@ namespace rpg.bd.tasks
 	[TaskDescription("Wait until enemy state matches the active state or transition.")]
 	public class UntilEnemyInAnimationState : Conditional_OperatedObject
 	{
-		[Tooltip("The state name to compare")]
+		[BehaviorDesigner.Runtime.Tasks.Tooltip("The state name to compare")]
 		[SerializeField]
 		private SharedEnemyAnimation _State;
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
-using Tooltip = BehaviorDesigner.Runtime.Tasks.TooltipAttribute;
 
 namespace pellavel.behaviordesigner.tasks.unity.helpers
 {

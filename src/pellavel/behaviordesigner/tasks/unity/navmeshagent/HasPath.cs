@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.AI;
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
-using Tooltip = BehaviorDesigner.Runtime.Tasks.TooltipAttribute;
 
 namespace pellavel.behaviordesigner.tasks.unity.navmeshagent
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
-using Tooltip = BehaviorDesigner.Runtime.Tasks.TooltipAttribute;
 
 namespace pellavel.behaviordesigner.tasks.unity.physics
 {

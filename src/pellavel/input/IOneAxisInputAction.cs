@@ -1,0 +1,7 @@
+namespace pellavel.input
+{
+	public interface IOneAxisInputAction : IInputAction
+	{
+		float value { get; }
+	}
+}

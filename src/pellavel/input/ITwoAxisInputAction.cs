@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace pellavel.input
+{
+	public interface ITwoAxisInputAction : IInputAction
+	{
+		Vector2 axes { get; }
+	}
+}

@@ -1,0 +1,8 @@
+namespace pellavel.social
+{
+	public enum SteamAchievementStatType
+	{
+		Float,
+		Int
+	}
+}

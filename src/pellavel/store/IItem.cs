@@ -1,0 +1,10 @@
+namespace pellavel.store
+{
+	/// <summary>
+	/// Anything the store knows by id.
+	/// </summary>
+	public interface IItem
+	{
+		string id { get; }
+	}
+}

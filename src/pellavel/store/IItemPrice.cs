@@ -1,0 +1,8 @@
+namespace pellavel.store
+{
+	public interface IItemPrice
+	{
+		string itemID { get; }
+		int amount { get; }
+	}
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+
+
+namespace rpg
+{
+	public class Startup : MonoBehaviour
+	{
+		private void Awake()
+		{
+			App.Init();
+		}
+	}
+}

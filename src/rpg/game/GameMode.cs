@@ -1,0 +1,8 @@
+namespace rpg.game
+{
+	public enum GameMode
+	{
+		Single,
+		Coop,
+	}
+}

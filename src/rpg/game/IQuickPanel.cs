@@ -1,0 +1,10 @@
+namespace rpg.game
+{
+	public interface IQuickPanel
+	{
+		string[] slots { get; }
+		int slotCount { get; }
+		string GetItem(int slotIndex);
+		bool SetSlot(int slotIndex, string entityID);
+	}
+}
