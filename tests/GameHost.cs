@@ -1,0 +1,31 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in and the game keep static state: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+	/// <summary>Sets the engine stand-in up as player/ does (Program.Setup), with a fresh data folder, and runs frames.</summary>
+	public static class GameHost
+	{
+		public static readonly string root = Program.FindRoot(AppContext.BaseDirectory);
+
+		public static void Reset()
+		{
+			Engine.Reset();
+			Program.Setup(root);
+			Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N")));
+		}
+
+		public static void Frames(int count, float dt = 1f / 60f)
+		{
+			for(int i = 0; i < count && Engine.running; i++)
+			{
+				Engine.Frame(dt);
+			}
+		}
+	}
+}
