@@ -1416,7 +1416,7 @@ public class App
 
                 // Hitting a torch routes through ClientEvents, so the save runs at the start of
                 // the next frame in OnBeginFrame, outside the hit handling.
-                GameEvents.SubscribeForEvent(QHEventType.InteractWithTorchHit, m_game, (me, e) => {
+                GameEvents.SubscribeForEvent(QHEventType.M2A_Interacted, m_game, (me, e) => {
                     var obj = m_game.location.GetBehavior<rpg.location.Interactable>(e.receiver);
                     if (obj && obj.type == rpg.location.BehaviorType.iTorch) {
                         ClientEvents.SendEvent("saveGameTorch", e.asString);

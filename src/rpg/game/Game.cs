@@ -303,9 +303,9 @@ namespace rpg.game
 			GameEvents.SubscribeForEvent(QHEventType.M2O_Resurrected, this, (Game me, IEvent e) => { me.OnM2O_Resurrected(e); });
 			
 			GameEvents.SubscribeForEvent(QHEventType.S2S_UpgradeItem, this, (Game me, IEvent e) => { me.OnS2S_UpgradeItem(e); });
-			GameEvents.SubscribeForEvent(QHEventType.S2S_BackpackSwapSlots, this, (Game me, IEvent e) => { me.OnS2S_BackpackSwapSlots(e); });
+			GameEvents.SubscribeForEvent(QHEventType.S2S_SwapBackpackSlots, this, (Game me, IEvent e) => { me.OnS2S_BackpackSwapSlots(e); });
 			
-			GameEvents.SubscribeForEvent(QHEventType.S2S_SetQuickPanelSlot, this, (Game me, IEvent e) => { me.OnS2S_SetQuickPanelSlot(e); });
+			GameEvents.SubscribeForEvent(QHEventType.S2S_SetQuickPanelItem, this, (Game me, IEvent e) => { me.OnS2S_SetQuickPanelSlot(e); });
 			GameEvents.SubscribeForEvent(QHEventType.S2S_SetQuickPanelSkill, this, (Game me, IEvent e) => { me.OnS2S_SetQuickPanelSkill(e); });
 			
 			GameEvents.SubscribeForEvent(QHEventType.A2M_TakeToHand, this, (Game me, IEvent e) => { me.OnA2M_TakeToHand(e); });
@@ -316,7 +316,7 @@ namespace rpg.game
 			GameEvents.SubscribeForEvent(QHEventType.M2A_GameItemAdded, this, (Game me, IEvent e) => { me.OnM2A_GameItemAdded(e); });
 			GameEvents.SubscribeForEvent(QHEventType.M2A_GameItemDeleted, this, (Game me, IEvent e) => { me.OnM2A_GameItemDeleted(e); });
 			
-			GameEvents.SubscribeForEvent(QHEventType.M2M_OpenLevel, this, (Game me, IEvent e) => { me.gameVariables.OpenLevel((string)e.data); });
+			GameEvents.SubscribeForEvent(QHEventType.M2A_OpenLocation, this, (Game me, IEvent e) => { me.gameVariables.OpenLevel((string)e.data); });
 			
 			GameEvents.SubscribeForEvent(QHEventType.M2A_AddExperience, this, (Game me, IEvent e) => { me.OnM2A_AddExperience(e); });
 			GameEvents.SubscribeForEvent(QHEventType.M2M_QuestAddExperience, this, (Game me, IEvent e) => { me.OnM2M_QuestAddExperience(e); });

@@ -167,7 +167,7 @@ namespace rpg.game
         public static void SendA2A_Hit(string attacker, HitParams p) { sendEvent(attacker, QHEventType.A2A_Hit, p); }
         public static void SendS2S_Damaged(string loid, DamageParams p) { sendEvent(loid, QHEventType.S2S_Damaged, p); }
         public static void SendA2A_Freeze(string attacker, string target) { sendEvent(attacker, QHEventType.A2A_Freeze, target); }
-        public static void S2S_SendFrozen(string loid, float duration) { sendEvent(loid, QHEventType.S2S_SendFrozen, duration); }
+        public static void S2S_SendFrozen(string loid, float duration) { sendEvent(loid, QHEventType.S2S_Frozen, duration); }
         public static void SendM2M_Explode(string loid, string dropperID) { sendEvent(loid, QHEventType.M2M_Explode, dropperID); }
         public static void SendM2A_Exploded(string loid) { sendEvent(loid, QHEventType.M2A_Exploded, null); }
         public static void SendA2M_Interact(string loid, string target) { sendEvent(loid, QHEventType.A2M_Interact, target); }   // Send to server
@@ -189,7 +189,7 @@ namespace rpg.game
         public static void SendS2S_UnequipItem(string actorLoid, string entityID) { sendEvent(actorLoid, QHEventType.S2S_UnequipItem, entityID); }
         public static void SendS2S_UseItem(string heroID, UseItemParams p) { sendEvent(heroID, QHEventType.S2S_UseItem, p); }
         public static void SendS2S_ItemUsed(string heroID, string entityID) { sendEvent(heroID, QHEventType.S2S_ItemUsed, entityID); }
-        public static void SendA2A_BuyItem(string heroID, string itemID) { sendEvent(heroID, QHEventType.A2A_BuyItem, itemID); }
+        public static void SendS2S_BuyItem(string heroID, string itemID) { sendEvent(heroID, QHEventType.S2S_BuyItem, itemID); }
         public static void SendS2S_ItemBought(string heroID, ItemBoughtParams p) { sendEvent(heroID, QHEventType.S2S_ItemBought, p); }
         public static void SendS2S_SellItem(string heroID, SendSellItemParams p) { sendEvent(heroID, QHEventType.S2S_SellItem, p); }
         public static void SendS2S_ItemSold(string heroID, string entityID) { sendEvent(heroID, QHEventType.S2S_ItemSold, entityID); }
@@ -237,7 +237,7 @@ namespace rpg.game
         public static void SendM2A_DialogEnd(string nodeID, string npc) { sendEvent(npc, QHEventType.M2A_DialogEnd, nodeID); }
         public static void SendM2A_DialogAvailable(string npc, DialogAvailableParams p) { sendEvent(npc, QHEventType.M2A_DialogAvailable, p); }
         public static void SendM2A_DialogNeedTalk(string npc, bool need) { sendEvent(npc, QHEventType.M2A_DialogNeedTalk, need); }
-        public static void SendM2A_DialogSetSpeech(string npcID, DialogSpeechParams p) { sendEvent(npcID, QHEventType.M2A_DialogSpeech, p); }
+        public static void SendM2A_DialogSetSpeech(string npcID, DialogSpeechParams p) { sendEvent(npcID, QHEventType.M2A_DialogSetSpeech, p); }
         public static void SendA2M_NextDialog(string nodeID, string heroID) { sendEvent(nodeID, QHEventType.A2M_NextDialog, heroID); }
         public static void SendM2A_DialogNext(string nodeID) { sendEvent(nodeID, QHEventType.M2A_DialogNext, null); }
         public static void SendM2A_DialogSetGiveItem(string npcID, DialogSetGiveItemParams p) { sendEvent(npcID, QHEventType.M2A_DialogSetGiveItem, p); }

@@ -343,7 +343,7 @@ namespace rpg.ui
 				"notification",
 			});
 
-			GameEvents.SubscribeForEvent(QHEventType.M2A_StartDialog, this, (me, e) => me.BeginDialog(e.As<QHEvents.StartDialogParams>()));
+			GameEvents.SubscribeForEvent(QHEventType.M2A_DialogStart, this, (me, e) => me.BeginDialog(e.As<QHEvents.StartDialogParams>()));
 			GameEvents.SubscribeForEvent(QHEventType.M2A_DialogSetSpeech, this, (me, e) => me.OnDialogEvent(e));
 			GameEvents.SubscribeForEvent(QHEventType.M2A_DialogSetGiveItem, this, (me, e) => me.OnDialogEvent(e));
 			GameEvents.SubscribeForEvent(QHEventType.M2A_DialogSetResource, this, (me, e) => me.OnDialogEvent(e));
@@ -416,7 +416,7 @@ namespace rpg.ui
 				me.AddNotification(Localization.GetUIText("notif_secred_found"));
 			});
 
-			GameEvents.SubscribeForEvent(QHEventType.M2A_TaskAppeared, this, (me, e) =>
+			GameEvents.SubscribeForEvent(QHEventType.M2A_TaskGot, this, (me, e) =>
 			{
 				me.AddNotification(new NotificationData(Localization.GetLocationText(e.asString), NotificationData.IconType.Default));
 				me.AddTask(e.receiver);
@@ -435,7 +435,7 @@ namespace rpg.ui
 				}
 			});
 			
-			GameEvents.SubscribeForEvent(QHEventType.M2A_NewTaskPointer, this, (me, e) => me.m_taskPointerObjectID = e.asString);
+			GameEvents.SubscribeForEvent(QHEventType.M2A_TaskSetPointer, this, (me, e) => me.m_taskPointerObjectID = e.asString);
 			
 			GameEvents.SubscribeForEvent(QHEventType.M2A_OnTriggerEnter, this, (me, e) => me.OnTrigger(e));
 			GameEvents.SubscribeForEvent(QHEventType.M2A_OnTriggerExit, this, (me, e) => me.OnTrigger(e));
@@ -451,7 +451,7 @@ namespace rpg.ui
 				}
 			});
 
-			GameEvents.SubscribeForEvent(QHEventType.S2S_EnterTeleport, this, (me, e) =>
+			GameEvents.SubscribeForEvent(QHEventType.S2S_ExitLocation, this, (me, e) =>
 			{
 				if (e.receiver != App.game.currentHeroID) return;
 				// A 1.5 second guard in game time, so standing in a teleport sends exitLocation at

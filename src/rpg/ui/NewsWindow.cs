@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.UI;
 using pellavel.unity;
 
 namespace rpg.ui {
@@ -9,7 +8,7 @@ namespace rpg.ui {
 /// </summary>
 public class NewsWindow : Window {
 	[SerializeField] RectTransform _Items;
-	[SerializeField] Button _ItemPrefab;
+	[SerializeField] GameSlot _ItemPrefab;
 
 	protected override void OnOpenWindow() {
 		for (int i = _Items.childCount - 1; i >= 0; i--)
@@ -25,11 +24,10 @@ public class NewsWindow : Window {
 					&& !item.localizations.TryGetValue("en", out loc))
 					continue;
 
-				var button = Instantiate(_ItemPrefab, _Items);
-				button.GetComponentInChildren<Text>().text = loc.text;
+				var slot = Instantiate(_ItemPrefab, _Items);
 				var url = loc.url;
-				button.interactable = !string.IsNullOrEmpty(url);
-				button.onClick.AddListener(() => Application.OpenURL(url));
+				slot.Init(loc.text, () => Application.OpenURL(url));
+				slot.button.interactable = !string.IsNullOrEmpty(url);
 			}
 		}
 		NavigationBuilder.Create(_Items.gameObject).BuildNavigation(NavigationBuilder.NavigationMode.Vertical, 0).SelectFirst();

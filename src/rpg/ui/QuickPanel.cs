@@ -75,14 +75,14 @@ namespace rpg.ui
 
 			// Only events for the current hero refresh the panel; both events just set the dirty
 			// flag.
-			GameEvents.SubscribeForEvent<QuickPanel>(QHEventType.UpdateHeroQuickPanel, this, (me, e) => 
+			GameEvents.SubscribeForEvent<QuickPanel>(QHEventType.S2S_QuickPanelItemSet, this, (me, e) => 
 			{
 				if(e.receiver == App.game.currentHeroID)
 				{
 					me.UpdateSlots();
 				}
 			});
-			GameEvents.SubscribeForEvent<QuickPanel>(QHEventType.UpdateHeroQuickSkill, this, (me, e) => 
+			GameEvents.SubscribeForEvent<QuickPanel>(QHEventType.S2S_QuickPanelSkillSet, this, (me, e) => 
 			{
 				if(e.receiver == App.game.currentHeroID)
 				{

@@ -92,9 +92,9 @@ namespace rpg.ui
         protected override void Awake()
         {
             base.Awake();
-            GameEvents.SubscribeForEvent(QHEventType.BuyItem, this, (me, e) => me.OnItemBought(e));
-            GameEvents.SubscribeForEvent(QHEventType.SellItem, this, (me, e) => me.OnItemSold(e));
-            GameEvents.SubscribeForEvent(QHEventType.UpgradeItem, this, (me, e) => me.OnItemUpgraded(e));
+            GameEvents.SubscribeForEvent(QHEventType.S2S_ItemBought, this, (me, e) => me.OnItemBought(e));
+            GameEvents.SubscribeForEvent(QHEventType.S2S_ItemSold, this, (me, e) => me.OnItemSold(e));
+            GameEvents.SubscribeForEvent(QHEventType.S2S_ItemUpgraded, this, (me, e) => me.OnItemUpgraded(e));
         }
 
         public void Reset(string shopName, string[] items, string npcName, string npcIcon, bool allowUpgrade, bool allowSell, Camera camera)
@@ -210,7 +210,7 @@ namespace rpg.ui
         private void BuyItem(ShopSlot slot)
         {
             m_buy.activeSlot = slot;
-            QHEvents.SendA2A_BuyItem(App.game.currentHeroID, slot.gameItem.itemID);
+            QHEvents.SendS2S_BuyItem(App.game.currentHeroID, slot.gameItem.itemID);
         }
 
         private void SellItem(ShopSlot slot)

@@ -65,7 +65,7 @@ namespace rpg.ui
             s1.navigation = new Navigation() { mode = Navigation.Mode.Explicit, selectOnUp = _UpgradeButton, selectOnRight = s2 };
             s2.navigation = new Navigation() { mode = Navigation.Mode.Explicit, selectOnUp = _UpgradeButton, selectOnLeft = s1, selectOnRight = s3 };
             s3.navigation = new Navigation() { mode = Navigation.Mode.Explicit, selectOnUp = _UpgradeButton, selectOnLeft = s2 };
-            GameEvents.SubscribeForEvent(QHEventType.UpgradeHeroSkill, this, (me, e) => 
+            GameEvents.SubscribeForEvent(QHEventType.S2S_HeroSkillUpgraded, this, (me, e) => 
             {
                 // Upgrades for other heroes, or while the window is closed, are ignored.
                 if (e.receiver != App.game.currentHeroID || !me.m_open)
@@ -95,7 +95,7 @@ namespace rpg.ui
 
         public void UI_UpgradeSkill()
         {
-            // Only sends the request; the panel refreshes when the UpgradeHeroSkill event arrives.
+            // Only sends the request; the panel refreshes when the S2S_HeroSkillUpgraded event arrives.
             QHEvents.SendS2S_UpgradeHeroSkill(App.game.currentHeroID, m_skill.skillType);
         }
 

@@ -40,7 +40,8 @@ namespace UnityEngine
 
 		/// <summary>
 		/// TextAsset (or untyped): the file named path plus one extension, else null. GameObject or component: the prefab,
-		/// from path.json (component types) or blank, holding the asked component. Other types: path.json (ScriptableObject) or blank.
+		/// from path.json (a list of its components, or the asked component's fields) or blank, holding the asked component.
+		/// Other types: path.json (ScriptableObject) or blank.
 		/// </summary>
 		internal static Object Load(string path, Type type)
 		{
@@ -57,7 +58,7 @@ namespace UnityEngine
 					if (file == null) return null;
 					asset = new TextAsset { m_name = name, m_text = File.ReadAllText(file) };
 				}
-				else if (prefab) asset = new GameObject(name, 0);
+				else if (prefab) asset = IsList(file) ? Build(JArray.Parse(File.ReadAllText(file)), name, null) : new GameObject(name, 0);
 				else
 				{
 					asset = Placeholder(type, name);
@@ -72,7 +73,7 @@ namespace UnityEngine
 			if (c == null && Concrete(type) != null)
 			{
 				c = go.AddComponentSilent(Concrete(type));
-				bool json = file != null && file.EndsWith(".json");
+				bool json = file != null && file.EndsWith(".json") && !IsList(file);
 				if (json) Populate(c, file);
 				FillObject(go, json ? c : null);
 			}
@@ -87,6 +88,32 @@ namespace UnityEngine
 			if (!Directory.Exists(dir)) return null;
 			var name = Path.GetFileName(full);
 			return Directory.GetFiles(dir).OrderBy(f => f, StringComparer.Ordinal).FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == name);
+		}
+
+		static bool IsList(string file) { return file != null && file.EndsWith(".json") && File.ReadAllText(file).TrimStart().StartsWith("["); }
+
+		[ThreadStatic] static Transform s_parent;
+
+		/// <summary>
+		/// A prefab written as a list of its components, each {"$type": type full name, fields...}; a component or
+		/// GameObject field written as such a list is a child object. Fields left out get blanks. "$layer" names the object's layer.
+		/// </summary>
+		static GameObject Build(JArray list, string name, Transform parent)
+		{
+			var go = new GameObject(name, 0);
+			foreach (var j in list) if (j["$layer"] != null) go.layer = LayerMask.NameToLayer((string)j["$layer"]);
+			if (parent != null) go.m_transform.SetParent(parent, false);
+			if (parent is RectTransform) go.AddComponentSilent(typeof(RectTransform));
+			var comps = list.Select(j => typeof(Resources).Assembly.GetType((string)j["$type"], true)).Select(t => go.GetComponent(t) ?? go.AddComponentSilent(t)).ToList();
+			var outer = s_parent;
+			s_parent = go.m_transform;
+			try
+			{
+				for (int i = 0; i < comps.Count; i++) using (var r = list[i].CreateReader()) s_json.Populate(r, comps[i]);
+				for (int i = 0; i < comps.Count; i++) Fill(comps[i], new HashSet<string>(((JObject)list[i]).Properties().Select(p => p.Name)), 1, new List<Component>(), null);
+			}
+			finally { s_parent = outer; }
+			return go;
 		}
 
 		/// <summary>Reads the JSON's fields into target (object references as resource paths); fields it leaves out get blanks.</summary>
@@ -127,9 +154,16 @@ namespace UnityEngine
 			if (comp != null) { path.Add(comp); host = comp.m_gameObject; }
 			foreach (var f in Engine.SerializedFields(target.GetType(), false))
 			{
-				if ((written != null && written.Contains(f.Name)) || f.GetValue(target) != null) continue;
-				var v = Blank(f.FieldType, f.Name, target, depth, path, host);
-				if (v != null) f.SetValue(target, v);
+				var v = f.GetValue(target);
+				if (v == null && (written == null || !written.Contains(f.Name)))
+				{
+					v = Blank(f.FieldType, f.Name, target, depth, path, host);
+					if (v != null) f.SetValue(target, v);
+				}
+				// plain serializable values written in the JSON (or set by the class) get blanks in their own null fields
+				else if (v != null && !(v is Object) && !(v is string) && depth <= c_fillDepth)
+					foreach (var e in v as IEnumerable ?? new[] { v })
+						if (e != null && !(e is Object) && !(e is string) && !e.GetType().IsValueType && Engine.Serializable(e.GetType())) Fill(e, null, depth + 1, path, host);
 			}
 			if (comp != null) path.Remove(comp);
 		}
@@ -148,8 +182,10 @@ namespace UnityEngine
 				if (depth > c_fillDepth || Concrete(t) == null) return null;
 				var go = new GameObject(name, 0);
 				if (host != null) go.m_transform.SetParent(host.m_transform, false);
+				// under a UI object (a RectTransform) every child is a UI object too
+				if (host != null && host.m_transform is RectTransform) go.AddComponentSilent(typeof(RectTransform));
 				if (t == typeof(GameObject)) return go;
-				var c = typeof(Transform).IsAssignableFrom(t) && t != typeof(Transform) ? go.AddComponentSilent(t) : go.GetComponent(t) ?? go.AddComponentSilent(Concrete(t));
+				var c = go.GetComponent(t) ?? go.AddComponentSilent(typeof(Transform).IsAssignableFrom(t) ? t : Concrete(t));
 				foreach (var sib in go.m_components.ToArray()) Fill(sib, null, depth + 1, path, go);
 				return c;
 			}
@@ -171,10 +207,14 @@ namespace UnityEngine
 				return res;
 			}
 
+			// an engine object (a Transform lists its children) is always read as its fields
+			protected override JsonContract CreateContract(Type t) { return typeof(Object).IsAssignableFrom(t) ? CreateObjectContract(t) : base.CreateContract(t); }
+
 			protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization ms)
 			{
 				var p = base.CreateProperty(member, ms);
 				p.Readable = p.Writable = true;
+				if (member.Name.EndsWith(">k__BackingField")) p.PropertyName = member.Name.Substring(1, member.Name.IndexOf('>') - 1);
 				return p;
 			}
 		}
@@ -188,7 +228,13 @@ namespace UnityEngine
 
 			public override object ReadJson(JsonReader reader, Type t, object existing, JsonSerializer serializer)
 			{
+				var path = reader.Path;
 				var token = JToken.Load(reader);
+				if (token.Type == JTokenType.Array && s_parent != null)
+				{
+					var child = Build((JArray)token, path.Substring(path.LastIndexOf('.') + 1), s_parent);
+					return t == typeof(GameObject) ? (object)child : child.GetComponent(t);
+				}
 				return token.Type == JTokenType.String ? Load((string)token, t) : null;
 			}
 

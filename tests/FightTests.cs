@@ -1,0 +1,240 @@
+using System.Linq;
+using System.Reflection;
+using rpg;
+using rpg.game;
+using rpg.gameitem;
+using rpg.gameobject;
+using rpg.location;
+using rpg.ui;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+using Hero = rpg.gameobject.Hero;
+using Key = UnityEngine.KeyCode;
+using Resources = UnityEngine.Resources;
+using UInput = UnityEngine.Input;
+
+namespace Game.Tests
+{
+	/// <summary>Jobs 14, 15, 22 and 26: fight, skills, level-up and death, from the keys, the click and the HUD's handlers.</summary>
+	public class FightTests
+	{
+		/// <summary>J14: W walks; a click on the wolf makes the hero run at it and strike; it dies at 0 and its XP goes to the hero.</summary>
+		[Fact]
+		public void WasdMovesClickedWolfIsStruckToDeathItsXpToTheHero()
+		{
+			var hero = Play();
+			var z = hero.transform.position.z;
+			Press(Key.W, 20);
+			Assert.True(hero.transform.position.z > z + 1f);
+			Assert.True(hero.stay);
+
+			var wolf = Wolf(hero.transform.position + new Vector3(3, 0, 0));
+			var target = (ITarget)wolf.locationObject.behavior;
+			QHEvents.SendA2A_Hit(hero.loid, new QHEvents.HitParams { target = wolf.loid, damage = 10, damageType = DamageType.Attack });
+			GameHost.Frames(2);
+			Assert.Equal(30f, target.health);	// a new enemy is immune for half a second
+			GameHost.Frames(20);
+
+			Click(wolf.transform.position);
+			Assert.Equal(wolf.sceneTarget, hero.GetMeleeTarget());
+			GameFlow.RunUntil(() => State(hero) == "Attack", "the hero's attack");
+			Swing(hero);
+			Assert.Equal(20f, target.health);	// hero 5 + shovel 5
+			Swing(hero);
+			Swing(hero);
+			Assert.False(target.alive);
+			Assert.Equal(100, wolf.agent.avoidancePriority);	// Enemy_BD got S2S_Dead
+			Assert.Equal(20, App.game.currentHero.levelExperience);
+
+			// A dead target takes no more damage, gives no more XP and is no longer attacked: a click on it walks.
+			QHEvents.SendA2A_Hit(hero.loid, new QHEvents.HitParams { target = wolf.loid, damage = 10, damageType = DamageType.Attack });
+			GameHost.Frames(2);
+			Assert.Equal(0f, target.health);
+			Assert.Equal(20, App.game.currentHero.levelExperience);
+			Click(wolf.transform.position);
+			Assert.Null(hero.GetMeleeTarget());
+			Assert.Equal("Move", State(hero));
+		}
+
+		/// <summary>J15: key 1 uses the quick panel's first skill; the cooldown refuses it again; a skill not learned is not used; Freeze freezes the wolf.</summary>
+		[Fact]
+		public void SkillKeysUseQuickSkillsOnceACooldown()
+		{
+			var hero = Play();
+			var item = App.game.currentHero;
+			item.UpgradeSkill(rpg.gameitem.Hero.SkillType.RoundAttack);	// learned: the first quick slot
+			item.UpgradeSkill(rpg.gameitem.Hero.SkillType.Freeze);	// the second
+			item.SetQuickSkill(rpg.gameitem.Hero.SkillType.Aura, 2);	// not learned
+			var round = item.GetSkill(rpg.gameitem.Hero.SkillType.RoundAttack);
+
+			Press(Key.Alpha1, 1);
+			Assert.Equal("AttackSkill", State(hero));
+			Assert.True(round.onCooldown);
+			EndClip(hero);
+			Assert.Equal("Idle", State(hero));
+			Press(Key.Alpha1, 1);
+			Assert.Equal("Idle", State(hero));
+			Press(Key.Alpha3, 1);
+			Assert.Equal("Idle", State(hero));
+			Assert.False(item.GetSkill(rpg.gameitem.Hero.SkillType.Aura).onCooldown);
+			GameHost.Frames(300);	// the 5 s cooldown
+			Press(Key.Alpha1, 1);
+			Assert.Equal("AttackSkill", State(hero));
+			EndClip(hero);
+
+			// Freeze: the effect's trigger meets the wolf, Game.OnA2AFreeze sends the freeze that Enemy_BD takes.
+			var wolf = Wolf(hero.transform.position + new Vector3(1.5f, 0, 0));
+			Press(Key.Alpha2, 1);
+			Assert.Equal("CastSkill", State(hero));
+			GameHost.Frames(2);
+			Assert.Equal(0, wolf.agent.avoidancePriority);
+		}
+
+		/// <summary>J22: XP raises the level with its points (Core/Tables/Heroes); UISkills spends them on health, damage and armor, none past the last.</summary>
+		[Fact]
+		public void ExperienceLevelsUpAndSkillsWindowSpendsThePoints()
+		{
+			Play();
+			var item = App.game.currentHero;
+			QHEvents.SendM2A_AddExperience(item.instanceID, 120);
+			GameHost.Frames(2);
+			Assert.Equal(2, item.level);
+			Assert.Equal(20, item.levelExperience);
+			Assert.Equal(110, item.maxHealth);
+			Assert.Equal(110f, item.health);
+			Assert.Equal(3, item.unusedPoints);
+
+			var skills = Get<UISkills>(GameFlow.hud, "_Skills");
+			float damage = item.fullDamage, armor = item.fullArmor;
+			skills.UsePoint_Health();
+			skills.UsePoint_Damage();
+			skills.UsePoint_Armor();
+			GameHost.Frames(2);
+			Assert.Equal(115, item.maxHealth);
+			Assert.Equal("115", Get<UnityEngine.UI.Text>(skills, "_Health").text);
+			Assert.Equal(damage + 1, item.fullDamage);
+			Assert.Equal(armor + 1, item.fullArmor);
+			Assert.Equal(0, item.unusedPoints);
+			skills.UsePoint_Health();
+			QHEvents.SendS2S_UseHeroPoint(item.instanceID, rpg.gameitem.Hero.PointType.Health);	// even if asked
+			GameHost.Frames(2);
+			Assert.Equal(115, item.maxHealth);
+		}
+
+		/// <summary>J26: a deadly blow: the items picked since the save drop, a grave, the death window; its restart loads the level again.</summary>
+		[Fact]
+		public void DeathDropsNewLootLeavesAGraveAndRestartsTheLevel()
+		{
+			var hero = Play();
+			var item = App.game.currentHero;
+			item.PutToBackpack(GameItemManager.CreateGameItem("item_sc"), 5);
+			App.game.UpdateSave(item.instanceID, false);	// as a torch saves
+			item.PutToBackpack(GameItemManager.CreateGameItem("item_sc"), 3);
+
+			QHEvents.SendA2A_Hit("enemy", new QHEvents.HitParams { target = hero.loid, damage = 1000, damageType = DamageType.Attack });
+			GameHost.Frames(5);
+			Assert.False(item.alive);
+			Assert.Equal("Die", State(hero));
+			Assert.Equal(5, item.backpack.GetAmount("item_sc"));
+			var objects = App.game.GetCurrentLocation().GetAllLocationObjects();
+			Assert.Equal(3, objects.Select(o => o.behavior).OfType<rpg.location.Drop>().Single(d => d.dropItem.itemID == "item_sc").dropAmount);
+
+			EndClip(hero);
+			GameFlow.RunUntil(() => Get<Window>(GameFlow.hud, "_DeathWindow").open, "the death window");
+			Assert.Contains(App.game.GetCurrentLocation().GetAllLocationObjects(), o => o.gameItem.itemID == "hp_grave1");
+			var death = Get<Window>(GameFlow.hud, "_DeathWindow");
+			Assert.True(Get<UnityEngine.UI.Button>(death, "_RestartButton").interactable);
+			Assert.False(Get<UnityEngine.UI.Button>(death, "_GoCampButton").interactable);	// the camp is not open yet
+
+			App.game.gameVariables.OpenLevel("level_camp");
+			GameFlow.hud.HeroDied_RestartLevel();
+			GameHost.Frames(1);
+			GameFlow.WaitForPlay("level_tutorial_v2");
+			Assert.True(App.game.currentHero.alive);
+			Assert.True(Get<UnityEngine.UI.Button>(Get<Window>(GameFlow.hud, "_DeathWindow"), "_GoCampButton").interactable);
+			GameFlow.hud.HeroDied_LoadCamp();
+			GameFlow.WaitForPlay("level_camp");
+		}
+
+		// ---- helpers ----
+
+		/// <summary>A new game in the tutorial, the hero up and holding the tutorial's shovel.</summary>
+		static Hero Play()
+		{
+			GameFlow.StartToMainMenu();
+			var hero = GameFlow.NewGame();
+			hero.Stop();	// the new hero lies until its get-up clip ends, which the stand-in's never do
+			App.game.currentHero.PutToBackpack(GameItemManager.CreateGameItem("weapon_shovel"), 1);
+			GameHost.Frames(2);
+			return hero;
+		}
+
+		/// <summary>A wolf added as the spawn code adds it, its prefab with sounds and an agent; a body on the touch-raycast layer.</summary>
+		static Enemy_BD Wolf(Vector3 position)
+		{
+			Resources.Load<EnemySounds>("Enemies/enemy_wolf");
+			Resources.Load<UnityEngine.AI.NavMeshAgent>("Enemies/enemy_wolf");
+			Resources.Load<Enemy_BD>("Enemies/enemy_wolf");
+			var lo = App.game.AddToLocation(GameItemManager.CreateGameItem("enemy_wolf"), new Transformation(position, Quaternion.identity));
+			GameFlow.RunUntil(() => GameItemObject.GetByLOID(lo.loid), "the wolf");
+			var wolf = GameItemObject.GetByLOID<Enemy_BD>(lo.loid);
+			var body = new GameObject("body");
+			body.layer = Layers.touchRaycast;
+			body.transform.SetParent(wolf.transform, false);
+			body.AddComponent<SphereCollider>().radius = 0.5f;
+			Field(typeof(TouchRaycastTarget), "_GameObject").SetValue(body.AddComponent<TouchRaycastTarget>(), wolf);
+			return wolf;
+		}
+
+		static void Press(Key key, int frames)
+		{
+			UInput.SetKey(key, true);
+			GameHost.Frames(frames);
+			UInput.SetKey(key, false);
+			GameHost.Frames(4);
+		}
+
+		/// <summary>A left click on the HUD's touch area over a world point, as the event system hands it on.</summary>
+		static void Click(Vector3 world)
+		{
+			var touch = Object.FindObjectOfType<GameTouchProvider>().localTouchProvider.gameObject;
+			var p = GameFlow.gameplay.heroCamera.camera.WorldToScreenPoint(world);
+			ExecuteEvents.Execute(touch, new PointerEventData(EventSystem.current) { position = p, pointerId = -1 }, ExecuteEvents.pointerDownHandler);
+			GameHost.Frames(2);
+		}
+
+		/// <summary>The attack clip's damage event (the engine's wiring), which the Animator stand-in never fires.</summary>
+		static void Swing(Hero hero)
+		{
+			typeof(Hero).GetMethod("Animation_Damage", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(hero, null);
+			GameHost.Frames(2);
+		}
+
+		/// <summary>The running clip ends, as the animator controller's exit would (the stand-in's clips never end).</summary>
+		static void EndClip(Hero hero)
+		{
+			GameHost.Frames(10);
+			hero.GetComponent<Animator>().Play("idle");
+			GameHost.Frames(2);
+		}
+
+		static string State(Hero hero)
+		{
+			var m = Field(typeof(Hero), "m_stateMachine").GetValue(hero);
+			return m.GetType().GetProperty("state").GetValue(m).ToString();
+		}
+
+		static T Get<T>(object o, string field) { return (T)Field(o.GetType(), field).GetValue(o); }
+
+		static FieldInfo Field(System.Type t, string field)
+		{
+			for (; t != null; t = t.BaseType)
+			{
+				var f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+				if (f != null) return f;
+			}
+			throw new System.MissingFieldException(field);
+		}
+	}
+}

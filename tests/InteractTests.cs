@@ -1,0 +1,188 @@
+using System.Linq;
+using System.Reflection;
+using rpg;
+using rpg.game;
+using rpg.gameitem;
+using rpg.gameobject;
+using rpg.ui;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Hero = rpg.gameobject.Hero;
+
+namespace Game.Tests
+{
+	/// <summary>The hero and the camp's objects: doors, a treasure, loot, the elder's quest, the torch and the exit.</summary>
+	public class InteractTests
+	{
+		/// <summary>J16: the HUD's action button at the house door, which needs wood: without wood it stays shut; with wood it opens and takes it.</summary>
+		[Fact]
+		public void DoorNeedingAnItem_StaysShutWithoutIt_OpensAndTakesItWith()
+		{
+			var hero = InCamp();
+			var door = App.game.location.GetBehavior<rpg.location.Interactable_Door>("door_house");
+			Act(hero, "door_house");
+			Assert.Equal("closed", door.state);
+
+			var wood = GameItemManager.CreateGameItem("item_wood");
+			App.game.currentHero.PutToBackpack(wood, 1);
+			Act(hero, "door_house");
+			Assert.Equal("open", door.state);
+			Assert.Equal("open", Get<string>(GameItemObject.GetByLOID("door_house"), "m_currentState"));	// the scene object follows
+			Assert.False(door.availableForInteraction);
+			Assert.False(App.game.currentHero.backpack.HasItem("item_wood"));
+		}
+
+		/// <summary>J17: the dig button outside any treasure digs up nothing; inside treasure_1's trigger it drops drop_treasure, which the hero picks up.</summary>
+		[Fact]
+		public void Dig_OutsideATreasureGivesNothing_InsideItsLootReachesTheBackpack()
+		{
+			var hero = InCamp();
+			var treasure = App.game.location.GetBehavior<rpg.location.Interactable_Treasure>("treasure_1");
+			Dig(hero);
+			Assert.False(treasure.digged);
+			Assert.False(App.game.currentHero.backpack.HasItem("item_sc"));
+
+			Place(hero, "treasure_1");
+			Dig(hero);
+			Assert.True(treasure.digged);
+			Assert.True(App.game.currentHero.backpack.GetAmount("item_sc") >= 10);	// drop_treasure: 10-20 item_sc, dropped at the dig point
+			// The pit (Objects/pit) never appears: nothing sends M2A_CreatePit, as Game.OnA2A_Dig is empty in the first commit.
+		}
+
+		/// <summary>J18: walking over a pile of two kinds with one backpack slot left picks it all: one kind fills the slot, the other drops again at the hero's feet.</summary>
+		[Fact]
+		public void PickUpLoot_APileOfTwoKindsIntoTheLastFreeSlot_TheOverflowLiesAtTheHerosFeet()
+		{
+			var hero = InCamp();
+			var backpack = App.game.currentHero.backpack;
+			while (backpack.GetEmptySlotCount() > 1) App.game.currentHero.PutToBackpack(GameItemManager.CreateGameItem("weapon_shovel"), 1);
+			QHEvents.SendM2M_Drop(null, new QHEvents.DropParams { dropID = "drop_treasure", position = new Position(new Vector3(0, 0, -6)) });	// as a dug treasure
+			GameHost.Frames(3);
+			Assert.Equal(new[] { "item_sc", "item_stone" }, Drops().Select(d => d.dropItem.itemID).Distinct().OrderBy(s => s));
+
+			hero.transform.position = new Vector3(0, 0, -6.8f);	// the pile within the hero's pick trigger
+			GameHost.Frames(5);
+			Assert.Equal(0, backpack.GetEmptySlotCount());
+			var kept = backpack.HasItem("item_sc") ? "item_sc" : "item_stone";
+			var left = Drops();
+			Assert.NotEmpty(left);
+			Assert.All(left, d => Assert.NotEqual(kept, d.dropItem.itemID));
+			Assert.All(left, d => Assert.Equal(-6.8f, d.me.transform.position.asVector.z, 2));
+		}
+
+		/// <summary>J19: the tutorial's quest opened the camp; the action button at the elder opens his dialog; Next through it gives the torch task; lighting the torch completes it with 60 XP.</summary>
+		[Fact]
+		public void ElderDialog_GivesTheTorchTask_LightingTheTorchCompletesItWithExperience()
+		{
+			var hero = InCamp();
+			Assert.True(App.game.gameVariables.IsLevelOpen("level_camp"));	// opened by the tutorial quest's OpenLevelNode
+			var hud = GameFlow.hud;
+			Act(hero, "npc_elder", false);
+			GameFlow.RunUntil(() => State(hud) == "Dialog", "the elder's dialog");
+			var dialog = Get<Dialog>(hud, "_NPCDialog");
+			for (int i = 0; i < 2; i++)	// the elder's two speeches
+			{
+				GameHost.Frames(3);
+				dialog.Next();	// the dialog's Next button
+			}
+			GameHost.Frames(3);
+			Assert.Equal("Default", State(hud));
+			Assert.Equal(new[] { "task_torch" }, hud.tasks.Select(t => t.taskID));
+
+			Act(hero, "torch_1");
+			GameHost.Frames(3);
+			Assert.Empty(hud.tasks);
+			Assert.Equal(60, App.game.currentHero.levelExperience);
+		}
+
+		/// <summary>J25: lighting the torch saves the camp to the cloud with the hero there; a later run continues at the torch, lit.</summary>
+		[Fact]
+		public void TorchCheckpoint_SavesTheCampWithTheHeroThere_AContinueStartsThere()
+		{
+			var hero = InCamp();
+			Act(hero, "torch_1");
+			var place = hero.transform.position;
+			GameHost.Frames(3);
+
+			var menu = GameFlow.StartAgain();
+			GameFlow.Slots(menu).GetChild(0).GetComponent<GameSlot>().UI_OnButton();
+			hero = GameFlow.WaitForPlay("level_camp");
+			Assert.True(Vector3.Distance(place, hero.transform.position) < 0.1f, "hero at " + hero.transform.position);
+			Assert.True(App.game.location.GetBehavior<rpg.location.Interactable_Torch>("torch_1").interacted);
+		}
+
+		/// <summary>J27: walking into the camp's exit opens the level-complete window; its exit button leaves for the world map.</summary>
+		[Fact]
+		public void ExitTrigger_OpensLevelComplete_ItsButtonLeavesForTheMap()
+		{
+			var hero = InCamp();
+			hero.transform.position = GameItemObject.GetByLOID("exit_map").transform.position;
+			GameHost.Frames(5);
+			Assert.True(Get<LevelCompleteWindow>(GameFlow.hud, "_ExitWindow").open);
+			GameFlow.hud.ExitLevel_LevelComplete();
+			GameFlow.RunUntil(() => SceneManager.GetActiveScene().name == "level_map", "the map's scene");
+		}
+
+		// ---- helpers ----
+
+		static Hero InCamp()
+		{
+			GameFlow.StartToMainMenu();
+			GameFlow.NewGame();
+			var hero = GameFlow.EnterLocation("level_camp", "resurrect_pos");
+			GameFlow.RunUntil(() => State(hero) == "Idle", "the hero standing");
+			return hero;
+		}
+
+		/// <summary>The hero a step before the object, facing it.</summary>
+		static void Place(Hero hero, string loid)
+		{
+			hero.transform.position = GameItemObject.GetByLOID(loid).transform.position + new Vector3(0, 0, -1);
+			GameHost.Frames(2);
+		}
+
+		/// <summary>At the object, a tap of the HUD's action button; the action clip's event (which the Animator stand-in never fires) raised as the clip would.</summary>
+		static void Act(Hero hero, string loid, bool untilIdle = true)
+		{
+			Place(hero, loid);
+			GameFlow.hud.OnAction(true);
+			GameFlow.hud.OnAction(false);
+			GameHost.Frames(2);
+			Assert.Equal("Action", State(hero));
+			typeof(Hero).GetMethod("Animation_Action", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(hero, null);
+			if (untilIdle) GameFlow.RunUntil(() => State(hero) == "Idle", "the action's end");
+		}
+
+		/// <summary>The HUD's dig button; digging takes 3 s.</summary>
+		static void Dig(Hero hero)
+		{
+			GameFlow.hud.Dig();
+			GameHost.Frames(2);
+			Assert.Equal("Dig", State(hero));
+			GameFlow.RunUntil(() => State(hero) == "Idle", "the dig's end");
+			GameHost.Frames(3);
+		}
+
+		static rpg.location.Drop[] Drops()
+		{
+			return App.game.GetCurrentLocation().GetAllLocationObjects().Select(o => o.behavior as rpg.location.Drop).Where(d => d != null).ToArray();
+		}
+
+		static string State(object o)
+		{
+			var m = Get<object>(o, "m_stateMachine");
+			return m.GetType().GetProperty("state").GetValue(m).ToString();
+		}
+
+		static T Get<T>(object o, string field)
+		{
+			for (var t = o.GetType(); t != null; t = t.BaseType)
+			{
+				var f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+				if (f != null) return (T)f.GetValue(o);
+			}
+			throw new System.MissingFieldException(o.GetType().Name, field);
+		}
+	}
+}

@@ -1,0 +1,65 @@
+using System.Collections.Generic;
+using pellavel.stat;
+using rpg;
+using rpg.game;
+using Steamworks;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>Job 31 "Achievements and stats" (Steamworks stand-in) and job 32 "Analytics". The cloud save written and read
+	/// back on the next start is AppTests' start test.</summary>
+	public class StatsTests
+	{
+		[Fact]
+		public void Job31_AWolfKillAndAQuestsAchievementNode_ReachSteamStatsAndAchievements()
+		{
+			GameFlow.StartToMainMenu();
+			var hero = GameFlow.NewGame();
+			UnityEngine.Object.FindObjectOfType<LevelBase>().Spawn();	// as the master on entering from the map
+			GameHost.Frames(40);	// past the spawned wolf's immunity
+			var wolf = App.game.location.GetObject(App.game.location.GetBehavior<rpg.location.Spawn>("spawn_1").spawnedLOID);
+			QHEvents.SendA2A_Hit(hero.loid, new QHEvents.HitParams { target = wolf.loid, damage = 1000, damageType = DamageType.Attack });
+			QHEvents.SendM2A_CompleteAchievement("ACH_LIGHT_TORCH");	// as CompleteAchievementNode
+			GameHost.Frames(10);
+			bool torch, wolves;
+			int kills;
+			SteamUserStats.GetAchievement("ACH_LIGHT_TORCH", out torch);
+			SteamUserStats.GetAchievement("ACH_KILL_WOLF", out wolves);
+			SteamUserStats.GetStat("stat_kill_wolf", out kills);	// ACH_KILL_WOLF (5 kills) is backed by this stat
+			Assert.True(torch);
+			Assert.False(wolves);
+			Assert.Equal(1, kills);
+		}
+
+		class Recorder : UnityStat
+		{
+			public readonly List<KeyValuePair<string, EventPropertyCollection>> events = new List<KeyValuePair<string, EventPropertyCollection>>();
+
+			public override void SendEvent(string eventName, EventPropertyCollection properties)
+			{
+				events.Add(new KeyValuePair<string, EventPropertyCollection>(eventName, properties));
+				base.SendEvent(eventName, properties);	// on to UnityEngine.Analytics
+			}
+		}
+
+		[Fact]
+		public void Job32_QuestVariableEvent_ReachesAnalytics()
+		{
+			GameEvents.Clear();
+			STAT.Init();	// once a process, as App.Init
+			var recorder = new Recorder();
+			StatSystem.AddSystem(recorder);
+			STAT.InitEvents();
+			// the quest's VariableNode sends M2M_SetQuestVariable
+			GameEvents.SendEvent(null, QHEventType.M2M_SetQuestVariable, new QHEvents.SetQuestVariableParams { variable = "met_elder", value = "1" });
+			GameEvents.SendAllEvents();
+			GameEvents.Clear();
+			var e = Assert.Single(recorder.events);
+			Assert.Equal("QH_quest_variable", e.Key);
+			Assert.Equal("met_elder", e.Value.properties["name"].stringValue);
+			Assert.Equal("1", e.Value.properties["value"].stringValue);
+		}
+	}
+}
