@@ -1073,7 +1073,7 @@ public class Coop : IDisposable
 			GameEvents.SubscribeForEvent(QHEventType.A2M_GameItemDeleted, this, (Coop me, rpg.game.IEvent e) => {
 				me.OnGameItemDeleted(e);
 			});
-			GameEvents.SubscribeForEvent(QHEventType.A2A_SecretFound, this, (Coop me, rpg.game.IEvent e) => {
+			GameEvents.SubscribeForEvent(QHEventType.M2A_OnSecretFound, this, (Coop me, rpg.game.IEvent e) => {
 				me.OnSecretFound(e);
 			});
 			GameEvents.SubscribeForEvent(QHEventType.Coop_SetViewIDs, this, (Coop me, rpg.game.IEvent e) => {

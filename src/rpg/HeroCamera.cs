@@ -70,7 +70,7 @@ namespace rpg
             _Animator.AddClip(_BombAnim, Effect.Bomb.ToString());
 
             // Any explosion event shakes the camera, whatever its source.
-            GameEvents.SubscribeForEvent(QHEventType.OnExploded, this, (me, e) => me.OnExploded(e));
+            GameEvents.SubscribeForEvent(QHEventType.M2A_Exploded, this, (me, e) => me.OnExploded(e));
 
             var postFX = GetComponentInChildren<PostProcessingBehaviour>();
             if (postFX)

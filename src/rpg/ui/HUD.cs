@@ -411,7 +411,7 @@ namespace rpg.ui
 				}
 			});
 			
-			GameEvents.SubscribeForEvent(QHEventType.M2A_SecretFound, this, (me, e) =>
+			GameEvents.SubscribeForEvent(QHEventType.M2A_OnSecretFound, this, (me, e) =>
 			{
 				me.AddNotification(Localization.GetUIText("notif_secred_found"));
 			});
