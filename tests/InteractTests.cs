@@ -117,11 +117,25 @@ namespace Game.Tests
 		public void ExitTrigger_OpensLevelComplete_ItsButtonLeavesForTheMap()
 		{
 			var hero = InCamp();
+			GameHost.Frames(100); // HUD takes an exit only after 1.5 s of game time
 			hero.transform.position = GameItemObject.GetByLOID("exit_map").transform.position;
 			GameHost.Frames(5);
 			Assert.True(Get<LevelCompleteWindow>(GameFlow.hud, "_ExitWindow").open);
 			GameFlow.hud.ExitLevel_LevelComplete();
 			GameFlow.RunUntil(() => SceneManager.GetActiveScene().name == "level_map", "the map's scene");
+		}
+
+		/// <summary>J19/J27: walking into treasure_1's trigger passes the camp quest's trigger to its SecretFoundNode: the HUD shows the secret notification and the level counts it found.</summary>
+		[Fact]
+		public void SecretSpotInTheQuest_WalkingInShowsTheHUDNotification()
+		{
+			var hero = InCamp();
+			hero.transform.position = GameItemObject.GetByLOID("treasure_1").transform.position;
+			GameHost.Frames(5);
+			Assert.Equal("You found a secret!", Get<string>(GameFlow.hud, "m_lastNotificationText"));
+			int count, found;
+			GameHelpers.GetSecrets(out count, out found);
+			Assert.Equal(1, found);
 		}
 
 		// ---- helpers ----
