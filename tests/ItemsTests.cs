@@ -64,6 +64,11 @@ namespace Game.Tests
 			Assert.False(hero.backpack.HasItem(potion.instanceID));
 
 			Key(KeyCode.I);
+			var weaponSlot = Get<UISlot>(inv, "_WeaponSlot");	// the shovel dragged onto the weapon slot is equipped and shown there
+			((IDropHandler)weaponSlot).OnDrop(new PointerEventData(EventSystem.current) { pointerDrag = slots[10].item.gameObject });
+			GameHost.Frames(2);
+			Assert.Same(shovel, hero.weapon);
+			Assert.Same(shovel, weaponSlot.item.gameItem);
 			slots[10].OnPress();
 			inv.Drop();
 			GameHost.Frames(2);
@@ -124,7 +129,8 @@ namespace Game.Tests
 			Key(KeyCode.C);
 			var skills = Get<UISkills>(GameFlow.hud, "_Skills");
 			Assert.True(skills.open);
-			Get<Transform>(skills, "_Skills").GetComponent<UIHeroSkillSlot>().UI_OnClick();	// RoundAttack: hero level 1, 10 coins
+			var slots = Get<Transform>(skills, "_Skills").GetComponentsInChildren<UIHeroSkillSlot>();	// RoundAttack, Aura, PowerAttack, Freeze
+			slots[0].UI_OnClick();	// RoundAttack: hero level 1, 10 coins
 			var window = Get<SkillWindow>(skills, "_SkillWindow");
 			var skill = hero.GetSkill(rpg.gameitem.Hero.SkillType.RoundAttack);
 			window.UI_UpgradeSkill();	// 5 coins
@@ -148,9 +154,26 @@ namespace Game.Tests
 			Assert.Equal(2, hero.GetQuickSkillIndex(rpg.gameitem.Hero.SkillType.RoundAttack));
 			Assert.Equal(rpg.gameitem.Hero.SkillType.RoundAttack, panel.skillSlots[2].skillType);
 			Assert.True(panel.skillSlots[0].empty);
+
+			// level 2: Aura (20 coins, 1 crystal) after RoundAttack, then Freeze (30 coins) after Aura, each from its slot
+			hero.AddExperience(120);
+			Give(hero, "item_sc", 20);
+			Give(hero, "item_hc", 1);
+			foreach (var slot in new[] { slots[1], slots[3] })
+			{
+				slot.UI_OnClick();
+				window.UI_UpgradeSkill();
+				GameHost.Frames(2);
+				Assert.Equal(1, hero.GetSkill(slot.skillType).skillLevel);
+			}
+			Assert.Equal(0, Coins(hero));
+			panel.skillSlots[2].OnPress();	// Freeze's window: quick slot 3
+			GameHost.Frames(2);
+			Assert.Equal(rpg.gameitem.Hero.SkillType.Freeze, hero.GetQuickSkill(2));
+			Assert.Equal(rpg.gameitem.Hero.SkillType.Aura, hero.GetQuickSkill(0));
 		}
 
-		/// <summary>J24: M renders the camp's map with markers for the hero, the NPC, the exit, the door, the torch and the treasure, and the task pointer.</summary>
+		/// <summary>J24: M renders the camp's map with markers for the hero, the NPC, the exit, the door, the torch and the treasure; the torch task's pointer marks the torch.</summary>
 		[Fact]
 		public void LevelMap_MarkersAndTaskPointer()
 		{
@@ -160,7 +183,6 @@ namespace Game.Tests
 			GameFlow.RunUntil(() => SceneManager.GetActiveScene().name == "level_camp" && UnityEngine.Object.FindObjectOfType<Level>(), "the camp's scene");
 			Get<BoxCollider>(UnityEngine.Object.FindObjectOfType<Level>(), "_MapRenderBound").size = new Vector3(40, 10, 40);	// the scene's map area
 			var hero = GameFlow.WaitForPlay("level_camp");
-			QHEvents.SendM2A_TaskSetPointer("treasure_1");	// as the quest's PointerNode
 			hero.transform.position = new Vector3(4, 0, 2);
 			Key(KeyCode.M);
 			var map = Get<UIMap>(GameFlow.hud, "_Map");
@@ -178,8 +200,20 @@ namespace Game.Tests
 			shown("_TreasureMarker", "treasure_1");
 			Assert.True(Get<RectTransform>(map, "_HeroMarker").gameObject.activeSelf);
 			Assert.Equal(at(hero.loid), Get<RectTransform>(map, "_HeroMarker").localPosition);
+			Assert.False(Get<RectTransform>(map, "_TaskMarker").gameObject.activeSelf);	// no task yet
+			Key(KeyCode.M);
+
+			// the elder's torch task (its quest points at its tasks) puts the task marker at the torch
+			QHEvents.SendA2M_Interact(hero.loid, "npc_elder");	// as the action key by the elder
+			for (int i = 0; i < 2; i++)	// his two speeches
+			{
+				GameHost.Frames(3);
+				Get<Dialog>(GameFlow.hud, "_NPCDialog").Next();
+			}
+			GameHost.Frames(3);
+			Key(KeyCode.M);
 			Assert.True(Get<RectTransform>(map, "_TaskMarker").gameObject.activeSelf);
-			Assert.Equal(at("treasure_1"), Get<RectTransform>(map, "_TaskMarker").localPosition);
+			Assert.Equal(at("torch_1"), Get<RectTransform>(map, "_TaskMarker").localPosition);
 		}
 
 		static IEnumerable<ShopSlot> Slots(ShopWindow shop, string list)
