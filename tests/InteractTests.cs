@@ -71,7 +71,7 @@ namespace Game.Tests
 			Assert.All(left, d => Assert.Equal(-6.8f, d.me.transform.position.asVector.z, 2));
 		}
 
-		/// <summary>J19: the tutorial's quest opened the camp; the action button at the elder opens his dialog; Next through it gives the torch task; lighting the torch completes it with 60 XP.</summary>
+		/// <summary>J19: the tutorial's quest opened the camp; the action button at the elder opens his dialog with his name and speech; Next through it gives the torch task; lighting the torch completes it with 60 XP.</summary>
 		[Fact]
 		public void ElderDialog_GivesTheTorchTask_LightingTheTorchCompletesItWithExperience()
 		{
@@ -84,6 +84,8 @@ namespace Game.Tests
 			for (int i = 0; i < 2; i++)	// the elder's two speeches
 			{
 				GameHost.Frames(3);
+				Assert.Equal("Elder", Get<UnityEngine.UI.Text>(dialog, "_NPCName").text);
+				Assert.Equal(i == 0 ? "Welcome to the camp, " + Localization.heroName + "." : "Night is coming. Light the torch by the path.", Get<UnityEngine.UI.Text>(dialog, "_Text").text);
 				dialog.Next();	// the dialog's Next button
 			}
 			GameHost.Frames(3);
