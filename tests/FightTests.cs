@@ -57,7 +57,7 @@ namespace Game.Tests
 			Assert.Equal("Move", State(hero));
 		}
 
-		/// <summary>J15: key 1 uses the quick panel's first skill; the cooldown refuses it again; a skill not learned is not used; Freeze freezes the wolf.</summary>
+		/// <summary>J15: key 1 uses the quick panel's first skill; the cooldown refuses it again; a skill not learned is not used; RoundAttack hurts the wolf in reach; Freeze freezes it.</summary>
 		[Fact]
 		public void SkillKeysUseQuickSkillsOnceACooldown()
 		{
@@ -79,12 +79,14 @@ namespace Game.Tests
 			Assert.Equal("Idle", State(hero));
 			Assert.False(item.GetSkill(rpg.gameitem.Hero.SkillType.Aura).onCooldown);
 			GameHost.Frames(300);	// the 5 s cooldown
+			var wolf = Wolf(hero.transform.position + new Vector3(1.5f, 0, 0));
+			GameHost.Frames(40);	// past the new enemy's immunity
 			Press(Key.Alpha1, 1);
 			Assert.Equal("AttackSkill", State(hero));
+			Assert.Equal(20f, ((ITarget)wolf.locationObject.behavior).health);	// RoundAttack's trigger: 10 of the wolf's 30
 			EndClip(hero);
 
 			// Freeze: the effect's trigger meets the wolf, Game.OnA2AFreeze sends the freeze that Enemy_BD takes.
-			var wolf = Wolf(hero.transform.position + new Vector3(1.5f, 0, 0));
 			Press(Key.Alpha2, 1);
 			Assert.Equal("CastSkill", State(hero));
 			GameHost.Frames(2);
