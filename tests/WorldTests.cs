@@ -113,6 +113,26 @@ namespace Game.Tests
 			Assert.InRange(map.hero.transform.position.x, 9.8f, 10.2f);
 			ui.LoadRoadEventLocation();
 			Assert.Equal("level_road_encounter_1", App.game.currentLocationID);
+			GameFlow.WaitForPlay("level_road_encounter_1");
+			GameHost.Frames(3);
+			Assert.True(App.game.location.GetBehavior<rpg.location.Spawn>("spawn_1").spawned);
+			BackToTheMapAtThePoint();
+		}
+
+		/// <summary>J12: a road point rolling a treasure opens its level on the road; played, its exit leads back to the map at the point.</summary>
+		[Fact]
+		public void RoadPointTreasureIsPlayedAndLeft()
+		{
+			var map = ToMap(0);
+			var point = UnityEngine.Object.FindObjectOfType<MapRoadPoint>();
+			Set(point, "_PointType", MapRoadPoint.PointType.Treasure);
+			Set(point, "_Scenes", new[] { "level_road_treasure_1" });
+			map.levels.First(l => l.levelID == "level_camp").Select();
+			GameFlow.RunUntil(() => point.mapLevel.levelID == "level_road_treasure_1", "the treasure");
+			point.mapLevel.LoadLevel();
+			GameFlow.WaitForPlay("level_road_treasure_1");
+			Assert.NotNull(App.game.location.GetBehavior<rpg.location.Interactable_Treasure>("treasure_1"));
+			BackToTheMapAtThePoint();
 		}
 
 		/// <summary>J30: a level entered from the map spawns at its spawn point (Core/Spawns); the wolf killed drops from its Drops table.</summary>
@@ -156,6 +176,8 @@ namespace Game.Tests
 				var point = Instantiate(Resources.Load<MapRoadPoint>("Map/road_point"), go.transform);
 				Set(point, "_PointType", MapRoadPoint.PointType.Encounter);
 				Set(point, "_Scenes", new[] { "level_road_encounter_1" });
+				Set(point, "_MapLevel", Instantiate(Resources.Load<MapLevel>("Map/level"), point.transform));	// the spot a treasure opens
+				point.mapLevel.transform.position = new Vector3(10, 0, 0);
 				curve.AddPoint(tutorial.transform.position);
 				curve.AddPoint(new Vector3(10, 0, 0), "roadPoint", point.gameObject);
 				curve.AddPoint(camp.transform.position);
@@ -206,6 +228,18 @@ namespace Game.Tests
 			App.LoadMap();
 			GameFlow.RunUntil(() => GameFlow.state == "Map", "the map");
 			return UnityEngine.Object.FindObjectOfType<Level_Map>();
+		}
+
+		/// <summary>The road level's exit: its window's button leads back to the map, the hero at the road point.</summary>
+		static void BackToTheMapAtThePoint()
+		{
+			GameHost.Frames(100);	// HUD takes an exit only after 1.5 s of game time
+			GameFlow.gameplay.hero.transform.position = GameItemObject.GetByLOID("exit_map").transform.position;
+			GameHost.Frames(5);
+			Assert.True(Get<rpg.ui.LevelCompleteWindow>(GameFlow.hud, "_ExitWindow").open);
+			GameFlow.hud.ExitLevel_LevelComplete();
+			GameFlow.RunUntil(() => GameFlow.state == "Map", "the map");
+			Assert.InRange(UnityEngine.Object.FindObjectOfType<Level_Map>().hero.transform.position.x, 9.8f, 10.2f);
 		}
 
 		/// <summary>The wolf prefab as it is made: Enemy_BD with its tree, agent, animator, sounds and a target detector (a trigger).</summary>
