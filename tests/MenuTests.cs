@@ -17,16 +17,6 @@ namespace Game.Tests
 			return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 		}
 
-		/// <summary>What the engine stand-in logs (Debug.Log prints) while act runs.</summary>
-		static string Log(Action act)
-		{
-			var log = new StringWriter();
-			var old = Console.Out;
-			Console.SetOut(log);
-			try { act(); } finally { Console.SetOut(old); }
-			return log.ToString();
-		}
-
 		[Fact]
 		public void Settings_OptionsChangesApplyAtOnceAndComeBackFromTheSaveArchiveOnTheNextStart()
 		{
@@ -59,40 +49,61 @@ namespace Game.Tests
 			Assert.Equal(0, QualitySettings.vSyncCount);
 		}
 
-		[Fact]
-		public void News_FailedDownloadsKeepTheCachedConfig_NewsOpensOnceInTheCurrentLanguage_ChangelogShowsTheCachedText()
+		/// <summary>App's downloads (config, changelog) are handled.</summary>
+		static bool DownloadsDone()
 		{
-			GameHost.Reset();
-			File.WriteAllText(Path.Combine(Application.persistentDataPath, "sconfig"), @"{""news"": {""newsNumber"": 3, ""autoOpen"": true, ""items"": [
-				{""localizations"": {""en"": {""text"": ""Update 1.1"", ""url"": ""http://news.example/1""}, ""de"": {""text"": ""Neu 1.1""}}},
-				{""localizations"": {""de"": {""text"": ""Nur deutsch""}}}]}}");
-			File.WriteAllText(Path.Combine(Application.persistentDataPath, "changelog"), "1.1: fixes");
-			var menu = GameFlow.StartAgain();
+			return typeof(App).GetField("m_configDownloader", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) == null
+				&& typeof(App).GetField("m_changeLogDownloader", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) == null;
+		}
 
+		/// <summary>A relaunch while the news server is down, until both downloads have failed.</summary>
+		static MainMenu StartAgainWithoutServer()
+		{
+			NewsServer.Stop();
+			try
+			{
+				var menu = GameFlow.StartAgain();
+				GameFlow.RunUntil(DownloadsDone, "the downloads' end");
+				return menu;
+			}
+			finally { NewsServer.Start(GameHost.newsPort); }
+		}
+
+		[Fact]
+		public void News_AFreshStartOpensTheServedNewsAndChangelog_WithoutTheServerTheCacheShows_NewsOpensOnce()
+		{
+			// A fresh install; the news server (stubs/NewsServer) answers as the game's proxy.
+			var menu = GameFlow.StartToMainMenu();
 			var news = Field<NewsWindow>(menu, "_News");
 			Assert.True(news.open);
 			var items = Field<RectTransform>(news, "_Items");
-			Assert.Equal(1, items.childCount);
+			Assert.Equal(2, items.childCount);
 			var item = items.GetChild(0).GetComponent<GameSlot>();
-			Assert.Equal("Update 1.1", item.GetComponentInChildren<Text>().text);
-			Assert.Contains("OpenURL: http://news.example/1", Log(item.UI_OnButton));
+			Assert.Equal("Update 1.1: the smith's dungeon", item.GetComponentInChildren<Text>().text);
+			Assert.Contains("OpenURL: http://news.example/1", GameHost.Log(item.UI_OnButton));
 			news.CloseWindow();
 
-			// Both downloads fail here (no network): the cached config stays, no server changelog, so no auto-opened changelog.
-			GameFlow.RunUntil(() => typeof(App).GetField("m_configDownloader", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) == null
-				&& typeof(App).GetField("m_changeLogDownloader", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) == null, "the downloads' end");
-			GameHost.Frames(2);
-			Assert.Equal(3, App.serverConfigData.news.newsNumber);
-			Assert.True(string.IsNullOrEmpty(App.serverChangelog));
+			GameFlow.RunUntil(DownloadsDone, "the downloads' end");
 			var changelog = Field<ChangelogWindow>(menu, "_ChangelogWindow");
-			Assert.False(changelog.open);
+			Assert.False(changelog.open);	// a fresh install's changelog version is the game's own
 			changelog.OpenWindow();
-			Assert.Equal("1.1: fixes", Field<Text>(changelog, "_TextChangelog").text);
+			Assert.StartsWith("1.1: the smith's dungeon", Field<Text>(changelog, "_TextChangelog").text);
 			changelog.CloseWindow();
 
-			// Exit saves main_menu (lastNewsNumber): the next start does not open the same news again.
+			// Exit saves main_menu (lastNewsNumber). Without the server both downloads fail: the cached copies show,
+			// and the same news does not open again.
 			menu.UI_Exit();
-			Assert.False(Field<NewsWindow>(GameFlow.StartAgain(), "_News").open);
+			menu = StartAgainWithoutServer();
+			news = Field<NewsWindow>(menu, "_News");
+			Assert.False(news.open);
+			Assert.True(string.IsNullOrEmpty(App.serverChangelog));
+			news.gameObject.SetActive(true);	// as Init opens it
+			news.OpenWindow();
+			Assert.Equal("Update 1.1: the smith's dungeon", Field<RectTransform>(news, "_Items").GetChild(0).GetComponentInChildren<Text>().text);
+			news.CloseWindow();
+			changelog = Field<ChangelogWindow>(menu, "_ChangelogWindow");
+			changelog.OpenWindow();
+			Assert.StartsWith("1.1: the smith's dungeon", Field<Text>(changelog, "_TextChangelog").text);
 		}
 
 		[Fact]
@@ -100,7 +111,7 @@ namespace Game.Tests
 		{
 			GameHost.Reset();
 			File.WriteAllText(Path.Combine(Application.persistentDataPath, "sconfig"), @"{""news"": {""newsNumber"": 2, ""autoOpen"": false}}");
-			var menu = GameFlow.StartAgain();
+			var menu = StartAgainWithoutServer();
 			var news = Field<NewsWindow>(menu, "_News");
 			var sign = Field<GameObject>(menu, "_HasNewsSign");
 			Assert.False(news.open);
@@ -110,7 +121,7 @@ namespace Game.Tests
 
 			GameHost.Reset();
 			File.WriteAllText(Path.Combine(Application.persistentDataPath, "sconfig"), "{news");
-			menu = GameFlow.StartAgain();
+			menu = StartAgainWithoutServer();
 			Assert.Null(App.serverConfigData);
 			Assert.False(Field<NewsWindow>(menu, "_News").open);
 			Assert.False(Field<GameObject>(menu, "_HasNewsSign").activeSelf);
@@ -121,7 +132,7 @@ namespace Game.Tests
 		{
 			GameHost.Reset();
 			var links = new GameObject("links").AddComponent<ActionHelper>();
-			var log = Log(() => { links.OpenQuestHunterStore(); links.MailUs(); });
+			var log = GameHost.Log(() => { links.OpenQuestHunterStore(); links.MailUs(); });
 			Assert.Contains("OpenURL: http://store.steampowered.com/app/STEAM_APP_ID", log);
 			Assert.Contains("OpenURL: mailto:support@studio.example?subject=Quest%20Hunter", log);
 		}

@@ -1,4 +1,4 @@
-// Stand-in for the engine's WWW: a real HTTP GET, started when it is made.
+// Stand-in for the engine's WWW: a real HTTP GET, started when it is made, through the proxy the environment names (http_proxy).
 using System;
 using System.Net.Http;
 using System.Threading;
