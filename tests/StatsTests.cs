@@ -1,5 +1,4 @@
-using System.Collections.Generic;
-using pellavel.stat;
+using System.Reflection;
 using rpg;
 using rpg.game;
 using Steamworks;
@@ -33,33 +32,29 @@ namespace Game.Tests
 			Assert.Equal(1, kills);
 		}
 
-		class Recorder : UnityStat
-		{
-			public readonly List<KeyValuePair<string, EventPropertyCollection>> events = new List<KeyValuePair<string, EventPropertyCollection>>();
-
-			public override void SendEvent(string eventName, EventPropertyCollection properties)
-			{
-				events.Add(new KeyValuePair<string, EventPropertyCollection>(eventName, properties));
-				base.SendEvent(eventName, properties);	// on to UnityEngine.Analytics
-			}
-		}
-
+		/// <summary>Job 32: what STAT sends reaches the engine's Analytics (its stand-in logs each event with its data).</summary>
 		[Fact]
-		public void Job32_QuestVariableEvent_ReachesAnalytics()
+		public void Job32_LocationEnterASpentPointAndAQuestVariable_ReachAnalyticsWithTheirData()
 		{
-			GameEvents.Clear();
-			STAT.Init();	// once a process, as App.Init
-			var recorder = new Recorder();
-			StatSystem.AddSystem(recorder);
-			STAT.InitEvents();
-			// the quest's VariableNode sends M2M_SetQuestVariable
-			GameEvents.SendEvent(null, QHEventType.M2M_SetQuestVariable, new QHEvents.SetQuestVariableParams { variable = "met_elder", value = "1" });
-			GameEvents.SendAllEvents();
-			GameEvents.Clear();
-			var e = Assert.Single(recorder.events);
-			Assert.Equal("QH_quest_variable", e.Key);
-			Assert.Equal("met_elder", e.Value.properties["name"].stringValue);
-			Assert.Equal("1", e.Value.properties["value"].stringValue);
+			var log = GameHost.Log(() =>
+			{
+				GameFlow.StartToMainMenu();
+				var item = GameFlow.NewGame().hero;
+				QHEvents.SendM2A_AddExperience(item.instanceID, 120);
+				GameHost.Frames(2);
+				((rpg.ui.UISkills)typeof(rpg.ui.HUD).GetField("_Skills", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameFlow.hud)).UsePoint_Damage();
+				GameHost.Frames(2);
+
+				GameEvents.Clear();
+				STAT.InitEvents();	// nothing in the game calls it
+				// the quest's VariableNode sends M2M_SetQuestVariable
+				GameEvents.SendEvent(null, QHEventType.M2M_SetQuestVariable, new QHEvents.SetQuestVariableParams { variable = "met_elder", value = "1" });
+				GameEvents.SendAllEvents();
+				GameEvents.Clear();
+			});
+			Assert.Contains("Analytics: QH_location_enter location=level_tutorial_v2, heroLevel=1", log);
+			Assert.Contains("Analytics: QH_hero_usepoint parameter=damage, heroLevel=2", log);
+			Assert.Contains("Analytics: QH_quest_variable name=met_elder, value=1", log);
 		}
 	}
 }
