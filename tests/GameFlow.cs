@@ -35,7 +35,8 @@ namespace Game.Tests
 			Program.Setup(GameHost.root);
 			ResetApp();
 			new GameObject("startup").AddComponent<Startup>();
-			RunUntil(() => state == "MainMenu", "the main menu");
+			// the start's frames at the engine's pace, as the downloads it begins run in real time
+			RunUntil(() => { System.Threading.Thread.Sleep(33); return state == "MainMenu"; }, "the main menu");
 			return UnityEngine.Object.FindObjectOfType<MainMenu>();
 		}
 
