@@ -19,7 +19,7 @@ namespace Game.Tests
 	/// <summary>Jobs 14, 15, 22 and 26: fight, skills, level-up and death, from the keys, the click and the HUD's handlers.</summary>
 	public class FightTests
 	{
-		/// <summary>J14: W walks; a click on the wolf makes the hero run at it and strike; it dies at 0 and its XP goes to the hero.</summary>
+		/// <summary>J14: W walks; Space next to the wolf strikes it; a click on it makes the hero strike on; it dies at 0 and its XP goes to the hero.</summary>
 		[Fact]
 		public void WasdMovesClickedWolfIsStruckToDeathItsXpToTheHero()
 		{
@@ -29,21 +29,20 @@ namespace Game.Tests
 			Assert.True(hero.transform.position.z > z + 1f);
 			Assert.True(hero.stay);
 
-			var wolf = Wolf(hero.transform.position + new Vector3(3, 0, 0));
+			var wolf = Wolf(hero.transform.position + new Vector3(1.5f, 0, 0));
 			var target = (ITarget)wolf.locationObject.behavior;
 			QHEvents.SendA2A_Hit(hero.loid, new QHEvents.HitParams { target = wolf.loid, damage = 10, damageType = DamageType.Attack });
 			GameHost.Frames(2);
 			Assert.Equal(30f, target.health);	// a new enemy is immune for half a second
 			GameHost.Frames(20);
 
-			Click(wolf.transform.position);
+			Press(Key.Space, 1);
 			Assert.Equal(wolf.sceneTarget, hero.GetMeleeTarget());
-			GameFlow.RunUntil(() => State(hero) == "Attack", "the hero's attack");
-			Swing(hero);
+			GameFlow.RunUntil(() => target.health < 30f, "the hero's blow");
 			Assert.Equal(20f, target.health);	// hero 5 + shovel 5
-			Swing(hero);
-			Swing(hero);
-			Assert.False(target.alive);
+			Click(wolf.transform.position);
+			GameFlow.RunUntil(() => !target.alive, "the wolf's death");
+			GameHost.Frames(2);
 			Assert.Equal(100, wolf.agent.avoidancePriority);	// Enemy_BD got S2S_Dead
 			Assert.Equal(20, App.game.currentHero.levelExperience);
 
@@ -57,7 +56,7 @@ namespace Game.Tests
 			Assert.Equal("Move", State(hero));
 		}
 
-		/// <summary>J15: key 1 uses the quick panel's first skill; the cooldown refuses it again; a skill not learned is not used; Freeze freezes the wolf.</summary>
+		/// <summary>J15: key 1 uses the quick panel's first skill, after whose clip the hero walks; the cooldown refuses it again; a skill not learned is not used; Freeze freezes the wolf.</summary>
 		[Fact]
 		public void SkillKeysUseQuickSkillsOnceACooldown()
 		{
@@ -71,8 +70,10 @@ namespace Game.Tests
 			Press(Key.Alpha1, 1);
 			Assert.Equal("AttackSkill", State(hero));
 			Assert.True(round.onCooldown);
-			EndClip(hero);
-			Assert.Equal("Idle", State(hero));
+			GameFlow.RunUntil(() => State(hero) == "Idle", "the skill's end");
+			var z = hero.transform.position.z;
+			Press(Key.W, 20);
+			Assert.True(hero.transform.position.z > z + 1f);
 			Press(Key.Alpha1, 1);
 			Assert.Equal("Idle", State(hero));
 			Press(Key.Alpha3, 1);
@@ -81,7 +82,7 @@ namespace Game.Tests
 			GameHost.Frames(300);	// the 5 s cooldown
 			Press(Key.Alpha1, 1);
 			Assert.Equal("AttackSkill", State(hero));
-			EndClip(hero);
+			GameFlow.RunUntil(() => State(hero) == "Idle", "the skill's end");
 
 			// Freeze: the effect's trigger meets the wolf, Game.OnA2AFreeze sends the freeze that Enemy_BD takes.
 			var wolf = Wolf(hero.transform.position + new Vector3(1.5f, 0, 0));
@@ -89,6 +90,7 @@ namespace Game.Tests
 			Assert.Equal("CastSkill", State(hero));
 			GameHost.Frames(2);
 			Assert.Equal(0, wolf.agent.avoidancePriority);
+			GameFlow.RunUntil(() => State(hero) == "Idle", "the cast's end");
 		}
 
 		/// <summary>J22: XP raises the level with its points (Core/Tables/Heroes); UISkills spends them on health, damage and armor, none past the last.</summary>
@@ -140,7 +142,7 @@ namespace Game.Tests
 			var objects = App.game.GetCurrentLocation().GetAllLocationObjects();
 			Assert.Equal(3, objects.Select(o => o.behavior).OfType<rpg.location.Drop>().Single(d => d.dropItem.itemID == "item_sc").dropAmount);
 
-			EndClip(hero);
+			GameFlow.RunUntil(() => State(hero) == "Dead", "the die clip's end");
 			GameFlow.RunUntil(() => Get<Window>(GameFlow.hud, "_DeathWindow").open, "the death window");
 			Assert.Contains(App.game.GetCurrentLocation().GetAllLocationObjects(), o => o.gameItem.itemID == "hp_grave1");
 			var death = Get<Window>(GameFlow.hud, "_DeathWindow");
@@ -159,12 +161,14 @@ namespace Game.Tests
 
 		// ---- helpers ----
 
-		/// <summary>A new game in the tutorial, the hero up and holding the tutorial's shovel.</summary>
+		/// <summary>A new game in the tutorial: the lying hero gets up (the tutorial scene's ActionHelper, as GameFlow calls the intro's) and holds the tutorial's shovel.</summary>
 		static Hero Play()
 		{
 			GameFlow.StartToMainMenu();
 			var hero = GameFlow.NewGame();
-			hero.Stop();	// the new hero lies until its get-up clip ends, which the stand-in's never do
+			GameFlow.RunUntil(() => State(hero) == "Lie", "the hero lying");
+			new GameObject("tutorial").AddComponent<ActionHelper>().GetUpHero();
+			GameFlow.RunUntil(() => State(hero) == "Idle", "the get-up clip's end");
 			App.game.currentHero.PutToBackpack(GameItemManager.CreateGameItem("weapon_shovel"), 1);
 			GameHost.Frames(2);
 			return hero;
@@ -201,21 +205,6 @@ namespace Game.Tests
 			var touch = Object.FindObjectOfType<GameTouchProvider>().localTouchProvider.gameObject;
 			var p = GameFlow.gameplay.heroCamera.camera.WorldToScreenPoint(world);
 			ExecuteEvents.Execute(touch, new PointerEventData(EventSystem.current) { position = p, pointerId = -1 }, ExecuteEvents.pointerDownHandler);
-			GameHost.Frames(2);
-		}
-
-		/// <summary>The attack clip's damage event (the engine's wiring), which the Animator stand-in never fires.</summary>
-		static void Swing(Hero hero)
-		{
-			typeof(Hero).GetMethod("Animation_Damage", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(hero, null);
-			GameHost.Frames(2);
-		}
-
-		/// <summary>The running clip ends, as the animator controller's exit would (the stand-in's clips never end).</summary>
-		static void EndClip(Hero hero)
-		{
-			GameHost.Frames(10);
-			hero.GetComponent<Animator>().Play("idle");
 			GameHost.Frames(2);
 		}
 

@@ -125,7 +125,7 @@ namespace Game.Tests
 			GameFlow.RunUntil(() => SceneManager.GetActiveScene().name == "level_map", "the map's scene");
 		}
 
-		/// <summary>J19/J27: walking into treasure_1's trigger passes the camp quest's trigger to its SecretFoundNode: the HUD shows the secret notification and the level counts it found.</summary>
+		/// <summary>J19/J27: walking into treasure_1's trigger passes the camp quest's trigger to its SecretFoundNode: the HUD shows the secret notification and the level counts it found; a second notice shows after it.</summary>
 		[Fact]
 		public void SecretSpotInTheQuest_WalkingInShowsTheHUDNotification()
 		{
@@ -136,6 +136,10 @@ namespace Game.Tests
 			int count, found;
 			GameHelpers.GetSecrets(out count, out found);
 			Assert.Equal(1, found);
+
+			Act(hero, "door_house");	// no wood: a second notice, shown once the first has gone
+			var text = Get<UnityEngine.UI.Text>(Get<UINotification>(GameFlow.hud, "_Notification"), "_Text");
+			GameFlow.RunUntil(() => text.text.StartsWith(Localization.GetUIText("notif_need")), "the second notice");
 		}
 
 		// ---- helpers ----
@@ -156,15 +160,14 @@ namespace Game.Tests
 			GameHost.Frames(2);
 		}
 
-		/// <summary>At the object, a tap of the HUD's action button; the action clip's event (which the Animator stand-in never fires) raised as the clip would.</summary>
+		/// <summary>At the object, Space; the action clip's event does the action.</summary>
 		static void Act(Hero hero, string loid, bool untilIdle = true)
 		{
 			Place(hero, loid);
-			GameFlow.hud.OnAction(true);
-			GameFlow.hud.OnAction(false);
+			UnityEngine.Input.SetKey(KeyCode.Space, true);
 			GameHost.Frames(2);
+			UnityEngine.Input.SetKey(KeyCode.Space, false);
 			Assert.Equal("Action", State(hero));
-			typeof(Hero).GetMethod("Animation_Action", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(hero, null);
 			if (untilIdle) GameFlow.RunUntil(() => State(hero) == "Idle", "the action's end");
 		}
 

@@ -62,7 +62,7 @@ namespace UnityEngine
 				else
 				{
 					asset = Placeholder(type, name);
-					if (asset != null && file != null && file.EndsWith(".json") && asset is ScriptableObject) Populate(asset, file);
+					if (asset != null && file != null && file.EndsWith(".json") && (asset is ScriptableObject || asset is RuntimeAnimatorController)) Populate(asset, file);
 				}
 				if (asset == null) return null;
 				s_cache[key] = asset;
