@@ -99,7 +99,7 @@ namespace Game.Tests
 			GameFlow.WaitForPlay("level_camp");
 		}
 
-		/// <summary>J12: a road point rolling an encounter stops the hero there and shows the encounter, whose button loads the road event level.</summary>
+		/// <summary>J12: a road point rolling an encounter stops the hero there and shows the encounter, whose button loads the road event level; its spawn brings an enemy, its exit leads back to the map at the point.</summary>
 		[Fact]
 		public void RoadPointEncounterStopsTheHero()
 		{
