@@ -7,6 +7,7 @@ using pellavel;
 using rpg;
 using rpg.game;
 using rpg.gameitem;
+using rpg.gameobject;
 using rpg.ui;
 using UnityEngine;
 using UnityEngine.UI;
@@ -66,6 +67,33 @@ namespace Game.Tests
 			Assert.Equal(2, m_toRemote.Count(e => e.Key == (byte)Coop.Events.AddHero));
 			Assert.Equal("level_tutorial_v2", new ByteStreamBuffer((byte[])Sent(Coop.Events.LoadLevel)).ReadString());
 			Assert.Equal(App.server.photonPlayerID, Sent(Coop.Events.ReadyToPlay));
+
+			// The host plays in the camp: a heal, the pause menu, the exit window; the second player leaves: its hero is gone.
+			var log = new System.IO.StringWriter();
+			var old = Console.Out;
+			Console.SetOut(log);
+			try
+			{
+				var mine = GameFlow.EnterLocation("level_camp");
+				Assert.NotNull(GameItemObject.GetByLOID(hero.instanceID));
+				var health = App.game.currentHero.health;
+				QHEvents.SendA2A_Heal(App.game.currentHero.instanceID, 10f);
+				GameHost.Frames(2);
+				Assert.Equal(health + 10, App.game.currentHero.health);
+				Action escape = () => { UnityEngine.Input.SetKey(KeyCode.Escape, true); GameHost.Frames(2); UnityEngine.Input.SetKey(KeyCode.Escape, false); GameHost.Frames(2); };
+				escape();
+				Assert.True(Get<Window>(GameFlow.hud, "_PauseWindow").open);	// coop does not stop the game
+				escape();
+				GameHost.Frames(100);	// HUD takes an exit only after 1.5 s of game time
+				mine.transform.position = GameItemObject.GetByLOID("exit_map").transform.position;
+				GameHost.Frames(5);
+				Assert.True(Get<Window>(GameFlow.hud, "_ExitWindow").open);
+				PhotonNetwork.SimulateLeave(REMOTE);
+				GameHost.Frames(2);
+				Assert.Null(GameItemObject.GetByLOID(hero.instanceID));
+			}
+			finally { Console.SetOut(old); }
+			Assert.DoesNotContain("Exception", log.ToString());
 		}
 
 		[Fact]

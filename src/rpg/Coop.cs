@@ -501,7 +501,7 @@ public class Coop : IDisposable
 	}
 	public void InitGameItemObject(GameItemObject gio)
 	{
-		if (!gio || string.IsNullOrEmpty(gio.loid))
+		if (!gio || string.IsNullOrEmpty(gio.loid) || gio.locationObject == null)
 			return;
 		if (isMaster)
 		{

@@ -298,7 +298,7 @@ namespace rpg
 				}
 			});
 
-			GameEvents.SubscribeForEvent(QHEventType.M2A_GameItemRemoved, this, (me, e) =>
+			GameEvents.SubscribeForEvent(QHEventType.M2A_GameItemDeleted, this, (me, e) =>
 			{
 				gameobject.GameItemObject go = gameobject.GameItemObject.GetByLOID(e.receiver);
 				if(go)

@@ -110,7 +110,6 @@ namespace rpg.game
 		M2A_Exploded,
 		M2A_GameItemAdded,
 		M2A_GameItemDeleted,
-		M2A_GameItemRemoved,
 		M2A_GiveQuestItem,
 		M2A_Interacted,
 		M2A_ItemPicked,
