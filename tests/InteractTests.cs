@@ -46,29 +46,30 @@ namespace Game.Tests
 			Place(hero, "treasure_1");
 			Dig(hero);
 			Assert.True(treasure.digged);
-			Assert.True(App.game.currentHero.backpack.GetAmount("item_sc") >= 10);	// drop_treasure: 10-20 item_sc, dropped at the dig point
+			WalkOver(hero, Landed());	// the loot flies off the dig point
+			Assert.True(App.game.currentHero.backpack.GetAmount("item_sc") >= 10);	// drop_treasure: 10-20 item_sc
 			// The pit (Objects/pit) never appears: nothing sends M2A_CreatePit, as Game.OnA2A_Dig is empty in the first commit.
 		}
 
-		/// <summary>J18: walking over a pile of two kinds with one backpack slot left picks it all: one kind fills the slot, the other drops again at the hero's feet.</summary>
+		/// <summary>J18: walking over a pile of two kinds with one backpack slot left picks it all: one kind fills the slot, the other flies off again out of reach.</summary>
 		[Fact]
-		public void PickUpLoot_APileOfTwoKindsIntoTheLastFreeSlot_TheOverflowLiesAtTheHerosFeet()
+		public void PickUpLoot_APileOfTwoKindsIntoTheLastFreeSlot_TheOverflowFliesOutOfReach()
 		{
 			var hero = InCamp();
 			var backpack = App.game.currentHero.backpack;
 			while (backpack.GetEmptySlotCount() > 1) App.game.currentHero.PutToBackpack(GameItemManager.CreateGameItem("weapon_shovel"), 1);
 			QHEvents.SendM2M_Drop(null, new QHEvents.DropParams { dropID = "drop_treasure", position = new Position(new Vector3(0, 0, -6)) });	// as a dug treasure
 			GameHost.Frames(3);
-			Assert.Equal(new[] { "item_sc", "item_stone" }, Drops().Select(d => d.dropItem.itemID).Distinct().OrderBy(s => s));
+			var drops = Landed();
+			Assert.Equal(new[] { "item_sc", "item_stone" }, drops.Select(d => d.dropItem.itemID).Distinct().OrderBy(s => s));
 
-			hero.transform.position = new Vector3(0, 0, -6.8f);	// the pile within the hero's pick trigger
-			GameHost.Frames(5);
+			WalkOver(hero, drops);
 			Assert.Equal(0, backpack.GetEmptySlotCount());
 			var kept = backpack.HasItem("item_sc") ? "item_sc" : "item_stone";
-			var left = Drops();
+			var left = Landed();	// the overflow, dropped at the hero's feet, lands out of reach and stays
 			Assert.NotEmpty(left);
 			Assert.All(left, d => Assert.NotEqual(kept, d.dropItem.itemID));
-			Assert.All(left, d => Assert.Equal(-6.8f, d.me.transform.position.asVector.z, 2));
+			Assert.Equal(drops.Count(d => d.dropItem.itemID != kept), left.Sum(d => d.dropAmount));
 		}
 
 		/// <summary>J19: the tutorial's quest opened the camp; the action button at the elder opens his dialog; Next through it gives the torch task; lighting the torch completes it with 60 XP.</summary>
@@ -166,6 +167,25 @@ namespace Game.Tests
 			Assert.Equal("Action", State(hero));
 			typeof(Hero).GetMethod("Animation_Action", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(hero, null);
 			if (untilIdle) GameFlow.RunUntil(() => State(hero) == "Idle", "the action's end");
+		}
+
+		/// <summary>Frames until every drop has landed (or was picked where it landed); returns them.</summary>
+		static rpg.location.Drop[] Landed()
+		{
+			var drops = Drops();
+			GameFlow.RunUntil(() => drops.All(d => !GameItemObject.GetByLOID(d.me.loid) || GameItemObject.GetByLOID(d.me.loid).GetComponent<DropObject>().pickable), "the loot on the ground");
+			return drops;
+		}
+
+		/// <summary>The hero walked onto each landed drop in turn.</summary>
+		static void WalkOver(Hero hero, rpg.location.Drop[] drops)
+		{
+			foreach (var d in drops)
+			{
+				var at = d.me.transform.position.asVector;
+				hero.transform.position = new Vector3(at.x, 0, at.z);
+				GameHost.Frames(3);
+			}
 		}
 
 		/// <summary>The HUD's dig button; digging takes 3 s.</summary>

@@ -17,7 +17,7 @@ namespace Game.Tests
 	/// <summary>The hero's things through the HUD's windows: inventory, shop, skills, the level map.</summary>
 	public class ItemsTests
 	{
-		/// <summary>J20: I opens the inventory; equip, drag-swap, unequip, use, quick-panel assignment and its key, drop reach the hero's backpack.</summary>
+		/// <summary>J20: I opens the inventory; equip, drag-swap, unequip, use, quick-panel assignment and its key, drop reach the hero's backpack; the dropped item flies off and waits to be walked to.</summary>
 		[Fact]
 		public void Inventory_EquipSwapUseQuickPanelDrop()
 		{
@@ -68,6 +68,17 @@ namespace Game.Tests
 			inv.Drop();
 			GameHost.Frames(2);
 			Assert.False(hero.backpack.HasItem(shovel.instanceID));
+			// the drop flies up and lands 1-1.5 away, out of the hero's reach until the hero walks to it
+			var drop = App.game.GetCurrentLocation().GetAllLocationObjects().Single(o => o.behavior is rpg.location.Drop && ((rpg.location.Drop)o.behavior).dropItem == shovel);
+			var flying = rpg.gameobject.GameItemObject.GetByLOID(drop.loid).transform;
+			Key(KeyCode.I);	// the open inventory pauses the game
+			GameHost.Frames(20);
+			Assert.True(flying.position.y > 1f);
+			GameHost.Frames(60);
+			Assert.False(hero.backpack.HasItem(shovel.instanceID));
+			GameFlow.gameplay.hero.transform.position = new Vector3(flying.position.x, 0, flying.position.z);
+			GameHost.Frames(3);
+			Assert.True(hero.backpack.HasItem(shovel.instanceID));
 		}
 
 		/// <summary>J21: the smith's interaction opens its shop; buy (too little money takes nothing), sell at 30 % or 20 %, upgrade.</summary>

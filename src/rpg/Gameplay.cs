@@ -257,7 +257,7 @@ namespace rpg
 			// Runs actions queued before Init as soon as the scene is ready.
 			ProcessGameActions();
 
-			GameEvents.SubscribeForEvent(QHEventType.E2S_DropGameItem, this, (me, e) => {
+			GameEvents.SubscribeForEvent(QHEventType.S2S_ItemDropped, this, (me, e) => {
 				me.DropGameItem(e);
 			});
 

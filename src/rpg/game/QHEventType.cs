@@ -84,7 +84,6 @@ namespace rpg.game
 		A2M_TakeToHandFromBackpack,
 		A2O_ItemDropped,
 		A2O_ItemEquipped,
-		E2S_DropGameItem,
 		L2O_ObjectDestroy,
 		M2A_Activate,
 		M2A_AddExperience,
