@@ -81,7 +81,7 @@ namespace Game.Tests
 			Assert.True(hero.backpack.HasItem(shovel.instanceID));
 		}
 
-		/// <summary>J21: the smith's interaction opens its shop; buy (too little money takes nothing), sell at 30 % or 20 %, upgrade.</summary>
+		/// <summary>J21: the smith's interaction opens its shop; buy (too little money takes nothing), sell at 30 % or 20 %, upgrade, sell the upgraded item for all its price.</summary>
 		[Fact]
 		public void Shop_BuySellUpgrade_TooLittleMoneyBuysNothing()
 		{
@@ -124,6 +124,9 @@ namespace Game.Tests
 			Assert.Equal(0, hero.backpack.GetAmount("item_wood"));
 			Assert.Equal(8, ((Weapon)shovel).damage);
 			Assert.Null(Slot(shop, "_UpgradeSlots", shovel.instanceID).price);	// no level 3 to offer
+			Slot(shop, "_SellSlots", shovel.instanceID).Sell();	// 30 % of both levels: 60 coins and 5 wood at 2
+			GameHost.Frames(2);
+			Assert.Equal(21, Coins(hero));
 		}
 
 		/// <summary>J23: C opens the skills; the skill window's upgrade is refused below the hero level or the cost, then learns; a quick slot takes it.</summary>

@@ -83,7 +83,7 @@ namespace rpg.game
 					{
 						var gi = GameItemManager.CreateGameItem(ip.itemID);
 						if( gi )
-							coinCount += GetCostInCoins(gi.price as Price,false);
+							coinCount += GetCostInCoins(gi.price as Price,false) * ip.amount;
 					}
 					break;
 				}
