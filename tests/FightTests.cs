@@ -19,7 +19,7 @@ namespace Game.Tests
 	/// <summary>Jobs 14, 15, 22 and 26: fight, skills, level-up and death, from the keys, the click and the HUD's handlers.</summary>
 	public class FightTests
 	{
-		/// <summary>J14: W walks; a click on the wolf makes the hero run at it and strike; it dies at 0 and its XP goes to the hero.</summary>
+		/// <summary>J14: W walks, D then A turns round on the ground; a click on the wolf makes the hero run at it and strike; it dies at 0 and its XP goes to the hero.</summary>
 		[Fact]
 		public void WasdMovesClickedWolfIsStruckToDeathItsXpToTheHero()
 		{
@@ -28,6 +28,12 @@ namespace Game.Tests
 			Press(Key.W, 20);
 			Assert.True(hero.transform.position.z > z + 1f);
 			Assert.True(hero.stay);
+			Press(Key.D, 20);	// D then A: the hero turns round on the ground and walks back
+			var x = hero.transform.position.x;
+			Press(Key.A, 30);
+			Assert.True(hero.transform.position.x < x - 0.5f);
+			Assert.Equal(0f, hero.transform.position.y, 3);
+			Assert.Equal(0f, hero.transform.forward.y, 3);
 
 			var wolf = Wolf(hero.transform.position + new Vector3(3, 0, 0));
 			var target = (ITarget)wolf.locationObject.behavior;

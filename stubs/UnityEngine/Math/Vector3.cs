@@ -52,7 +52,7 @@ namespace UnityEngine
 			float angle = Angle(dc, dt) * Mathf.Deg2Rad;
 			if (angle < 1e-6f) return dt * len;
 			Vector3 axis = Cross(dc, dt);
-			if (axis.sqrMagnitude < 1e-12f) axis = Math.Abs(dc.y) < 0.9f ? Cross(dc, up) : Cross(dc, right);
+			if (axis.sqrMagnitude < 1e-12f) axis = Math.Abs(dc.y) < 0.9f ? up - dc * dc.y : Cross(dc, right);
 			return Quaternion.AngleAxis(Math.Min(maxRadiansDelta, angle) * Mathf.Rad2Deg, axis) * dc * len;
 		}
 
