@@ -13,7 +13,7 @@ namespace Game.Tests
 	public class StatsTests
 	{
 		[Fact]
-		public void Job31_AWolfKillAndAQuestsAchievementNode_ReachSteamStatsAndAchievements()
+		public void Job31_WolfKillsAndAQuestsAchievementNode_ReachSteamStatsAndAchievements_TheFifthKillUnlocks()
 		{
 			GameFlow.StartToMainMenu();
 			var hero = GameFlow.NewGame();
@@ -31,6 +31,17 @@ namespace Game.Tests
 			Assert.True(torch);
 			Assert.False(wolves);
 			Assert.Equal(1, kills);
+
+			// four more wolves: the fifth kill brings the stat to the achievement's value and Steam unlocks it
+			var more = new List<string>();
+			for (int i = 0; i < 4; i++) more.Add(App.game.AddToLocation(rpg.gameitem.GameItemManager.CreateGameItem("enemy_wolf"), new Transformation(new Vector3(i, 0, 3), Quaternion.identity)).loid);
+			GameHost.Frames(40);
+			more.ForEach(loid => QHEvents.SendA2A_Hit(hero.loid, new QHEvents.HitParams { target = loid, damage = 1000, damageType = DamageType.Attack }));
+			GameHost.Frames(10);
+			SteamUserStats.GetAchievement("ACH_KILL_WOLF", out wolves);
+			SteamUserStats.GetStat("stat_kill_wolf", out kills);
+			Assert.Equal(5, kills);
+			Assert.True(wolves);
 		}
 
 		class Recorder : UnityStat

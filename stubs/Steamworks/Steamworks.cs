@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 namespace Steamworks
@@ -199,7 +200,7 @@ namespace Steamworks
 		}
 	}
 
-	/// <summary>Stats and achievements kept in the user's stats.json; every name is known, stats start at 0.</summary>
+	/// <summary>Stats and achievements kept in the user's stats.json; every name is known, stats start at 0; a stat's achievements unlock on StoreStats.</summary>
 	public static class SteamUserStats
 	{
 		class Stored { public Dictionary<string, double> stats = new Dictionary<string, double>(); public HashSet<string> achievements = new HashSet<string>(); }
@@ -263,6 +264,13 @@ namespace Steamworks
 		public static bool StoreStats()
 		{
 			if (s_data == null) return false;
+			// an achievement that hangs on a stat unlocks once the stat reaches its value, as the game's achievement assets set them
+			foreach (var asset in Resources.LoadAll<TextAsset>("Social/Achievements"))
+			{
+				var a = JObject.Parse(asset.text);
+				double v;
+				if (s_data.stats.TryGetValue((string)a["_SteamStatID"] ?? "", out v) && v >= (double)a["_AchievementValue"]) SetAchievement((string)a["_AchievementID"]);
+			}
 			Directory.CreateDirectory(SteamAPI.userPath);
 			File.WriteAllText(file, JsonConvert.SerializeObject(s_data));
 			SteamAPI.Post(new UserStatsStored_t { m_nGameID = SteamAPI.gameID, m_eResult = EResult.k_EResultOK });
