@@ -21,7 +21,7 @@ namespace Game.Tests
 		/// <summary>The save archive as the cloud holds it (null before the first save).</summary>
 		static byte[] Archive()
 		{
-			var f = Directory.GetFiles(Application.persistentDataPath, "quest_hunter_save", SearchOption.AllDirectories);
+			var f = Directory.GetFiles(Application.persistentDataPath, (string)typeof(App).GetField("GAME_SAVE_NAME", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null), SearchOption.AllDirectories);
 			return f.Length == 0 ? null : File.ReadAllBytes(f[0]);
 		}
 

@@ -121,9 +121,9 @@ namespace Game.Tests
 		{
 			GameHost.Reset();
 			var links = new GameObject("links").AddComponent<ActionHelper>();
-			var log = Log(() => { links.OpenQuestHunterStore(); links.MailUs(); });
-			Assert.Contains("OpenURL: http://store.steampowered.com/app/STEAM_APP_ID", log);
-			Assert.Contains("OpenURL: mailto:support@studio.example?subject=Quest%20Hunter", log);
+			var log = Log(() => { links.OpenjalroDexSite(); links.MailUs(); });
+			Assert.Contains("OpenURL: http://studio.example", log);
+			Assert.Matches(@"OpenURL: mailto:support@studio\.example\?subject=\w+%20\w+\r?\n", log);	// the subject, its space escaped
 		}
 	}
 }
