@@ -17,7 +17,7 @@ namespace Game.Tests
 	/// <summary>The hero's things through the HUD's windows: inventory, shop, skills, the level map.</summary>
 	public class ItemsTests
 	{
-		/// <summary>J20: I opens the inventory; equip, drag-swap, unequip, use, quick-panel assignment and its key, drop reach the hero's backpack.</summary>
+		/// <summary>J20: I opens the inventory; equip, drag-swap, unequip, use, quick-panel assignment and its key, drop reach the hero's backpack; the dropped item flies off and waits to be walked to.</summary>
 		[Fact]
 		public void Inventory_EquipSwapUseQuickPanelDrop()
 		{
@@ -68,9 +68,20 @@ namespace Game.Tests
 			inv.Drop();
 			GameHost.Frames(2);
 			Assert.False(hero.backpack.HasItem(shovel.instanceID));
+			// the drop flies up and lands 1-1.5 away, out of the hero's reach until the hero walks to it
+			var drop = App.game.GetCurrentLocation().GetAllLocationObjects().Single(o => o.behavior is rpg.location.Drop && ((rpg.location.Drop)o.behavior).dropItem == shovel);
+			var flying = rpg.gameobject.GameItemObject.GetByLOID(drop.loid).transform;
+			Key(KeyCode.I);	// the open inventory pauses the game
+			GameHost.Frames(20);
+			Assert.True(flying.position.y > 1f);
+			GameHost.Frames(60);
+			Assert.False(hero.backpack.HasItem(shovel.instanceID));
+			GameFlow.gameplay.hero.transform.position = new Vector3(flying.position.x, 0, flying.position.z);
+			GameHost.Frames(3);
+			Assert.True(hero.backpack.HasItem(shovel.instanceID));
 		}
 
-		/// <summary>J21: the smith's interaction opens its shop; buy (too little money takes nothing), sell at 30 % or 20 %, upgrade.</summary>
+		/// <summary>J21: the smith's interaction opens its shop; buy (too little money takes nothing), sell at 30 % or 20 %, upgrade, sell the upgraded item for all its price.</summary>
 		[Fact]
 		public void Shop_BuySellUpgrade_TooLittleMoneyBuysNothing()
 		{
@@ -113,6 +124,9 @@ namespace Game.Tests
 			Assert.Equal(0, hero.backpack.GetAmount("item_wood"));
 			Assert.Equal(8, ((Weapon)shovel).damage);
 			Assert.Null(Slot(shop, "_UpgradeSlots", shovel.instanceID).price);	// no level 3 to offer
+			Slot(shop, "_SellSlots", shovel.instanceID).Sell();	// 30 % of both levels: 60 coins and 5 wood at 2
+			GameHost.Frames(2);
+			Assert.Equal(21, Coins(hero));
 		}
 
 		/// <summary>J23: C opens the skills; the skill window's upgrade is refused below the hero level or the cost, then learns; a quick slot takes it.</summary>
