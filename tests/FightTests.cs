@@ -170,21 +170,12 @@ namespace Game.Tests
 			return hero;
 		}
 
-		/// <summary>A wolf added as the spawn code adds it, its prefab with sounds and an agent; a body on the touch-raycast layer.</summary>
+		/// <summary>A wolf (the shipped prefab) added as the spawn code adds it.</summary>
 		static Enemy_BD Wolf(Vector3 position)
 		{
-			Resources.Load<EnemySounds>("Enemies/enemy_wolf");
-			Resources.Load<UnityEngine.AI.NavMeshAgent>("Enemies/enemy_wolf");
-			Resources.Load<Enemy_BD>("Enemies/enemy_wolf");
 			var lo = App.game.AddToLocation(GameItemManager.CreateGameItem("enemy_wolf"), new Transformation(position, Quaternion.identity));
 			GameFlow.RunUntil(() => GameItemObject.GetByLOID(lo.loid), "the wolf");
-			var wolf = GameItemObject.GetByLOID<Enemy_BD>(lo.loid);
-			var body = new GameObject("body");
-			body.layer = Layers.touchRaycast;
-			body.transform.SetParent(wolf.transform, false);
-			body.AddComponent<SphereCollider>().radius = 0.5f;
-			Field(typeof(TouchRaycastTarget), "_GameObject").SetValue(body.AddComponent<TouchRaycastTarget>(), wolf);
-			return wolf;
+			return GameItemObject.GetByLOID<Enemy_BD>(lo.loid);
 		}
 
 		static void Press(Key key, int frames)

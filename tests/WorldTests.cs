@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using System.Reflection;
 using BansheeGz.BGSpline.Components;
-using BehaviorDesigner.Runtime;
-using BehaviorDesigner.Runtime.Tasks;
 using rpg;
 using rpg.bd;
 using rpg.game;
@@ -25,34 +23,43 @@ namespace Game.Tests
 			Program.Setup(GameHost.root);
 		}
 
-		/// <summary>J14: the wolf's tree, of the game's own tasks, chases the hero; in reach it swings and its blow hurts the hero.</summary>
+		/// <summary>
+		/// J14, J30: the tutorial entered from the map spawns a wolf at spawn_1 (Core/Spawns), a second comes as the game adds
+		/// enemies. Their tree (Behaviors/enemy_wolf) waits while the hero is far, runs at the hero coming near, bites in reach;
+		/// killed, each dies with the drop of its Drops table.
+		/// </summary>
 		[Fact]
-		public void EnemyTreeChasesTheHeroAndStrikesInReach()
+		public void SpawnedWolvesRunAtTheHeroBiteAndDieWithTheirDrops()
 		{
-			GameFlow.StartToMainMenu();
-			var hero = GameFlow.NewGame();
-			// The stand-in runs a tree as one sequence, with no selector or abort to switch branches: the real tree's
-			// chase and attack branches run as two trees, the second set once the first has brought the wolf in reach.
-			var chase = Tree(new SelectTarget(), new MoveToTarget());
-			var attack = Tree(new SelectTarget(), new rpg.bd.tasks.IsTargetAtMeleeDistanceEnemy(), new EnemyMelee());
-			WolfPrefab(chase);
-			var lo = App.game.AddToLocation(GameItemManager.CreateGameItem("enemy_wolf"), new Transformation(hero.transform.position + new Vector3(6, 0, 0), Quaternion.identity));
-			GameFlow.RunUntil(() => GameItemObject.GetByLOID(lo.loid), "the wolf's object");
-			var wolf = GameItemObject.GetByLOID<Enemy_BD>(lo.loid);
-			GameFlow.RunUntil(() => Vector3.Distance(wolf.transform.position, hero.transform.position) < 1.5f, "the wolf at the hero");
-			Assert.Equal(EnemyAnimationNames.RunHash, wolf.GetComponent<Animator>().GetStateHash());
-			Assert.False(wolf.onAttack);
-
-			wolf.behaviorTree.ExternalBehavior = attack;
-			wolf.behaviorTree.EnableBehavior();
-			GameHost.Frames(2);
-			Assert.Equal(EnemyAnimationNames.MeleeHash, wolf.GetComponent<Animator>().GetStateHash());
-			Assert.Equal(EnemyState.Melee, ((SharedEnemyState)wolf.behaviorTree.GetVariable("state")).Value);
-			// The damage comes from the melee clip's animation event, which the Animator stand-in never fires: raised here as the clip would.
-			var health = App.game.currentHero.health;
-			typeof(Enemy_BD).GetMethod("OnAnimationDamage", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(wolf, null);
+			var map = ToMap(0);
+			map.levels.First(l => l.levelID == "level_tutorial_v2").LoadLevel();
+			var hero = GameFlow.WaitForPlay("level_tutorial_v2");
 			GameHost.Frames(3);
-			Assert.True(App.game.currentHero.health < health);
+			var spawn = App.game.location.GetBehavior<rpg.location.Spawn>("spawn_1");
+			Assert.True(spawn.spawned);
+			var lo = App.game.AddToLocation(GameItemManager.CreateGameItem("enemy_wolf"), new Transformation(new Vector3(10, 0, 8), Quaternion.identity));
+			GameFlow.RunUntil(() => GameItemObject.GetByLOID(lo.loid), "the second wolf");
+			var wolves = new[] { GameItemObject.GetByLOID<Enemy_BD>(spawn.spawnedLOID), GameItemObject.GetByLOID<Enemy_BD>(lo.loid) };
+			Assert.Equal("enemy_wolf", wolves[0].gameItem.itemID);
+			Assert.Equal(new Vector3(8, 0, 8), wolves[0].transform.position);
+			GameHost.Frames(30);
+			Assert.All(wolves, w => Assert.Equal(EnemyAnimationNames.IdleHash, w.GetComponent<Animator>().GetStateHash()));
+
+			UnityEngine.Input.SetKey(KeyCode.W, true);	// the hero walks up to them
+			UnityEngine.Input.SetKey(KeyCode.D, true);
+			foreach (var wolf in wolves)
+				GameFlow.RunUntil(() => wolf.GetComponent<Animator>().GetStateHash() == EnemyAnimationNames.RunHash, "the wolf running at the hero");
+			UnityEngine.Input.SetKey(KeyCode.W, false);
+			UnityEngine.Input.SetKey(KeyCode.D, false);
+			GameFlow.RunUntil(() => wolves.All(w => w.onAttack), "both wolves biting");
+			Assert.All(wolves, w => Assert.True(Vector3.Distance(w.transform.position, hero.transform.position) < 1.5f));
+
+			var coins = App.game.currentHero.backpack.GetAmount("item_sc");
+			foreach (var wolf in wolves)
+				QHEvents.SendA2A_Hit(hero.loid, new QHEvents.HitParams { target = wolf.loid, damage = 1000, damageType = DamageType.Attack });
+			GameHost.Frames(3);
+			Assert.All(wolves, w => Assert.Equal(EnemyAnimationNames.DieHash, w.GetComponent<Animator>().GetStateHash()));
+			Assert.Equal(coins + 2, App.game.currentHero.backpack.GetAmount("item_sc"));	// each its drop_wolf coin, picked up where the hero stands
 		}
 
 		/// <summary>J29: a random level keeps its seed in dungenParams: entered again it is the same level; left and entered anew, another.</summary>
@@ -113,28 +120,6 @@ namespace Game.Tests
 			Assert.InRange(map.hero.transform.position.x, 9.8f, 10.2f);
 			ui.LoadRoadEventLocation();
 			Assert.Equal("level_road_encounter_1", App.game.currentLocationID);
-		}
-
-		/// <summary>J30: a level entered from the map spawns at its spawn point (Core/Spawns); the wolf killed drops from its Drops table.</summary>
-		[Fact]
-		public void LevelFromTheMapSpawnsAndKillsDrop()
-		{
-			var map = ToMap(0);
-			map.levels.First(l => l.levelID == "level_tutorial_v2").LoadLevel();
-			var hero = GameFlow.WaitForPlay("level_tutorial_v2");
-			GameHost.Frames(3);
-			var spawn = App.game.location.GetBehavior<rpg.location.Spawn>("spawn_1");
-			Assert.True(spawn.spawned);
-			var wolf = App.game.location.GetObject(spawn.spawnedLOID);
-			Assert.Equal("enemy_wolf", wolf.gameItem.itemID);
-			Assert.Equal(8f, wolf.transform.position.asVector.x);
-
-			GameHost.Frames(40);	// past the newly spawned enemy's immunity
-			QHEvents.SendA2A_Hit(hero.loid, new QHEvents.HitParams { target = wolf.loid, damage = 1000, damageType = DamageType.Attack });
-			GameHost.Frames(3);
-			var drop = App.game.GetCurrentLocation().GetAllLocationObjects().Where(o => o.behavior is rpg.location.Drop).Select(o => (rpg.location.Drop)o.behavior).Single();
-			Assert.Equal("item_sc", drop.dropItem.itemID);
-			Assert.Equal(1, drop.dropAmount);
 		}
 
 		// ---- the scenes' content, as the scenes would hold it ----
@@ -206,43 +191,6 @@ namespace Game.Tests
 			App.LoadMap();
 			GameFlow.RunUntil(() => GameFlow.state == "Map", "the map");
 			return UnityEngine.Object.FindObjectOfType<Level_Map>();
-		}
-
-		/// <summary>The wolf prefab as it is made: Enemy_BD with its tree, agent, animator, sounds and a target detector (a trigger).</summary>
-		static void WolfPrefab(ExternalBehavior tree)
-		{
-			const string path = "Enemies/enemy_wolf";
-			Resources.Load<EnemySounds>(path);
-			Resources.Load<UnityEngine.AI.NavMeshAgent>(path);
-			Resources.Load<Animator>(path);
-			var wolf = Resources.Load<Enemy_BD>(path);
-			Set(wolf, "_Fireball", null);
-			Set(wolf, "_EnableByRenderer", null);
-			Set(wolf.GetComponent<AutoBehaviorTree>(), "_Behavior", tree);
-			var trigger = Get<pellavel.unity.TriggerDetector>(wolf, "_TargetDetector").gameObject.AddComponent<SphereCollider>();
-			trigger.isTrigger = true;
-			trigger.radius = 10;
-		}
-
-		/// <summary>An enemy tree asset: the tasks in order, bound to the variables Enemy_BD and the tasks share.</summary>
-		static ExternalBehavior Tree(params Task[] tasks)
-		{
-			var tree = ScriptableObject.CreateInstance<ExternalBehavior>();
-			tree.SetVariable("sceneTarget", new SharedSceneTarget());
-			tree.SetVariable("targetDetector", new SharedGameObject());
-			tree.SetVariable("state", new SharedEnemyState());
-			foreach (var t in tasks)
-			{
-				tree.tasks.Add(t);
-				if (t is SelectTarget)
-				{
-					tree.Bind(t, "_GameObject", "targetDetector");
-					tree.Bind(t, "_SceneTaget", "sceneTarget");
-				}
-				if (t is rpg.bd.tasks.IsTargetAtMeleeDistanceEnemy)
-					tree.Bind(t, "_Target", "sceneTarget");
-			}
-			return tree;
 		}
 
 		static string Layout()

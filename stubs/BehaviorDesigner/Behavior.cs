@@ -1,6 +1,7 @@
 // Stand-in for BehaviorDesigner's Behavior, BehaviorTree and BehaviorManager: runs an ExternalBehavior on a GameObject.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using BehaviorDesigner.Runtime.Tasks;
@@ -9,8 +10,8 @@ using Action = System.Action;
 namespace BehaviorDesigner.Runtime
 {
 	/// <summary>
-	/// Runs its external behavior's tasks in order, one tick per Update (or BehaviorManager.Tick),
-	/// holds the tree variables and the events.
+	/// Runs its external behavior's tree, one tick per Update (or BehaviorManager.Tick), with the
+	/// conditional aborts of its composites; holds the tree variables and the events.
 	/// </summary>
 	public abstract class Behavior: MonoBehaviour
 	{
@@ -18,14 +19,24 @@ namespace BehaviorDesigner.Runtime
 
 		public event BehaviorHandler OnBehaviorStart;
 
+		/// <summary>A conditional whose result is checked again each tick while its scope runs.</summary>
+		private class Reevaluate
+		{
+			public Conditional task;
+			public Composite owner;
+			public Composite scope;
+			public TaskStatus status;
+		}
+
 		private ExternalBehavior m_external;
+		private Task m_root;
 		private List<Task> m_tasks;
+		private List<Reevaluate> m_reevaluate = new List<Reevaluate>();
 		private Dictionary<string, SharedVariable> m_variables;
 		private Dictionary<string, List<Delegate>> m_events = new Dictionary<string, List<Delegate>>();
 		private TaskStatus m_status;
 		private bool m_paused;
 		private bool m_awoken;
-		private int m_index;
 
 		public bool StartWhenEnabled { get; set; } = true;
 		public TaskStatus ExecutionStatus { get { return m_status; } }
@@ -40,6 +51,7 @@ namespace BehaviorDesigner.Runtime
 					return;
 				DisableBehavior(false);
 				m_external = value;
+				m_root = null;
 				m_tasks = null;
 				if (StartWhenEnabled && enabled && gameObject.activeInHierarchy)
 					EnableBehavior();
@@ -61,10 +73,9 @@ namespace BehaviorDesigner.Runtime
 				return;
 			}
 			Load();
-			if (m_tasks == null)
+			if (m_root == null)
 				return;
 			m_status = TaskStatus.Running;
-			m_index = 0;
 			if (OnBehaviorStart != null)
 				OnBehaviorStart(this);
 			if (!m_awoken) {
@@ -130,25 +141,23 @@ namespace BehaviorDesigner.Runtime
 		}
 
 		/// <summary>
-		/// Runs tasks from the current one until one is Running; a Failure, or the end of the list,
-		/// ends the tree with that status.
+		/// Checks the watched conditionals first: the first whose result changed aborts what runs
+		/// after it. Then runs the tree from the root down to the running task; a root that is no
+		/// longer Running ends the tree with its status.
 		/// </summary>
 		internal void Tick()
 		{
-			while (m_status == TaskStatus.Running && !m_paused) {
-				if (m_index >= m_tasks.Count) {
-					End(TaskStatus.Success);
-					return;
+			if (m_status != TaskStatus.Running || m_paused)
+				return;
+			var root = m_root;
+			foreach (var r in m_reevaluate.OrderBy(r => r.task.m_index).ToList())
+				if (r.scope != null && r.scope.m_active && r.task.OnUpdate() != r.status) {
+					Abort(r);
+					break;
 				}
-				var tasks = m_tasks;
-				var s = Run(m_index);
-				if (s == TaskStatus.Running || tasks != m_tasks || m_status != TaskStatus.Running)
-					return;
-				if (s == TaskStatus.Failure)
-					End(s);
-				else
-					m_index += Span(m_index);
-			}
+			var s = Run(root);
+			if (s != TaskStatus.Running && root == m_root && m_status == TaskStatus.Running)
+				End(s);
 		}
 
 		protected void Update() { Tick(); }
@@ -174,44 +183,109 @@ namespace BehaviorDesigner.Runtime
 					t.OnTriggerExit(other);
 		}
 
-		private TaskStatus Run(int i)
+		private TaskStatus Run(Task t)
 		{
-			var t = m_tasks[i];
 			if (!t.m_active) {
 				t.m_active = true;
 				t.m_childStatus = TaskStatus.Inactive;
 				t.OnStart();
 			}
 			TaskStatus s;
-			var d = t as Decorator;
-			if (d == null || i + 1 >= m_tasks.Count)
+			var p = t as ParentTask;
+			if (p == null)
 				s = t.OnUpdate();
 			else {
-				while (m_tasks[i + 1].m_active || d.CanExecute()) {
-					var c = Run(i + 1);
-					if (c == TaskStatus.Running)
-						return c;
-					d.OnChildExecuted(c);
-					d.m_childStatus = c;
+				for (var c = Child(p); c != null && (c.m_active || p.CanExecute()); c = Child(p)) {
+					var cs = Run(c);
+					if (cs == TaskStatus.Running || !p.m_active)
+						return TaskStatus.Running;
+					var owner = p as Composite;
+					if (c is Conditional && owner != null && owner.AbortType != AbortType.None) {
+						m_reevaluate.RemoveAll(r => r.task == c);
+						m_reevaluate.Add(new Reevaluate { task = (Conditional)c, owner = owner, status = cs, scope = owner.AbortType == AbortType.LowerPriority ? null : owner });
+					}
+					p.OnChildExecuted(cs);
+					p.m_childStatus = cs;
 				}
-				s = d.m_childStatus == TaskStatus.Inactive ? TaskStatus.Success : d.m_childStatus;
+				s = p.m_childStatus == TaskStatus.Inactive ? TaskStatus.Success : p.m_childStatus;
 			}
 			if (s != TaskStatus.Running) {
 				t.m_active = false;
 				t.OnEnd();
+				if (t is Composite)
+					Finished((Composite)t);
 			}
 			return s;
 		}
 
-		private int Span(int i)
+		private static Task Child(ParentTask p)
 		{
-			return m_tasks[i] is Decorator && i + 1 < m_tasks.Count ? 1 + Span(i + 1) : 1;
+			var i = p.CurrentChildIndex();
+			return i < p.children.Count ? p.children[i] : null;
+		}
+
+		/// <summary>
+		/// A composite that ends hands its watched conditionals on to the composite above it when it
+		/// aborts lower priority tasks; otherwise they are no longer watched.
+		/// </summary>
+		private void Finished(Composite c)
+		{
+			var up = c.m_parent;
+			while (up != null && !(up is Composite))
+				up = up.m_parent;
+			var lower = c.AbortType == AbortType.LowerPriority || c.AbortType == AbortType.Both;
+			foreach (var r in m_reevaluate.ToList())
+				if (r.scope == c || r.scope == null && r.owner == c) {
+					if (lower && up != null)
+						r.scope = (Composite)up;
+					else
+						m_reevaluate.Remove(r);
+				}
+		}
+
+		/// <summary>
+		/// Ends the tasks running under the conditional's scope off its way, and points each parent
+		/// on the way at it, so that the next run starts again from the conditional.
+		/// </summary>
+		private void Abort(Reevaluate r)
+		{
+			var way = new List<Task>();
+			for (Task t = r.task; t != r.scope; t = t.m_parent)
+				way.Insert(0, t);
+			ParentTask p = r.scope;
+			foreach (var next in way) {
+				if (!p.m_active) {
+					p.m_active = true;
+					p.OnStart();
+				} else {
+					var c = Child(p);
+					if (c != null && c != next && c.m_active)
+						Stop(c);
+				}
+				p.OnConditionalAbort(p.children.IndexOf(next));
+				p.m_childStatus = TaskStatus.Inactive;
+				p = next as ParentTask;
+			}
+			m_reevaluate.RemoveAll(e => e.task.m_index >= r.task.m_index);
+		}
+
+		private void Stop(Task t)
+		{
+			var p = t as ParentTask;
+			if (p != null)
+				foreach (var c in p.children)
+					if (c.m_active)
+						Stop(c);
+			t.m_active = false;
+			t.OnEnd();
+			m_reevaluate.RemoveAll(r => r.owner == t || r.scope == t);
 		}
 
 		private void End(TaskStatus status)
 		{
 			m_status = status;
-			foreach (var t in m_tasks)
+			m_reevaluate.Clear();
+			foreach (var t in Enumerable.Reverse(m_tasks))
 				if (t.m_active) {
 					t.m_active = false;
 					t.OnEnd();
@@ -221,26 +295,30 @@ namespace BehaviorDesigner.Runtime
 		}
 
 		/// <summary>
-		/// Makes this tree's own copies of the external behavior's variables and tasks, and binds the
-		/// tasks' shared fields to the variables by name.
+		/// Makes this tree's own copies of the external behavior's variables and tasks (parents before
+		/// their children in m_tasks), and binds the tasks' shared fields to the variables by name.
 		/// </summary>
 		private void Load()
 		{
 			if (m_tasks != null || !m_external)
 				return;
 			m_variables = new Dictionary<string, SharedVariable>(StringComparer.OrdinalIgnoreCase);
-			foreach (var v in m_external.variables)
+			foreach (var v in m_external.variables) {
 				m_variables[v.Name] = v.Clone();
+				m_variables[v.Name].IsShared = true;
+			}
 			m_tasks = new List<Task>();
-			foreach (var t in m_external.tasks)
-				m_tasks.Add(Copy(t));
+			m_root = m_external.rootTask == null ? null : Copy(m_external.rootTask, null);
 			m_awoken = false;
 		}
 
-		private Task Copy(Task src)
+		private Task Copy(Task src, ParentTask parent)
 		{
 			var task = (Task)Activator.CreateInstance(src.GetType());
 			task.Owner = this;
+			task.m_parent = parent;
+			task.m_index = m_tasks.Count;
+			m_tasks.Add(task);
 			for (var type = src.GetType(); type != typeof(Task); type = type.BaseType)
 				foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
 					if (f.IsNotSerialized || !f.IsPublic && !f.IsDefined(typeof(SerializeField), false))
@@ -254,7 +332,8 @@ namespace BehaviorDesigner.Runtime
 							value = bound;
 						else
 							value = sv != null ? sv.Clone() : Activator.CreateInstance(f.FieldType);
-					}
+					} else if (value is List<Task>)
+						value = ((List<Task>)value).Select(c => Copy(c, (ParentTask)task)).ToList();
 					f.SetValue(task, value);
 				}
 			return task;

@@ -1,9 +1,13 @@
-// Stand-in for BehaviorDesigner's task API: Task and its kinds, TaskStatus and the editor attributes.
+// Stand-in for BehaviorDesigner's task API: Task and its kinds, TaskStatus, AbortType and the editor attributes.
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace BehaviorDesigner.Runtime.Tasks
 {
 	public enum TaskStatus { Inactive, Failure, Success, Running }
+
+	/// <summary>What a composite's conditional children abort when their result changes: its own running child, lower branches, or both.</summary>
+	public enum AbortType { None, Self, LowerPriority, Both }
 
 	/// <summary>
 	/// A step of a tree. The tree calls OnAwake once, then per run OnStart, OnUpdate each tick until it
@@ -13,6 +17,8 @@ namespace BehaviorDesigner.Runtime.Tasks
 	{
 		internal bool m_active;
 		internal TaskStatus m_childStatus;
+		internal ParentTask m_parent;
+		internal int m_index;
 
 		public Behavior Owner { get; internal set; }
 		protected GameObject gameObject { get { return Owner.gameObject; } }
@@ -37,12 +43,31 @@ namespace BehaviorDesigner.Runtime.Tasks
 	public abstract class Conditional: Task { }
 
 	/// <summary>
-	/// Its child is the task that follows it in the list; the child runs again while CanExecute.
+	/// A task with children: the tree runs the child at CurrentChildIndex while CanExecute, or while that child is
+	/// still running, and tells it each child's result.
 	/// </summary>
-	public abstract class Decorator: Task
+	public abstract class ParentTask: Task
 	{
-		public virtual bool CanExecute() { return m_childStatus == TaskStatus.Inactive; }
+		[SerializeField] protected internal List<Task> children = new List<Task>();
+
+		public virtual int CurrentChildIndex() { return 0; }
+		public virtual bool CanExecute() { return true; }
 		public virtual void OnChildExecuted(TaskStatus childStatus) { }
+		public virtual void OnConditionalAbort(int childIndex) { }
+	}
+
+	/// <summary>A parent task whose conditional children may abort running tasks (abortType).</summary>
+	public abstract class Composite: ParentTask
+	{
+		[SerializeField] protected AbortType abortType = AbortType.None;
+
+		public AbortType AbortType { get { return abortType; } }
+	}
+
+	/// <summary>A parent task of one child, which runs again while CanExecute.</summary>
+	public abstract class Decorator: ParentTask
+	{
+		public override bool CanExecute() { return m_childStatus == TaskStatus.Inactive; }
 	}
 
 	[System.AttributeUsage(System.AttributeTargets.Class)]

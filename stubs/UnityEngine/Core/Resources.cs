@@ -16,7 +16,7 @@ namespace UnityEngine
 		const int c_fillDepth = 3;
 		internal static Dictionary<string, Object> s_cache = new Dictionary<string, Object>();
 		static JsonSerializer s_json = JsonSerializer.Create(new JsonSerializerSettings {
-			ContractResolver = new FieldResolver(), Converters = { new PathConverter() },
+			ContractResolver = new FieldResolver(), Converters = { new PathConverter() }, TypeNameHandling = TypeNameHandling.Auto, SerializationBinder = new TypeBinder(),
 			ConstructorHandling = ConstructorHandling.AllowNonPublicDefaultConstructor, ObjectCreationHandling = ObjectCreationHandling.Replace });
 
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
@@ -175,9 +175,10 @@ namespace UnityEngine
 			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(t);
 			if (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t))
 			{
-				// a sibling on the same object, else an owner further up, as prefabs are wired; never the field's own owner
+				// a sibling on the same object or a component of an object further up, as prefabs are wired; never the field's own owner
 				if (host != null && t != typeof(GameObject) && !typeof(Transform).IsAssignableFrom(t))
-					foreach (var sib in host.m_components) if (sib != owner && t.IsInstanceOfType(sib)) return sib;
+					for (var up = host.m_transform; up != null; up = up.parent)
+						foreach (var sib in up.gameObject.m_components) if (sib != owner && t.IsInstanceOfType(sib)) return sib;
 				foreach (var p in path) if (p != owner && t.IsInstanceOfType(p)) return p;
 				if (depth > c_fillDepth || Concrete(t) == null) return null;
 				var go = new GameObject(name, 0);
@@ -217,6 +218,12 @@ namespace UnityEngine
 				if (member.Name.EndsWith(">k__BackingField")) p.PropertyName = member.Name.Substring(1, member.Name.IndexOf('>') - 1);
 				return p;
 			}
+		}
+
+		/// <summary>A value of an abstract type (a tree's task, a shared variable) names its type, first: {"$type": full name, fields...}.</summary>
+		class TypeBinder : DefaultSerializationBinder
+		{
+			public override Type BindToType(string assemblyName, string typeName) { return typeof(Resources).Assembly.GetType(typeName, true); }
 		}
 
 		/// <summary>A reference to another asset is written as its resource path.</summary>
