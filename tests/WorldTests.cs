@@ -25,8 +25,8 @@ namespace Game.Tests
 
 		/// <summary>
 		/// J14, J30: the tutorial entered from the map spawns a wolf at spawn_1 (Core/Spawns), a second comes as the game adds
-		/// enemies. Their tree (Behaviors/enemy_wolf) waits while the hero is far, runs at the hero coming near, bites in reach;
-		/// killed, each dies with the drop of its Drops table.
+		/// enemies. Their tree (Behaviors/enemy_wolf) waits while the hero is far, runs at the hero coming near and bites in
+		/// reach; struck down by the hero (Space), each dies, leaves the drop of its Drops table and is removed.
 		/// </summary>
 		[Fact]
 		public void SpawnedWolvesRunAtTheHeroBiteAndDieWithTheirDrops()
@@ -34,6 +34,7 @@ namespace Game.Tests
 			var map = ToMap(0);
 			map.levels.First(l => l.levelID == "level_tutorial_v2").LoadLevel();
 			var hero = GameFlow.WaitForPlay("level_tutorial_v2");
+			App.game.currentHero.PutToBackpack(GameItemManager.CreateGameItem("weapon_shovel"), 1);	// the tutorial's shovel
 			GameHost.Frames(3);
 			var spawn = App.game.location.GetBehavior<rpg.location.Spawn>("spawn_1");
 			Assert.True(spawn.spawned);
@@ -51,14 +52,16 @@ namespace Game.Tests
 				GameFlow.RunUntil(() => wolf.GetComponent<Animator>().GetStateHash() == EnemyAnimationNames.RunHash, "the wolf running at the hero");
 			UnityEngine.Input.SetKey(KeyCode.W, false);
 			UnityEngine.Input.SetKey(KeyCode.D, false);
-			GameFlow.RunUntil(() => wolves.All(w => w.onAttack), "both wolves biting");
+			var health = App.game.currentHero.health;
+			GameFlow.RunUntil(() => wolves.All(w => w.onAttack) && App.game.currentHero.health < health, "both wolves biting");
 			Assert.All(wolves, w => Assert.True(Vector3.Distance(w.transform.position, hero.transform.position) < 1.5f));
 
 			var coins = App.game.currentHero.backpack.GetAmount("item_sc");
-			foreach (var wolf in wolves)
-				QHEvents.SendA2A_Hit(hero.loid, new QHEvents.HitParams { target = wolf.loid, damage = 1000, damageType = DamageType.Attack });
-			GameHost.Frames(3);
-			Assert.All(wolves, w => Assert.Equal(EnemyAnimationNames.DieHash, w.GetComponent<Animator>().GetStateHash()));
+			UnityEngine.Input.SetKey(KeyCode.Space, true);	// the hero strikes back
+			var loids = wolves.Select(w => w.loid).ToArray();
+			GameFlow.RunUntil(() => wolves.All(w => !w) && loids.All(id => App.game.GetCurrentLocation().GetObject(id) == null), "both wolves struck down, dead and removed");
+			UnityEngine.Input.SetKey(KeyCode.Space, false);
+			Assert.True(App.game.currentHero.alive);
 			Assert.Equal(coins + 2, App.game.currentHero.backpack.GetAmount("item_sc"));	// each its drop_wolf coin, picked up where the hero stands
 		}
 
