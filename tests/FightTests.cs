@@ -11,7 +11,6 @@ using UnityEngine.EventSystems;
 using Xunit;
 using Hero = rpg.gameobject.Hero;
 using Key = UnityEngine.KeyCode;
-using Resources = UnityEngine.Resources;
 using UInput = UnityEngine.Input;
 
 namespace Game.Tests
