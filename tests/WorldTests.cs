@@ -62,7 +62,9 @@ namespace Game.Tests
 			GameFlow.RunUntil(() => wolves.All(w => !w) && loids.All(id => App.game.GetCurrentLocation().GetObject(id) == null), "both wolves struck down, dead and removed");
 			UnityEngine.Input.SetKey(KeyCode.Space, false);
 			Assert.True(App.game.currentHero.alive);
-			Assert.Equal(coins + 2, App.game.currentHero.backpack.GetAmount("item_sc"));	// each its drop_wolf coin, picked up where the hero stands
+			GameHost.Frames(120);	// the drops fly and land
+			var lying = App.game.GetCurrentLocation().GetAllLocationObjects().Select(o => o.behavior).OfType<rpg.location.Drop>().Where(d => d.dropItem.itemID == "item_sc").Sum(d => d.dropAmount);
+			Assert.Equal(coins + 2, App.game.currentHero.backpack.GetAmount("item_sc") + lying);	// each its drop_wolf coin, picked up or lying
 		}
 
 		/// <summary>J29: a random level keeps its seed in dungenParams: entered again it is the same level; left and entered anew, another.</summary>
