@@ -11,7 +11,6 @@ using UnityEngine.EventSystems;
 using Xunit;
 using Hero = rpg.gameobject.Hero;
 using Key = UnityEngine.KeyCode;
-using Resources = UnityEngine.Resources;
 using UInput = UnityEngine.Input;
 
 namespace Game.Tests
@@ -19,7 +18,7 @@ namespace Game.Tests
 	/// <summary>Jobs 14, 15, 22 and 26: fight, skills, level-up and death, from the keys, the click and the HUD's handlers.</summary>
 	public class FightTests
 	{
-		/// <summary>J14: W walks; Space next to the wolf strikes it; a click on it makes the hero strike on; it dies at 0 and its XP goes to the hero.</summary>
+		/// <summary>J14: W walks, D then A turns round on the ground; Space next to the wolf strikes it; a click on it makes the hero strike on; it dies at 0 and its XP goes to the hero.</summary>
 		[Fact]
 		public void WasdMovesClickedWolfIsStruckToDeathItsXpToTheHero()
 		{
@@ -28,6 +27,12 @@ namespace Game.Tests
 			Press(Key.W, 20);
 			Assert.True(hero.transform.position.z > z + 1f);
 			Assert.True(hero.stay);
+			Press(Key.D, 20);	// D then A: the hero turns round on the ground and walks back
+			var x = hero.transform.position.x;
+			Press(Key.A, 30);
+			Assert.True(hero.transform.position.x < x - 0.5f);
+			Assert.Equal(0f, hero.transform.position.y, 3);
+			Assert.Equal(0f, hero.transform.forward.y, 3);
 
 			var wolf = Wolf(hero.transform.position + new Vector3(1.5f, 0, 0));
 			var target = (ITarget)wolf.locationObject.behavior;
@@ -176,21 +181,12 @@ namespace Game.Tests
 			return hero;
 		}
 
-		/// <summary>A wolf added as the spawn code adds it, its prefab with sounds and an agent; a body on the touch-raycast layer.</summary>
+		/// <summary>A wolf (the shipped prefab) added as the spawn code adds it.</summary>
 		static Enemy_BD Wolf(Vector3 position)
 		{
-			Resources.Load<EnemySounds>("Enemies/enemy_wolf");
-			Resources.Load<UnityEngine.AI.NavMeshAgent>("Enemies/enemy_wolf");
-			Resources.Load<Enemy_BD>("Enemies/enemy_wolf");
 			var lo = App.game.AddToLocation(GameItemManager.CreateGameItem("enemy_wolf"), new Transformation(position, Quaternion.identity));
 			GameFlow.RunUntil(() => GameItemObject.GetByLOID(lo.loid), "the wolf");
-			var wolf = GameItemObject.GetByLOID<Enemy_BD>(lo.loid);
-			var body = new GameObject("body");
-			body.layer = Layers.touchRaycast;
-			body.transform.SetParent(wolf.transform, false);
-			body.AddComponent<SphereCollider>().radius = 0.5f;
-			Field(typeof(TouchRaycastTarget), "_GameObject").SetValue(body.AddComponent<TouchRaycastTarget>(), wolf);
-			return wolf;
+			return GameItemObject.GetByLOID<Enemy_BD>(lo.loid);
 		}
 
 		static void Press(Key key, int frames)

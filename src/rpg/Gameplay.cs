@@ -257,7 +257,7 @@ namespace rpg
 			// Runs actions queued before Init as soon as the scene is ready.
 			ProcessGameActions();
 
-			GameEvents.SubscribeForEvent(QHEventType.E2S_DropGameItem, this, (me, e) => {
+			GameEvents.SubscribeForEvent(QHEventType.S2S_ItemDropped, this, (me, e) => {
 				me.DropGameItem(e);
 			});
 
@@ -298,7 +298,7 @@ namespace rpg
 				}
 			});
 
-			GameEvents.SubscribeForEvent(QHEventType.M2A_GameItemRemoved, this, (me, e) =>
+			GameEvents.SubscribeForEvent(QHEventType.M2A_GameItemDeleted, this, (me, e) =>
 			{
 				gameobject.GameItemObject go = gameobject.GameItemObject.GetByLOID(e.receiver);
 				if(go)
