@@ -68,13 +68,23 @@ namespace Game.Tests
 			Assert.Equal("level_tutorial_v2", new ByteStreamBuffer((byte[])Sent(Coop.Events.LoadLevel)).ReadString());
 			Assert.Equal(App.server.photonPlayerID, Sent(Coop.Events.ReadyToPlay));
 
-			// The host plays in the camp: a heal, the pause menu, the exit window; the second player leaves: its hero is gone.
+			// The host walks into the tutorial's exit: the party moves on to the camp once both agree in its exit window. The host
+			// plays in the camp: a heal, the pause menu, the exit window; the second player leaves: its hero is gone.
 			var log = new System.IO.StringWriter();
 			var old = Console.Out;
 			Console.SetOut(log);
 			try
 			{
-				var mine = GameFlow.EnterLocation("level_camp");
+				GameHost.Frames(100);	// HUD takes an exit only after 1.5 s of game time
+				GameFlow.gameplay.hero.transform.position = GameItemObject.GetByLOID("exit_camp").transform.position;
+				GameHost.Frames(5);
+				Assert.True(Get<Window>(GameFlow.hud, "_ExitWindow").open);
+				GameFlow.hud.ExitLevel_LevelComplete();
+				GameHost.Frames(3);
+				Assert.Equal("level_tutorial_v2", App.game.currentLocationID);	// the second player has not agreed yet
+				From(REMOTE, Coop.Events.AgreeToExit, true);
+				var mine = GameFlow.WaitForPlay("level_camp");
+				Assert.Equal("level_camp", new ByteStreamBuffer((byte[])Sent(Coop.Events.LoadLevel)).ReadString());
 				Assert.NotNull(GameItemObject.GetByLOID(hero.instanceID));
 				var health = App.game.currentHero.health;
 				QHEvents.SendA2A_Heal(App.game.currentHero.instanceID, 10f);
