@@ -131,7 +131,7 @@ namespace Game.Tests
 			Assert.Equal(115, item.maxHealth);
 		}
 
-		/// <summary>J26: a deadly blow: the items picked since the save drop, a grave, the death window; its restart loads the level again.</summary>
+		/// <summary>J26: a wolf's deadly bite: the items picked since the save drop, a grave, the death window; its restart loads the level again.</summary>
 		[Fact]
 		public void DeathDropsNewLootLeavesAGraveAndRestartsTheLevel()
 		{
@@ -141,9 +141,10 @@ namespace Game.Tests
 			App.game.UpdateSave(item.instanceID, false);	// as a torch saves
 			item.PutToBackpack(GameItemManager.CreateGameItem("item_sc"), 3);
 
-			QHEvents.SendA2A_Hit("enemy", new QHEvents.HitParams { target = hero.loid, damage = 1000, damageType = DamageType.Attack });
+			item.SetHealth(3f);	// a wolf's bite from death
+			Wolf(hero.transform.position + new Vector3(1f, 0, 0));
+			GameFlow.RunUntil(() => !item.alive, "the wolf's deadly bite");
 			GameHost.Frames(5);
-			Assert.False(item.alive);
 			Assert.Equal("Die", State(hero));
 			Assert.Equal(5, item.backpack.GetAmount("item_sc"));
 			var objects = App.game.GetCurrentLocation().GetAllLocationObjects();
