@@ -144,7 +144,8 @@ namespace Game.Tests
 			item.SetHealth(3f);	// a wolf's bite from death
 			Wolf(hero.transform.position + new Vector3(1f, 0, 0));
 			GameFlow.RunUntil(() => !item.alive, "the wolf's deadly bite");
-			GameHost.Frames(5);
+			var log = GameHost.Log(() => GameHost.Frames(5));	// the death event is handled in the next frame
+			Assert.Contains("Analytics: QH_death location=level_tutorial_v2, heroLevel=1", log);
 			Assert.Equal("Die", State(hero));
 			Assert.Equal(5, item.backpack.GetAmount("item_sc"));
 			var objects = App.game.GetCurrentLocation().GetAllLocationObjects();
@@ -155,9 +156,8 @@ namespace Game.Tests
 			Assert.Contains(App.game.GetCurrentLocation().GetAllLocationObjects(), o => o.gameItem.itemID == "hp_grave1");
 			var death = Get<Window>(GameFlow.hud, "_DeathWindow");
 			Assert.True(Get<UnityEngine.UI.Button>(death, "_RestartButton").interactable);
-			Assert.False(Get<UnityEngine.UI.Button>(death, "_GoCampButton").interactable);	// the camp is not open yet
+			Assert.False(Get<UnityEngine.UI.Button>(death, "_GoCampButton").interactable);	// set when the HUD was made, before the quest opened the camp
 
-			App.game.gameVariables.OpenLevel("level_camp");
 			GameFlow.hud.HeroDied_RestartLevel();
 			GameHost.Frames(1);
 			GameFlow.WaitForPlay("level_tutorial_v2");

@@ -112,7 +112,7 @@ namespace Game.Tests
 			Assert.Equal(2, Hats(hero));
 			Assert.Equal(2, Slots(shop, "_SellSlots").Count(t => t.gameItem.itemID == "hat_cap"));	// the bought hat is offered for sale
 
-			Slot(shop, "_SellSlots", hat.instanceID).Sell();	// the smith stocks hats: 30 % of 15
+			Slots(shop, "_SellSlots").Single(t => t.gameItem.itemID == "hat_cap" && t.gameItem != hat).Sell();	// the bought hat's new slot; the smith stocks hats: 30 % of 15
 			GameHost.Frames(2);
 			Assert.Equal(20, Coins(hero));
 			Assert.Equal(1, Hats(hero));

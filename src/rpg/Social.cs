@@ -94,6 +94,7 @@ namespace rpg
 			if (e.receiver == App.game.currentHeroID)
 			{
 				GetAchievements(Achievement.Type.HeroDeath).ForEach((a) => m_social.AddAchievementProgress(a.id, 1.0f));
+				STAT.HeroDeath();
 				switch (dmg)
 				{
 					case DamageType.Poison:

@@ -397,7 +397,8 @@ namespace rpg.ui
             AddResourceAnim(slot.gameItem, 1,  slot.GetItemPos(), _BackpackFlyPoint.position);
             // A bought item gets a Sell slot only if no existing Sell slot already holds that
             // item.
-            CheckCreateSellSlots(slot.gameItem);
+            var p = e.As<QHEvents.ItemBoughtParams>();
+            CheckCreateSellSlots(p.gameItem ? p.gameItem : App.game.currentHero.backpack.GetSlot(p.entityID).item);
             UpdateSlots(_BuySlots);
             UpdateSlots(_SellSlots);
             UpdateSlots(_UpgradeSlots);
