@@ -25,9 +25,13 @@ public static bool DecompressInplace(byte[] data, byte[] decompressed, out int d
     try {
         // leaveOpen is true, so the MemoryStream outlives the gzip stream.
         using (GZipStream gs = new GZipStream(ms, CompressionMode.Decompress, true)) {
-            // A single Read may return less than the full decompressed data, so anything past the
-            // first chunk can be lost.
-            decompressedSize = gs.Read(decompressed, 0, decompressed.Length);
+            // A single Read may return less than the full decompressed data, so read until the
+            // stream reports no more data or the buffer is full.
+            int size;
+            while (decompressedSize < decompressed.Length &&
+                   (size = gs.Read(decompressed, decompressedSize, decompressed.Length - decompressedSize)) > 0) {
+                decompressedSize += size;
+            }
             return decompressedSize > 0;
         }
     } catch (Exception e) {
