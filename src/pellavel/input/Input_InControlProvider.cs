@@ -93,7 +93,7 @@ namespace pellavel.input
             /// </summary>
             public BindingSource GetBinding(int bindingIndex)
             {
-                if (bindingIndex < 0)
+                if (bindingIndex < 0 || playerAction == null)
                     return null;
                 ReadOnlyCollection<BindingSource> bindings = playerAction.UnfilteredBindings;
                 if (bindingIndex >= bindings.Count)
