@@ -405,7 +405,9 @@ namespace pellavel.social
 				m_onStatSubmission = false;
 				if (m_currentStatSubmissionHandler != null)
 				{
-					m_currentStatSubmissionHandler((pCallback.m_eResult == EResult.k_EResultOK) ? null : "error");
+					Action<string> handler = m_currentStatSubmissionHandler;
+					m_currentStatSubmissionHandler = null;
+					handler((pCallback.m_eResult == EResult.k_EResultOK) ? null : "error");
 				}
 			}
 		}
