@@ -105,7 +105,7 @@ namespace pellavel.stat
         var prefix2 = prefix;
         // Nested keys are joined with dots, so group "a" holding key "b" inside group "c" becomes
         // "c.a.b".
-        if( prefix2.Length > 0 )
+        if( prefix2.Length > 0 && !prefix2.EndsWith( "." ) )
         {
           prefix2 += ".";
         }
@@ -115,9 +115,8 @@ namespace pellavel.stat
         {
           foreach( var kv in dict2 )
           {
-            // Nested values are turned into strings. Re-adding the prefix here repeats it, so the
-            // same key appearing twice makes Add throw.
-            dict.Add( prefix + kv.Key, kv.Value.ToString() );
+            // Nested values are turned into strings. Returned keys already carry the full prefix.
+            dict.Add( kv.Key, kv.Value.ToString() );
           }
         }
       }
