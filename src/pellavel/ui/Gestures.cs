@@ -164,7 +164,10 @@ namespace pellavel.ui
 				// A recognized finger was counted at Begin, so it still has to be uncounted here
 				// even though no tap is tried.
 				if (data.phase == GestureData.Phase.Recognized)
+				{
 					--m_numActiveTouches;
+					data.phase = GestureData.Phase.Ended;
+				}
 				else
 				{
 					if (data.phase != GestureData.Phase.Began && data.phase != GestureData.Phase.Move)
@@ -241,7 +244,7 @@ namespace pellavel.ui
 			m_numActiveTouches = 0;
 			
 			foreach (GestureData g in m_gestureDatas)
-				if (g.phase == GestureData.Phase.Began || g.phase == GestureData.Phase.Move)
+				if (g.phase == GestureData.Phase.Began || g.phase == GestureData.Phase.Move || g.phase == GestureData.Phase.Recognized)
 					++m_numActiveTouches;
 	    }
 	    
