@@ -65,15 +65,15 @@ namespace pellavel.unity
     }
 
     /// <summary>
-    /// Covers every loaded scene. This overload of GetRootGameObjects clears the list it is given
-    /// before filling it, so only the last scene's roots remain.
+    /// Covers every loaded scene. The list overload of GetRootGameObjects clears the list it is given
+    /// before filling it, so each scene's roots are appended from the array overload instead.
     /// </summary>
     public static List<GameObject> GetAllRootOjects()
     {
       var res = new List<GameObject>( 64 );
       for( int i = 0; i < SceneManager.sceneCount; i++ )
       {
-        SceneManager.GetSceneAt( i ).GetRootGameObjects( res );
+        res.AddRange( SceneManager.GetSceneAt( i ).GetRootGameObjects() );
       }
       return res;
     }
