@@ -1067,6 +1067,9 @@ public class Coop : IDisposable
 			GameEvents.SubscribeForEvent(QHEventType.M2A_DialogFXSound, this, (Coop me, rpg.game.IEvent e) => {
 				me.OnDialogEvent(e);
 			});
+			GameEvents.SubscribeForEvent(QHEventType.M2A_DialogEnd, this, (Coop me, rpg.game.IEvent e) => {
+				me.OnDialogEvent(e);
+			});
 		}
 		else
 		{
