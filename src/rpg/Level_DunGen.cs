@@ -389,7 +389,7 @@ namespace rpg
 			foreach (GameItemObject o in objects)
 			{
 				Transform t;
-				if (m_parents.TryGetValue(o.loid, out t))
+				if (o.loid != null && m_parents.TryGetValue(o.loid, out t))
 				{
 					o.transform.SetParent(t, true);
 				}
