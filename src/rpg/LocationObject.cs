@@ -64,7 +64,9 @@ namespace rpg
                 // Runtime objects, or objects with no initial state to compare against, are
                 // returned whole.
                 if (this.runtime || initialState == null) return this;
-                if (!this.transformChanged && !this.gameItem.changed && !this.behavior.changed && initialState.active == this.active)
+                bool gameItemChanged = this.gameItem && this.gameItem.changed;
+                bool behaviorChanged = this.behavior && this.behavior.changed;
+                if (!this.transformChanged && !gameItemChanged && !behaviorChanged && initialState.active == this.active)
                     return null;
                 // A change record carries only the changed parts; the others stay null so that
                 // ApplyChanges leaves them untouched.
@@ -73,8 +75,8 @@ namespace rpg
                 lo.loid = this.loid;
                 lo.active = this.active;
                 if (this.transformChanged) lo.transform = this.transform;
-                if (this.gameItem.changed) lo.gameItem = this.gameItem;
-                if (this.behavior.changed) lo.behavior = this.behavior;
+                if (gameItemChanged) lo.gameItem = this.gameItem;
+                if (behaviorChanged) lo.behavior = this.behavior;
                 return lo;
             }
             public void ApplyChanges(LocationObject lo)
