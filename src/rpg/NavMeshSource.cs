@@ -157,8 +157,8 @@ namespace rpg
 			Data data = new Data();
 			data.buildSource.area = areaIndex;
 			data.buildSource.shape = NavMeshBuildSourceShape.Sphere;
-			// Sphere source takes the radius in x only.
-			data.buildSource.size = new Vector3(sphere.radius, 0f, 0f);
+			// Sphere source takes the diameter in x only.
+			data.buildSource.size = new Vector3(sphere.radius * 2f, 0f, 0f);
 		
 			data.localCenter = sphere.center;
 			data.localScale = Vector3.one;
