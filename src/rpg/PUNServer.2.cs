@@ -367,7 +367,7 @@ namespace rpg
 							break;
 						
 						case Events.GameEvent_Complex:
-							m_receivedEvents.Enqueue(new Event((byte)Events.FirstReserved, DeserializeGameEvent(buf, true), senderID));
+							m_receivedEvents.Enqueue(new Event((byte)Events.GameEvent, DeserializeGameEvent(buf, true), senderID));
 							break;
 						
 						default:
