@@ -110,6 +110,8 @@ namespace rpg
 
 			if (m_light != null)
 				SetLight(m_light, 0);
+			else
+				SwitchOffLight(0);
 
 			// One slot is reserved for the non-ranged light, so at most nine ranged lights are
 			// shown.
@@ -118,8 +120,8 @@ namespace rpg
 			for (int i = 0; i < lightCount; i++)
 				SetLight(m_rangedLights[i], i + 1);
 
-			// Slot lightCount+1 onward is cleared; when there is no non-ranged light, slot 0 keeps
-			// whatever was last written there.
+			// Slot lightCount+1 onward is cleared; when there is no non-ranged light, slot 0 is
+			// switched off above.
 			for (int i = lightCount + 1; i < LIGHT_COUNT; i++)
 				SwitchOffLight(i);
 		}
