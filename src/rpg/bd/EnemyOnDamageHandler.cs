@@ -28,6 +28,7 @@ namespace rpg.bd
 		private BehaviorTree m_behaviorTree;
 		private bool m_registered;
 		private SceneTarget m_attacker;
+		private SceneTargetWrapper m_attackerWrapper;
 		
 		
 		public override void OnAwake()
@@ -71,7 +72,7 @@ namespace rpg.bd
 			if(wrapper == null || !wrapper.alive)
 			{
 				if(GameUtils.IsAtMeleeDistance(transform.position, m_radius, m_attacker, m_maxDistance))
-					m_behaviorTree.SendEvent<object>("setTarget", m_attacker);
+					m_behaviorTree.SendEvent<object>("setTarget", m_attackerWrapper);
 			}
 			
 			// Cleared after each check, so one hit is acted on at most once.
@@ -84,7 +85,10 @@ namespace rpg.bd
 		{
 			SceneTargetWrapper wrapper = owrapper as SceneTargetWrapper;
 			if(wrapper != null && wrapper.alive)
+			{
 				m_attacker = wrapper.target;
+				m_attackerWrapper = wrapper;
+			}
 		}
 	}
 }
