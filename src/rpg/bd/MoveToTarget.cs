@@ -38,6 +38,7 @@ namespace rpg.bd
 
 		public override void OnStart()
 		{
+			m_target = null;
 			var wrapper = _SceneTarget.Value;
 			// An empty wrapper leaves m_target null, so OnUpdate fails.
 			if (wrapper == null || wrapper.target == null)
