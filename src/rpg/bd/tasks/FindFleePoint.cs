@@ -41,7 +41,7 @@ namespace rpg.bd.tasks
 		{
 			// сначала пробуем прямо к нам
 			var dist = FLEE_POINT_SEARCH_DISTANCE;
-			if (SamplePoint(fromPos, dist, ref fleePoint))
+			if (SamplePoint(fromPos, fromPos, dist, ref fleePoint))
 				return true;
 
 			var dir = pellavel.unity.RandomExtension.NextDir3(pellavel.math.Random.Default);
@@ -53,24 +53,24 @@ namespace rpg.bd.tasks
 				var angle = degreeStep * i;
 				var q = Quaternion.AngleAxis(angle, Vector3.up);
 				var p = q * (dir * dist);
-				if (SamplePoint(fromPos + p, dist, ref fleePoint))
+				if (SamplePoint(fromPos, fromPos + p, dist, ref fleePoint))
 					return true;
 			}
 
-			return SamplePoint(fromPos, FLEE_POINT_FAIL_SEARCH_DISTANCE, ref fleePoint, true);
+			return SamplePoint(fromPos, fromPos, FLEE_POINT_FAIL_SEARCH_DISTANCE, ref fleePoint, true);
 		}
 
-		static bool SamplePoint(Vector3 pos, float searchDist, ref Vector3 point, bool allowIncomplete = false)
+		static bool SamplePoint(Vector3 fromPos, Vector3 pos, float searchDist, ref Vector3 point, bool allowIncomplete = false)
 		{
 			NavMeshHit hit;
 
 			// Sampling uses the walk filter but the path check uses the flee filter, so a point
-			// must be both walkable and reachable while fleeing.
+			// must be both walkable and reachable from fromPos while fleeing.
 			if (!NavMesh.SamplePosition(pos, out hit, searchDist, NavMeshHelpers.enemyWalkQueryFilter))
 				return false;
 
 			var path = new NavMeshPath();
-			if (!NavMesh.CalculatePath(pos, hit.position, NavMeshHelpers.enemyFleeQueryFilter, path))
+			if (!NavMesh.CalculatePath(fromPos, hit.position, NavMeshHelpers.enemyFleeQueryFilter, path))
 				return false;
 			
 			// The point is written before the completeness check, so a failed call may still have
