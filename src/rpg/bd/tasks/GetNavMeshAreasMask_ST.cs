@@ -13,15 +13,14 @@ namespace rpg.bd.tasks
 		[SerializeField] private SharedInt _StoreAreaMask;
 
 		/// <summary>
-		/// Stores the target's area mask, or 0 when there is no scene target, so later mask tests
-		/// fail.
+		/// Stores the target's area mask, or 0 when there is no scene target or its target object is
+		/// gone, so later mask tests fail.
 		/// </summary>
 		public override TaskStatus OnUpdate()
 		{
 			var st = _SceneTarget.Value;
-			if (st != null)
+			if (st != null && st.target != null)
 			{
-				// A scene target with a null target object is not guarded here.
 				_StoreAreaMask.Value = GameObjectNavMeshAreaMask.GetMask(st.target.loid);
 			}
 			else
