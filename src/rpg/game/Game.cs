@@ -382,7 +382,7 @@ namespace rpg.game
 				// Damage to a hero other than the local one is capped at health minus 1, so this
 				// client never kills a hero it does not own. E.g. health 10 and damage 25 becomes
 				// 9; at health 1 or less nothing is applied.
-				if (damage > t.health)
+				if (damage >= t.health)
 				{
 					damage = t.health - 1;
 					if (damage <= 0)
@@ -984,7 +984,7 @@ namespace rpg.game
 			if (!h || String.IsNullOrEmpty(itemID))
 				return;
 			
-			if (!currentHero.backpack.CanPutByItemID(itemID, 1))
+			if (!h.backpack.CanPutByItemID(itemID, 1))
 				return;
 			
 			pellavel.store.Store s = GetStore(receiver);
@@ -1687,7 +1687,7 @@ namespace rpg.game
 			
 			Dictionary<string, int> initLoot = GetLocationState(heroID).initialLoot;
 			
-			foreach (var s in currentHero.backpack.slots)
+			foreach (var s in GetHero(heroID).backpack.slots)
 			{
 				if (s.empty)
 					continue;
