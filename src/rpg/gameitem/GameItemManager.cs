@@ -95,16 +95,19 @@ namespace rpg.gameitem
         {
             // The ID generator is swapped for one returning an empty string while listing all
             // items, so the catalogue does not use up real instance IDs; it is put back
-            // afterwards, which an exception in between would skip.
+            // afterwards, even when an exception is thrown in between.
             var generateInstanceID = m_generateInstanceID;
             m_generateInstanceID = () => string.Empty;
             List< GameItem > items = new List<GameItem>();
-            AddGameItem(items, GameParamManager.GetWeapons());
-            AddGameItem(items, GameParamManager.GetHats());
-            AddGameItem(items, GameParamManager.GetHeroes());
-            AddGameItem(items, GameParamManager.GetItems());
-            AddGameItem(items, GameParamManager.GetBuildings());
-            m_generateInstanceID = generateInstanceID;
+            try {
+                AddGameItem(items, GameParamManager.GetWeapons());
+                AddGameItem(items, GameParamManager.GetHats());
+                AddGameItem(items, GameParamManager.GetHeroes());
+                AddGameItem(items, GameParamManager.GetItems());
+                AddGameItem(items, GameParamManager.GetBuildings());
+            } finally {
+                m_generateInstanceID = generateInstanceID;
+            }
 
             return items.ToArray();
         }
