@@ -157,13 +157,13 @@ namespace rpg.gameitem {
             }
 
             /// <summary>
-            /// Selects level 0 params, so heroLevel and cooldown hold values even while the skill
-            /// is not learned (skillLevel 0).
+            /// Selects the params of the current skill level, or level 0 params while the skill is
+            /// not learned (skillLevel 0), so heroLevel and cooldown always hold values.
             /// </summary>
             public void Init(SkillType sk, SkillsData.Skill skill) {
                 skillType = sk;
                 m_skillData = skill;
-                m_skillParams = m_skillData.levels[0];
+                m_skillParams = m_skillData.levels[Math.Max(skillLevel - 1, 0)];
             }
 
             /// <summary>
