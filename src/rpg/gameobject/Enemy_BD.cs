@@ -245,6 +245,7 @@ namespace rpg.gameobject
 
 			if (m_freezeTimer)
 			{
+				m_freezeTimer = null;
 				m_frozen = false;
 				RegisterEnemy();
 				m_highlighter.SetDefaultColor(Color.black);
