@@ -7,6 +7,7 @@ using rpg.location;
 using UnityEngine.Events;
 using rpg.ui;
 using UnityEngine.AI;
+using System.Collections.Generic;
 
 namespace rpg.gameobject
 {
@@ -90,10 +91,11 @@ namespace rpg.gameobject
 			float radius = i.value2;
 			int layerMask = Layers.ToMask(Layers.hp) | Layers.ToMask(Layers.enemy) | Layers.ToMask(Layers.hero);
 			var colliders = Physics.OverlapSphere(pos, radius, layerMask);
+			var hitItems = new HashSet<GameItemObject>();
 			foreach (var collider in colliders)
 			{
 				var gio = collider.GetComponent<GameItemObject>();
-				if (!gio)
+				if (!gio || !hitItems.Add(gio))
 				{
 					continue;
 				}
