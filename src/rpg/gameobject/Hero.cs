@@ -1392,9 +1392,9 @@ namespace rpg.gameobject
 			if (nextAttack)
 			{
 				// At the start of each new swing the target is checked against the melee radius by
-				// raw centre distance; if it has moved out of reach an auto attack re-targets it
+				// edge-to-edge distance; if it has moved out of reach an auto attack re-targets it
 				// by moving again, and a manual attack drops back to Idle.
-				if (p.targetAlive && Helpers.GetDist2(p.target.GetPosition(), m_transform.position) > m_meleeRadius)
+				if (p.targetAlive && Helpers.GetDist2(p.target.GetPosition(), m_transform.position) - p.target.radius - radius > m_meleeRadius)
 				{
 					if (p.autoAttack)
 					{
