@@ -56,8 +56,11 @@ namespace rpg.questsystem
 
 							QHEvents.SendM2A_DialogEnd(me.nodeID, me.npcID);
 							// Rearms the counter and re-offers the dialog to the same NPC after
-							// every close.
-							me.StartSpeech();
+							// every close of the looped subtype.
+							if (me.nodeType == "dialogOneSpeechLoopedNode")
+							{
+								me.StartSpeech();
+							}
 						}
 						break;
 				}
