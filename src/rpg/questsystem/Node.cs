@@ -153,8 +153,9 @@ namespace rpg.questsystem
 			if (passed)
 			{
 				var same = true;
+				var j = 0;
 
-				for (int i = 0, j = 0; i < m_outNodes.Length; ++i)
+				for (int i = 0; i < m_outNodes.Length; ++i)
 				{
 					if (m_outNodes[i] == null)
 						continue;
@@ -169,6 +170,9 @@ namespace rpg.questsystem
 
 					++j;
 				}
+
+				if (same && nextNodes != null && j != nextNodes.Length)
+					same = false;
 
 				if (same)
 				{
