@@ -381,7 +381,7 @@ namespace rpg.ui
 					var param = e.As<QHEvents.PutToBackpackParams>();
 					if (param == null) break;
 
-					me.CheckBetterItems(param.gameItem ? param.gameItem.instanceID : param.itemID);
+					me.CheckBetterItems(param.gameItem);
 					me._QuickPanel.UpdateSlots();
 
 					if (!string.IsNullOrEmpty(param.itemID) && param.itemID.StartsWith("item_map_"))
@@ -1078,7 +1078,7 @@ namespace rpg.ui
 			var weapon = item as Weapon;
 			if (weapon)
 			{
-				if (hero.weapon.damage < weapon.damage)
+				if (!hero.weapon || hero.weapon.damage < weapon.damage)
 				{
 					_ToggleInventoryEffect.SetActive(true);
 				}
@@ -1088,7 +1088,7 @@ namespace rpg.ui
 			var hat = item as Hat;
 			if (hat)
 			{
-				if (hero.hat.armor < hat.armor)
+				if (!hero.hat || hero.hat.armor < hat.armor)
 				{
 					_ToggleInventoryEffect.SetActive(true);
 				}
