@@ -125,7 +125,7 @@ namespace rpg.ui
             foreach (var item in items)
             {
                 var g = Shop.GetStoreGameItem(item) as UpgradableGameItem;
-                if (g != null && g.minHeroLevel >= heroLevel)
+                if (g != null && g.minHeroLevel > heroLevel)
                     continue;
                 CreateShopSlot(item, ShopSlot.Mode.Buy, BuyItem, _BuySlots);
             }
@@ -250,7 +250,8 @@ namespace rpg.ui
             }
 
             CreateShopSlot(gi, ShopSlot.Mode.Sell, SellItem, _SellSlots);
-            m_sell.navigation.BuildNavigation();
+            if (m_sell.navigation != null)
+                m_sell.navigation.BuildNavigation();
         }
 
         private void CheckDeleteUpgradeSlots()
