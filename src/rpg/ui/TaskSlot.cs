@@ -13,6 +13,7 @@ namespace rpg.ui
         {
             _Test.text = string.Empty;
             _Progress.value = 0f;
+            _Check.enabled = false;
         }
 
         public void SetText(string text)
