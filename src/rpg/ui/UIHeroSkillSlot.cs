@@ -65,15 +65,15 @@ public class UIHeroSkillSlot : MonoBehaviour
     public void UpdateSlot()
     {
         var myHero = App.game.currentHero;
-        // The skill is looked up once and cached, even if the current hero changes later.
-        if (m_skill == null)
-            m_skill = myHero.GetSkill(skillType);
+        // The skill is looked up again on each update, so it follows the current hero.
+        m_skill = myHero.GetSkill(skillType);
         // A hero without this skill type hides the slot entirely.
         if(m_skill == null)
         {
             gameObject.SetActive(false);
             return;
         }
+        gameObject.SetActive(true);
         var nextSkillParams = m_skill.GetNextLevelParams();
         var hasSkill = m_skill.hasSkill;
         var isAvailable = myHero.IsSkillAvailable(m_skill.skillType);
