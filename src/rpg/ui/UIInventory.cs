@@ -302,7 +302,7 @@ namespace rpg.ui
         /// </summary>
         private void ShowInventoryItemWindow(UISlot slot)
         {
-            if(slot.slotType != UISlot.SlotType.Inventory || slot.empty)
+            if(slot.slotType != UISlot.SlotType.Inventory || slot.empty || !m_inventorySlots.Contains(slot))
             {
                 return;
             }
