@@ -267,7 +267,7 @@ namespace rpg.ui
             m_treasures.ForEach(t =>
             {
                 var active = t.lo.active && !t.lo.behavior.As<rpg.location.Interactable_Treasure>().digged && !t.lo.behavior.hidden;
-                SetActive(t.marker, active);
+                SetActive(t, active);
             });
 
             // All coop markers are reset every frame, so a player who has left does not keep a
