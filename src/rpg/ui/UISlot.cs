@@ -105,7 +105,10 @@ namespace rpg.ui
                     {
                         return false;
                     }
-                    DoSetItem(newItem, true);
+                    if (!DoSetItem(newItem, true))
+                    {
+                        return false;
+                    }
                     if (drop && onSwapItems != null) { onSwapItems(this, fromSlot); }
                     return true;
                 default:
