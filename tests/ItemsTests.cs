@@ -24,6 +24,13 @@ namespace Game.Tests
 			var hero = InCamp();
 			var shovel = Give(hero, "weapon_shovel", 1);
 			var potion = Give(hero, "item_potion_small", 2);
+			var hint = Get<GameObject>(GameFlow.hud, "_ToggleInventoryEffect");
+			hint.SetActive(false);
+			var better = (Weapon)GameItemManager.CreateGameItem("weapon_shovel");
+			better.SetUpgradeIndex(Weapon.UPGRADE_PARAMETER_NAME, 1);	// damage 8 over the equipped 5
+			Assert.True(hero.PutToBackpack(better, 1));
+			GameHost.Frames(1);
+			Assert.True(hint.activeSelf);	// a better weapon picked up lights the inventory button's hint
 			hero.SetHealth(10);
 			Key(KeyCode.I);
 			var inv = Get<UIInventory>(GameFlow.hud, "_Inventory");
@@ -91,7 +98,6 @@ namespace Game.Tests
 		public void Shop_BuySellUpgrade_TooLittleMoneyBuysNothing()
 		{
 			var hero = InCamp();
-			hero.AddExperience(250);	// level 2: the smith lists goods below the hero's level
 			var shovel = Give(hero, "weapon_shovel", 1);
 			var hat = Give(hero, "hat_cap", 1);
 			Give(hero, "item_potion_small", 1);
@@ -185,6 +191,15 @@ namespace Game.Tests
 			GameHost.Frames(2);
 			Assert.Equal(rpg.gameitem.Hero.SkillType.Freeze, hero.GetQuickSkill(2));
 			Assert.Equal(rpg.gameitem.Hero.SkillType.Aura, hero.GetQuickSkill(0));
+
+			Give(hero, "item_sc", 30);	// RoundAttack's level 2 (value 15) comes back with the continued save
+			slots[0].UI_OnClick();
+			window.UI_UpgradeSkill();
+			GameHost.Frames(2);
+			GameFlow.EnterLocation("level_camp");	// saved on the way
+			GameFlow.Slots(GameFlow.StartAgain()).GetChild(0).GetComponent<GameSlot>().UI_OnButton();
+			GameFlow.WaitForPlay("level_camp");
+			Assert.Equal(15f, App.game.currentHero.GetSkill(rpg.gameitem.Hero.SkillType.RoundAttack).value);
 		}
 
 		/// <summary>J24: M renders the camp's map with markers for the hero, the NPC, the exit, the door, the torch and the treasure; the torch task's pointer marks the torch.</summary>

@@ -141,6 +141,14 @@ namespace Game.Tests
 			Assert.Equal("h", sent.ReadString());
 			Assert.Equal(hero.uiHealth, sent.ReadObject());
 
+			// A hit as strong as the master's hero's health leaves it 1 here: only its owner decides its death.
+			var master = App.game.heroes.Single(h => h != hero);
+			var target = (rpg.location.ITarget)App.game.location.GetObject(master.instanceID).behavior;
+			master.SetHealth(target.CalculateReceivedDamage(50f, DamageType.Attack));
+			QHEvents.SendA2A_Hit("wolf", new QHEvents.HitParams { target = master.instanceID, damage = 50f, damageType = DamageType.Attack });
+			GameHost.Frames(2);
+			Assert.True(master.alive);
+
 			// The master leaves: HUD shows the disconnected window and saves the client's hero; OK leads to the main menu.
 			PhotonNetwork.SimulateLeave(REMOTE);
 			GameHost.Frames(2);

@@ -102,6 +102,17 @@ namespace Game.Tests
 			Assert.Equal(QHEventType.M2A_SMStateSet, e.eventType);
 			Assert.Equal("open", e.asString);
 			Assert.Null(server.PopEvent());
+
+			// A big batch as RaiseEvent compresses it: more than the gzip stream gives in one read, received whole.
+			buf = new ByteStreamBuffer(1 << 20);
+			for (int i = 0; i < 20000; i++)
+				Call(server, "SerializeGameEvent", new GameEvents.Event("door_" + i, QHEventType.M2A_SMStateSet, "open"), buf);
+			var packed = new byte[1 << 20];
+			Assert.True(pellavel.Zip.CompressInplace(buf.CloneData(), packed, out int length));
+			Call(server, "PushReceivedEvent", PUNServer.Events.EventArray_Compressed, pellavel.utils.Array.Clone(packed, 0, length), 2);
+			int count = 0;
+			while (server.PopEvent() != null) count++;
+			Assert.Equal(20000, count);
 		}
 
 		[Fact]
