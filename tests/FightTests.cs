@@ -18,7 +18,7 @@ namespace Game.Tests
 	/// <summary>Jobs 14, 15, 22 and 26: fight, skills, level-up and death, from the keys, the click and the HUD's handlers.</summary>
 	public class FightTests
 	{
-		/// <summary>J14: W walks, D then A turns round on the ground; Space next to the wolf strikes it; a click on it makes the hero strike on; it dies at 0 and its XP goes to the hero.</summary>
+		/// <summary>W walks, D then A turns round on the ground; Space next to the wolf strikes it; a click on it makes the hero strike on; it dies at 0 and its XP goes to the hero.</summary>
 		[Fact]
 		public void WasdMovesClickedWolfIsStruckToDeathItsXpToTheHero()
 		{
@@ -61,7 +61,7 @@ namespace Game.Tests
 			Assert.Equal("Move", State(hero));
 		}
 
-		/// <summary>J15: key 1 uses the quick panel's first skill, after whose clip the hero walks; the cooldown refuses it again; a skill not learned is not used; RoundAttack hurts the wolf in reach; Freeze freezes it.</summary>
+		/// <summary>Key 1 uses the quick panel's first skill, after whose clip the hero walks; the cooldown refuses it again; a skill not learned is not used; RoundAttack hurts the wolf in reach; Freeze freezes it.</summary>
 		[Fact]
 		public void SkillKeysUseQuickSkillsOnceACooldown()
 		{
@@ -100,7 +100,7 @@ namespace Game.Tests
 			GameFlow.RunUntil(() => State(hero) == "Idle", "the cast's end");
 		}
 
-		/// <summary>J22: XP raises the level with its points (Core/Tables/Heroes); UISkills spends them on health, damage and armor, none past the last.</summary>
+		/// <summary>XP raises the level with its points (Core/Tables/Heroes); UISkills spends them on health, damage and armor, none past the last.</summary>
 		[Fact]
 		public void ExperienceLevelsUpAndSkillsWindowSpendsThePoints()
 		{
@@ -131,7 +131,7 @@ namespace Game.Tests
 			Assert.Equal(115, item.maxHealth);
 		}
 
-		/// <summary>J26: a wolf's deadly bite: the items picked since the save drop, a grave, the death window; its restart loads the level again.</summary>
+		/// <summary>A wolf's deadly bite: the items picked since the save drop, a grave, the death window; its restart loads the level again.</summary>
 		[Fact]
 		public void DeathDropsNewLootLeavesAGraveAndRestartsTheLevel()
 		{

@@ -42,7 +42,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job8_ControlSlotRebindsMoveRight_EscCancels_TheNextStartKeepsIt_ResetRestoresTheDefaults()
+		public void ControlSlotRebindsMoveRight_EscCancels_TheNextStartKeepsIt_ResetRestoresTheDefaults()
 		{
 			var options = OpenOptions(GameFlow.StartToMainMenu());
 			Assert.True(MovesRight(Key.D));

@@ -15,7 +15,7 @@ namespace Game.Tests
 	/// <summary>The hero and the camp's objects: doors, a treasure, loot, the elder's quest, the torch and the exit.</summary>
 	public class InteractTests
 	{
-		/// <summary>J16: the HUD's action button at the house door, which needs wood: without wood it stays shut; with wood it opens and takes it.</summary>
+		/// <summary>The HUD's action button at the house door, which needs wood: without wood it stays shut; with wood it opens and takes it.</summary>
 		[Fact]
 		public void DoorNeedingAnItem_StaysShutWithoutIt_OpensAndTakesItWith()
 		{
@@ -33,7 +33,7 @@ namespace Game.Tests
 			Assert.False(App.game.currentHero.backpack.HasItem("item_wood"));
 		}
 
-		/// <summary>J17: the dig button outside any treasure digs up nothing; inside treasure_1's trigger it drops drop_treasure, which the hero picks up.</summary>
+		/// <summary>The dig button outside any treasure digs up nothing; inside treasure_1's trigger it drops drop_treasure, which the hero picks up.</summary>
 		[Fact]
 		public void Dig_OutsideATreasureGivesNothing_InsideItsLootReachesTheBackpack()
 		{
@@ -48,10 +48,10 @@ namespace Game.Tests
 			Assert.True(treasure.digged);
 			WalkOver(hero, Landed());	// the loot flies off the dig point
 			Assert.True(App.game.currentHero.backpack.GetAmount("item_sc") >= 10);	// drop_treasure: 10-20 item_sc
-			// The pit (Objects/pit) never appears: nothing sends M2A_CreatePit, as Game.OnA2A_Dig is empty in the first commit.
+			// The pit (Objects/pit) never appears: nothing sends M2A_CreatePit, as Game.OnA2A_Dig is empty.
 		}
 
-		/// <summary>J18: walking over a pile of two kinds with one backpack slot left picks it all: one kind fills the slot, the other flies off again out of reach.</summary>
+		/// <summary>Walking over a pile of two kinds with one backpack slot left picks it all: one kind fills the slot, the other flies off again out of reach.</summary>
 		[Fact]
 		public void PickUpLoot_APileOfTwoKindsIntoTheLastFreeSlot_TheOverflowFliesOutOfReach()
 		{
@@ -72,7 +72,7 @@ namespace Game.Tests
 			Assert.Equal(drops.Count(d => d.dropItem.itemID != kept), left.Sum(d => d.dropAmount));
 		}
 
-		/// <summary>J19: the tutorial's quest opened the camp; the action button at the elder opens his dialog with his name and speech; Next through it gives the torch task; lighting the torch completes it with 60 XP.</summary>
+		/// <summary>The tutorial's quest opened the camp; the action button at the elder opens his dialog with his name and speech; Next through it gives the torch task; lighting the torch completes it with 60 XP.</summary>
 		[Fact]
 		public void ElderDialog_GivesTheTorchTask_LightingTheTorchCompletesItWithExperience()
 		{
@@ -99,7 +99,7 @@ namespace Game.Tests
 			Assert.Equal(60, App.game.currentHero.levelExperience);
 		}
 
-		/// <summary>J25: lighting the torch saves the camp to the cloud with the hero there; a later run continues at the torch, lit.</summary>
+		/// <summary>Lighting the torch saves the camp to the cloud with the hero there; a later run continues at the torch, lit.</summary>
 		[Fact]
 		public void TorchCheckpoint_SavesTheCampWithTheHeroThere_AContinueStartsThere()
 		{
@@ -115,7 +115,7 @@ namespace Game.Tests
 			Assert.True(App.game.location.GetBehavior<rpg.location.Interactable_Torch>("torch_1").interacted);
 		}
 
-		/// <summary>J27: walking into the camp's exit opens the level-complete window; its exit button leaves for the world map.</summary>
+		/// <summary>Walking into the camp's exit opens the level-complete window; its exit button leaves for the world map.</summary>
 		[Fact]
 		public void ExitTrigger_OpensLevelComplete_ItsButtonLeavesForTheMap()
 		{
@@ -128,7 +128,7 @@ namespace Game.Tests
 			GameFlow.RunUntil(() => SceneManager.GetActiveScene().name == "level_map", "the map's scene");
 		}
 
-		/// <summary>J19/J27: walking into treasure_1's trigger passes the camp quest's trigger to its SecretFoundNode: the HUD shows the secret notification and the level counts it found; a second notice shows after it.</summary>
+		/// <summary>Walking into treasure_1's trigger passes the camp quest's trigger to its SecretFoundNode: the HUD shows the secret notification and the level counts it found; a second notice shows after it.</summary>
 		[Fact]
 		public void SecretSpotInTheQuest_WalkingInShowsTheHUDNotification()
 		{

@@ -17,7 +17,7 @@ namespace Game.Tests
 	/// <summary>The hero's things through the HUD's windows: inventory, shop, skills, the level map.</summary>
 	public class ItemsTests
 	{
-		/// <summary>J20: I opens the inventory; equip, drag-swap, unequip, use, quick-panel assignment and its key, drop reach the hero's backpack; the dropped item flies off and waits to be walked to.</summary>
+		/// <summary>I opens the inventory; equip, drag-swap, unequip, use, quick-panel assignment and its key, drop reach the hero's backpack; the dropped item flies off and waits to be walked to.</summary>
 		[Fact]
 		public void Inventory_EquipSwapUseQuickPanelDrop()
 		{
@@ -93,7 +93,7 @@ namespace Game.Tests
 			Assert.True(hero.backpack.HasItem(shovel.instanceID));
 		}
 
-		/// <summary>J21: the smith's interaction opens its shop; buy (too little money takes nothing), sell at 30 % or 20 %, upgrade, sell the upgraded item for all its price.</summary>
+		/// <summary>The smith's interaction opens its shop; buy (too little money takes nothing), sell at 30 % or 20 %, upgrade, sell the upgraded item for all its price.</summary>
 		[Fact]
 		public void Shop_BuySellUpgrade_TooLittleMoneyBuysNothing()
 		{
@@ -140,7 +140,7 @@ namespace Game.Tests
 			Assert.Equal(21, Coins(hero));
 		}
 
-		/// <summary>J23: C opens the skills; the skill window's upgrade is refused below the hero level or the cost, then learns; a quick slot takes it.</summary>
+		/// <summary>C opens the skills; the skill window's upgrade is refused below the hero level or the cost, then learns; a quick slot takes it.</summary>
 		[Fact]
 		public void SkillUpgrade_RefusedTooLowOrTooPoor_ThenLearnedAndAssigned()
 		{
@@ -202,7 +202,7 @@ namespace Game.Tests
 			Assert.Equal(15f, App.game.currentHero.GetSkill(rpg.gameitem.Hero.SkillType.RoundAttack).value);
 		}
 
-		/// <summary>J24: M renders the camp's map with markers for the hero, the NPC, the exit, the door, the torch and the treasure; the torch task's pointer marks the torch.</summary>
+		/// <summary>M renders the camp's map with markers for the hero, the NPC, the exit, the door, the torch and the treasure; the torch task's pointer marks the torch.</summary>
 		[Fact]
 		public void LevelMap_MarkersAndTaskPointer()
 		{

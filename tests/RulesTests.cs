@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>Rules resting on the project's own core types, through the first commit's code that uses them.</summary>
+	/// <summary>Rules resting on the project's own core types, through the game's code that uses them.</summary>
 	public class RulesTests
 	{
 		[Fact]

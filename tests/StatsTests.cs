@@ -13,7 +13,7 @@ namespace Game.Tests
 	public class StatsTests
 	{
 		[Fact]
-		public void Job31_WolfKillsAndAQuestsAchievementNode_ReachSteamStatsAndAchievements_TheFifthKillUnlocks()
+		public void WolfKillsAndAQuestsAchievementNode_ReachSteamStatsAndAchievements_TheFifthKillUnlocks()
 		{
 			GameFlow.StartToMainMenu();
 			var hero = GameFlow.NewGame();
@@ -46,7 +46,7 @@ namespace Game.Tests
 
 		/// <summary>Job 32: what STAT sends reaches the engine's Analytics (its stand-in logs each event with its data).</summary>
 		[Fact]
-		public void Job32_LocationEnterASpentPointAndAQuestVariable_ReachAnalyticsWithTheirData()
+		public void LocationEnterASpentPointAndAQuestVariable_ReachAnalyticsWithTheirData()
 		{
 			var log = GameHost.Log(() =>
 			{

@@ -24,7 +24,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// J14, J30: the tutorial entered from the map spawns a wolf at spawn_1 (Core/Spawns), a second comes as the game adds
+		/// The tutorial entered from the map spawns a wolf at spawn_1 (Core/Spawns), a second comes as the game adds
 		/// enemies. Their tree (Behaviors/enemy_wolf) waits while the hero is far, runs at the hero coming near and bites in
 		/// reach; struck down by the hero (Space), each dies, leaves the drop of its Drops table and is removed.
 		/// </summary>
@@ -67,7 +67,7 @@ namespace Game.Tests
 			Assert.Equal(coins + 2, App.game.currentHero.backpack.GetAmount("item_sc") + lying);	// each its drop_wolf coin, picked up or lying
 		}
 
-		/// <summary>J29: a random level keeps its seed in dungenParams: entered again it is the same level; left and entered anew, another.</summary>
+		/// <summary>A random level keeps its seed in dungenParams: entered again it is the same level; left and entered anew, another.</summary>
 		[Fact]
 		public void RandomDungeonFromItsSeed()
 		{
@@ -94,7 +94,7 @@ namespace Game.Tests
 			Assert.NotEqual(level, Layout());
 		}
 
-		/// <summary>J12: on the world map the hero marker walks the road from the tutorial to the camp, and the camp's button loads the camp.</summary>
+		/// <summary>On the world map the hero marker walks the road from the tutorial to the camp, and the camp's button loads the camp.</summary>
 		[Fact]
 		public void HeroWalksTheRoadToTheCampAndEntersIt()
 		{
@@ -111,7 +111,7 @@ namespace Game.Tests
 			GameFlow.WaitForPlay("level_camp");
 		}
 
-		/// <summary>J12: a road point rolling an encounter stops the hero there and shows the encounter, whose button loads the road event level; its spawn brings an enemy, its exit leads back to the map at the point.</summary>
+		/// <summary>A road point rolling an encounter stops the hero there and shows the encounter, whose button loads the road event level; its spawn brings an enemy, its exit leads back to the map at the point.</summary>
 		[Fact]
 		public void RoadPointEncounterStopsTheHero()
 		{
@@ -131,7 +131,7 @@ namespace Game.Tests
 			BackToTheMapAtThePoint();
 		}
 
-		/// <summary>J12: a road point rolling a treasure opens its level on the road; played, its exit leads back to the map at the point.</summary>
+		/// <summary>A road point rolling a treasure opens its level on the road; played, its exit leads back to the map at the point.</summary>
 		[Fact]
 		public void RoadPointTreasureIsPlayedAndLeft()
 		{
