@@ -39,11 +39,11 @@ namespace rpg.questsystem
 			if (passed)
 				return true;
 
-			var newNode = 0;
+			var index = 0;
 
 			foreach (var task in tasks)
 			{
-				m_tasks.AddCurrentNode(task, ref newNode);
+				m_tasks.AddCurrentNode(task, ref index);
 			}
 
 			return true;

@@ -24,9 +24,9 @@ namespace rpg.questsystem
 		[DataMember] Node[] m_nodes = new Node[0];
 		public Node[] nodes { get { return m_nodes; } }
 
-		NodeProcessor m_currentNodes = new NodeProcessor();
+		NodeProcessor m_nodeProcessor = new NodeProcessor();
 
-		public int currentNodeCount { get { return m_currentNodes.m_currentNodes.Count; } }
+		public int currentNodeCount { get { return m_nodeProcessor.m_currentNodes.Count; } }
 
 		public QuestSystem()
 		{}
@@ -58,8 +58,8 @@ namespace rpg.questsystem
 			foreach( Node n in m_nodes )
 				state.nodeStates[n.nodeID] = n.GetState();
 
-			var currentNodes = new List<string>(m_currentNodes.m_currentNodes.Count);
-			m_currentNodes.m_currentNodes.ForEach(node=>{ currentNodes.Add(node.nodeID); });
+			var currentNodes = new List<string>(m_nodeProcessor.m_currentNodes.Count);
+			m_nodeProcessor.m_currentNodes.ForEach(node=>{ currentNodes.Add(node.nodeID); });
 			state.currentNodes = currentNodes.ToArray();
 			return state;
 		}
@@ -70,13 +70,13 @@ namespace rpg.questsystem
 			//start new
 			if( state == null )
 			{
-				m_currentNodes.m_currentNodes.Clear();
+				m_nodeProcessor.m_currentNodes.Clear();
 
 				m_nodes.ForEach(node=>
 				{
 					node.Init(null,callbacks,path);
 					if( node.nodeType == "startNode" )
-						m_currentNodes.m_currentNodes.Add(node);
+						m_nodeProcessor.m_currentNodes.Add(node);
 				});
 			}
 
@@ -90,12 +90,12 @@ namespace rpg.questsystem
 					node.Init( nodeState, callbacks, path );
 				}
 
-				int triggerCount = 0;
+				int index = 0;
 				foreach( string nodeID in state.currentNodes )
 				{
 					Node node = GetNode(nodeID);
 					if( node != null )
-						m_currentNodes.AddCurrentNode(node, ref triggerCount);
+						m_nodeProcessor.AddCurrentNode(node, ref index);
 				}
 			}
 		}
@@ -103,7 +103,7 @@ namespace rpg.questsystem
 
 		public void Update( float dt )
 		{
-			m_currentNodes.Update(dt);
+			m_nodeProcessor.Update(dt);
 		}
 
 
