@@ -48,7 +48,7 @@ namespace rpg.bd
 			// Fails when both main outputs are unset, since a selection would have nowhere to go.
 			if(m_triggerDetector == null || (_SceneTaget.IsNone && _SceneTargetTransform.IsNone))
 				return TaskStatus.Failure;
-			var mask = _InWalkableZone.Value;
+			var inWalkableZone = _InWalkableZone.Value;
 			var selectedTarget = m_triggerDetector.triggedGameObjecs.FirstOrDefault(go => {
 				if(!go)
 					return false;
@@ -57,7 +57,7 @@ namespace rpg.bd
 					return false;
 				// With the walkable-zone flag set, objects outside the enemy walkable NavMesh
 				// areas are skipped.
-				if(mask && !GameObjectNavMeshAreaMask.CheckMask(obj.loid, NavMeshAreas.enemyWalkableMask))
+				if(inWalkableZone && !GameObjectNavMeshAreaMask.CheckMask(obj.loid, NavMeshAreas.enemyWalkableMask))
 					return false;
 				return true;
 			});

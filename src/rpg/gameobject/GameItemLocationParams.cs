@@ -56,10 +56,10 @@ namespace rpg.gameobject
 		{
 			if (!source || !lop) return;
 
-			var classMember = source.GetComponent<GameItemLocationParams>();
-			if (!classMember || classMember._Params == null) return;
+			var locationParams = source.GetComponent<GameItemLocationParams>();
+			if (!locationParams || locationParams._Params == null) return;
 
-			foreach (var p in classMember._Params)
+			foreach (var p in locationParams._Params)
 			{
 				var strType = pellavel.StringEnum.GetStringValue(p._Type);
 				if (string.IsNullOrEmpty(strType)) continue;

@@ -340,7 +340,7 @@ namespace rpg.gameobject
                     // isReplacement must be captured before m_weapon is overwritten. The HUD event
                     // fires only for a first equip, not for a swap.
                     bool isReplacement = m_weapon;
-                    m_weapon = (WeaponObject)m_hero.weapon.InstantiateGIObject<WeaponObject>(m_hero.weapon.instanceID);
+                    m_weapon = m_hero.weapon.InstantiateGIObject<WeaponObject>(m_hero.weapon.instanceID);
                     if (m_weapon)
                     {
                         m_weapon.SetOnAttack(false);
@@ -367,7 +367,7 @@ namespace rpg.gameobject
                         RemoveHighglight(m_hat.gameObject);
                         ObjectHelper.Destroy(m_hat, 0f);
                     }
-                    m_hat = (HatObject)m_hero.hat.InstantiateGIObject<HatObject>(m_hero.hat.instanceID);
+                    m_hat = m_hero.hat.InstantiateGIObject<HatObject>(m_hero.hat.instanceID);
                     if (m_hat)
                     {
                         m_hat.transform.SetParent(_HatPoint, false);
@@ -480,7 +480,7 @@ namespace rpg.gameobject
 
             if (m_onAction) DoAction();
 
-            UpdateStuff();
+            UpdateEffectsAndEquipment();
 
             Sound.SetListenerPos(m_transform.position + new Vector3(0f, 1f, 0f), m_transform.rotation);
             Shader.SetGlobalVector("_HeroPos", m_transform.position);
@@ -496,10 +496,10 @@ namespace rpg.gameobject
             float dt = GameTime.gameDeltaTime;
             UpdatePosition();
             m_stateMachine.ManualUpdate(dt);
-            UpdateStuff();
+            UpdateEffectsAndEquipment();
         }
 
-        private void UpdateStuff()
+        private void UpdateEffectsAndEquipment()
         {
             m_highlighter.Update();
 
@@ -1169,12 +1169,12 @@ namespace rpg.gameobject
 				p.onAction = true;
                 m_onAction = false;
 
-                var reqGI = p.obj.gameItem.asInteractable.neededItem;
+                var neededItemID = p.obj.gameItem.asInteractable.neededItem;
                 // A missing required item only shows a notification, but the action still counts
                 // as done and the hero returns to Idle when the interaction ends.
-                if (!string.IsNullOrEmpty(reqGI) && !App.game.currentHero.backpack.HasItem(reqGI))
+                if (!string.IsNullOrEmpty(neededItemID) && !App.game.currentHero.backpack.HasItem(neededItemID))
                 {
-                    ClientEvents.SendEvent("notification", Localization.GetUIText("notif_need") + " " + Shop.GetStoreGameItem(reqGI).title);
+                    ClientEvents.SendEvent("notification", Localization.GetUIText("notif_need") + " " + Shop.GetStoreGameItem(neededItemID).title);
                 }
                 else
                 {
