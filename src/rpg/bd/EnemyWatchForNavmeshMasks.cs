@@ -53,8 +53,7 @@ namespace rpg.bd
 			// With no target, the last target mask stays as it was and is not reset.
 			if(wrapper != null && wrapper.target != null)
 			{
-				int mask = GameObjectNavMeshAreaMask.GetMask(wrapper.target.loid);
-				_SceneTargetMask.Value = mask;
+				_SceneTargetMask.Value = GameObjectNavMeshAreaMask.GetMask(wrapper.target.loid);
 			}
 			
 			return TaskStatus.Running;

@@ -77,8 +77,7 @@ namespace rpg.gameobject
 
 			// update position 
 				
-			var firePosition = Vector3.Lerp(m_fromPoint, m_toPoint, m_time / m_flyTime);
-			m_transform.position = firePosition;
+			m_transform.position = Vector3.Lerp(m_fromPoint, m_toPoint, m_time / m_flyTime);
 		}
 	}
 }

@@ -69,7 +69,7 @@ namespace rpg.gameobject
 			{
 				if(_MinedResource)
 				{
-					GameObject goMined = Instantiate(_MinedResource, transform.position, transform.rotation) as GameObject;
+					GameObject goMined = Instantiate(_MinedResource, transform.position, transform.rotation);
 					// родителем кладём мир, чтобы разместить в правильном место относительно других объектов мира
 					goMined.transform.SetParent(transform.parent, true); 
 				}
