@@ -8,7 +8,7 @@ using System.Linq;
 namespace rpg.gameobject
 {
 	/**
-	 * E1500 - Темный ритуал, feature "Смерчь"
+	 * Темный ритуал, feature "Смерчь"
 	 */
 	public class Tornado : MonoBehaviour
 	{
