@@ -278,23 +278,22 @@ namespace pellavel.social
 				// ids are dropped.
 				if (state != null && m_state.achievements != null)
 				{
-					Achievement[] achievements2 = m_state.achievements;
-					foreach (Achievement achievement2 in achievements2)
+					foreach (Achievement saved in m_state.achievements)
 					{
-						Achievement value = default(Achievement);
-						if (m_achievements.TryGetValue(achievement2.id, out value))
+						Achievement configured = default(Achievement);
+						if (m_achievements.TryGetValue(saved.id, out configured))
 						{
-							value.percentCompleted = achievement2.percentCompleted;
-							value.currentValue = achievement2.currentValue;
+							configured.percentCompleted = saved.percentCompleted;
+							configured.currentValue = saved.currentValue;
 						}
 					}
 				}
-				object value2 = null;
+				object providerState = null;
 				if (m_state.providerStates != null)
 				{
-					m_state.providerStates.TryGetValue(m_providerName, out value2);
+					m_state.providerStates.TryGetValue(m_providerName, out providerState);
 				}
-				m_provider.Init(achievements, value2);
+				m_provider.Init(achievements, providerState);
 				// Set last, so a throw during provider init leaves the object uninitialized and
 				// retryable.
 				m_initialized = true;
@@ -485,8 +484,7 @@ namespace pellavel.social
 				}
 				else
 				{
-					IAchievement[] array = achievements;
-					foreach (IAchievement achievement in array)
+					foreach (IAchievement achievement in achievements)
 					{
 						Achievement achivementInt = GetAchivementInt(achievement.id);
 						if (achivementInt != null)

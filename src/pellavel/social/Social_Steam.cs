@@ -225,8 +225,7 @@ namespace pellavel.social
 				m_achievementRequests.Add(delegate
 				{
 					List<IAchievement> list = new List<IAchievement>();
-					string[] array = ids;
-					foreach (string key in array)
+					foreach (string key in ids)
 					{
 						Achievement value = default(Achievement);
 						if (m_achievements.TryGetValue(key, out value))
@@ -290,15 +289,15 @@ namespace pellavel.social
 			{
 				m_achievementSubmissions.Add(delegate
 				{
-					List<Action<string>> value = default(List<Action<string>>);
+					List<Action<string>> handlers = default(List<Action<string>>);
 					// Handlers are grouped by id and all fire when Steam confirms that
 					// achievement.
-					if (!m_achievementSubmissionHandlers.TryGetValue(id, out value))
+					if (!m_achievementSubmissionHandlers.TryGetValue(id, out handlers))
 					{
-						value = new List<Action<string>>();
-						m_achievementSubmissionHandlers.Add(id, value);
+						handlers = new List<Action<string>>();
+						m_achievementSubmissionHandlers.Add(id, handlers);
 					}
-					value.Add(handler);
+					handlers.Add(handler);
 					SteamUserStats.SetAchievement(id);
 					m_storeStat = true;
 				});
@@ -368,8 +367,8 @@ namespace pellavel.social
 		{
 			if ((ulong)m_GameID == pCallback.m_nGameID)
 			{
-				string arg = pCallback.m_rgchAchievementName;
-				Achievement achievement = GetAchievement(arg);
+				string achievementID = pCallback.m_rgchAchievementName;
+				Achievement achievement = GetAchievement(achievementID);
 				if (achievement != null)
 				{
 					// Max progress 0 means an unlock notice rather than a progress update.
@@ -385,14 +384,14 @@ namespace pellavel.social
 						achievement.percentCompleted = achievement.currentValue * 100.0 / achievement.value;
 					}
 				}
-				List<Action<string>> value = default(List<Action<string>>);
-				if (m_achievementSubmissionHandlers.TryGetValue(arg, out value))
+				List<Action<string>> handlers = default(List<Action<string>>);
+				if (m_achievementSubmissionHandlers.TryGetValue(achievementID, out handlers))
 				{
-					value.ForEach(delegate(Action<string> h)
+					handlers.ForEach(delegate(Action<string> h)
 					{
 						h(null);
 					});
-					value.Clear();
+					handlers.Clear();
 				}
 			}
 		}
@@ -422,66 +421,65 @@ namespace pellavel.social
 					return;
 				}
 				LOG.Log("Received stats and achievements from Steam\n");
-				IAchievementParams[] achievementParams = m_achievementParams;
-				foreach (IAchievementParams achievementParams2 in achievementParams)
+				foreach (IAchievementParams achievementParams in m_achievementParams)
 				{
-					string text = achievementParams2.id;
+					string achievementID = achievementParams.id;
 					// Achievements Steam does not know are skipped and never become available for
 					// submission.
-					if (!SteamUserStats.GetAchievement(text, out bool pbAchieved))
+					if (!SteamUserStats.GetAchievement(achievementID, out bool pbAchieved))
 					{
-						LOG.Warning("SteamUserStats.GetAchievement failed for Achievement " + text + "\nIs it registered in the Steam Partner site?");
+						LOG.Warning("SteamUserStats.GetAchievement failed for Achievement " + achievementID + "\nIs it registered in the Steam Partner site?");
 						continue;
 					}
-					Achievement x = default(Achievement);
-					if (!m_achievements.TryGetValue(text, out x))
+					Achievement achievement = default(Achievement);
+					if (!m_achievements.TryGetValue(achievementID, out achievement))
 					{
-						x = new Achievement(text);
-						m_achievements.Add(text, x);
+						achievement = new Achievement(achievementID);
+						m_achievements.Add(achievementID, achievement);
 					}
-					x.percentCompleted = (pbAchieved ? 100 : 0);
-					x.title = SteamUserStats.GetAchievementDisplayAttribute(text, "name");
-					x.description = SteamUserStats.GetAchievementDisplayAttribute(text, "desc");
-					x.value = achievementParams2.value;
+					achievement.percentCompleted = (pbAchieved ? 100 : 0);
+					achievement.title = SteamUserStats.GetAchievementDisplayAttribute(achievementID, "name");
+					achievement.description = SteamUserStats.GetAchievementDisplayAttribute(achievementID, "desc");
+					achievement.value = achievementParams.value;
 					// Unlocked achievements keep 100 percent and get no stat tracking, so later
 					// submissions skip the stat queue.
 					if (pbAchieved)
 					{
 						continue;
 					}
-					IAchievementParams_Steam achievementParams_Steam = achievementParams2 as IAchievementParams_Steam;
+					IAchievementParams_Steam achievementParams_Steam = achievementParams as IAchievementParams_Steam;
 					if (achievementParams_Steam == null || string.IsNullOrEmpty(achievementParams_Steam.statID))
 					{
 						continue;
 					}
-					x.steamParams = achievementParams_Steam;
-					double num = 0.0;
+					achievement.steamParams = achievementParams_Steam;
+					double statValue = 0.0;
 					switch (achievementParams_Steam.statType)
 					{
 					case SteamAchievementStatType.Float:
 					{
-						if (!SteamUserStats.GetStat(achievementParams_Steam.statID, out float pData))
+						if (!SteamUserStats.GetStat(achievementParams_Steam.statID, out float floatStat))
 						{
 							continue;
 						}
-						num = pData;
+						statValue = floatStat;
 						break;
 					}
 					case SteamAchievementStatType.Int:
 					{
-						if (!SteamUserStats.GetStat(achievementParams_Steam.statID, out int pData2))
+						if (!SteamUserStats.GetStat(achievementParams_Steam.statID, out int intStat))
 						{
 							continue;
 						}
-						num = (double)pData2;
+						statValue = (double)intStat;
 						break;
 					}
 					default:
 						continue;
 					}
-					x.currentValue = num;
+					achievement.currentValue = statValue;
 					// A configured value of 0 yields an infinite or NaN percentage here.
-					x.percentCompleted = num * 100.0 / x.value;
+					achievement.percentCompleted = statValue * 100.0 / achievement.value;
 				}
 				// Set even if some achievements were skipped; this releases queued achievement
 				// requests.
