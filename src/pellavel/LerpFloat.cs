@@ -9,7 +9,7 @@ namespace pellavel
         private float m_to = 0;
         private float m_value = 0;
         private float m_time = 0;
-        private float m_duration1 = 0;
+        private float m_inverseDuration = 0;
         private bool m_done = true;
         #endregion fields
 
@@ -35,7 +35,7 @@ namespace pellavel
 			else
 			{
 				m_done = false;
-				m_duration1 = 1f / duration;
+				m_inverseDuration = 1f / duration;
 				m_time = 0;
 			}
         }
@@ -56,7 +56,7 @@ namespace pellavel
 				// The time is the distance divided by the speed. For example, going from 0 to 10
 				// at 5 per second takes 2 seconds.
 				float duration = Mathf.Abs((to - from) / speed);
-				m_duration1 = 1f / duration;
+				m_inverseDuration = 1f / duration;
 				m_time = 0;
             }
         }
@@ -100,7 +100,7 @@ namespace pellavel
 			if (m_done)
 				return;
 			m_time += dt;
-			float delta = m_time * m_duration1;
+			float delta = m_time * m_inverseDuration;
 			// Snaps to exactly m_to on the last step, so the final value has no rounding error.
 			if (delta >= 1)
 			{

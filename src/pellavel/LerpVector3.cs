@@ -10,14 +10,14 @@ namespace pellavel
 		private Vector3 m_value = Vector3.zero;
 		private float m_time = 0;
 		private float m_duration = 0;
-		private float m_duration1 = 0;
+		private float m_inverseDuration = 0;
 		#endregion fields
 
 		#region properties
 		public Vector3 value { get { return m_value; } }
 		/// <summary>
 		/// When duration is 0 or less, onEnd is true right away, but value stays at from, because
-		/// m_duration1 is 0.
+		/// m_inverseDuration is 0.
 		/// </summary>
 		public bool onEnd { get { return m_time >= m_duration; } }
 		#endregion properties
@@ -28,7 +28,7 @@ namespace pellavel
 			m_from = from;
 			m_to = to;
 			m_duration = duration;
-			m_duration1 = duration > 0 ? 1f / duration : 0;
+			m_inverseDuration = duration > 0 ? 1f / duration : 0;
 			m_time = 0;
 			m_value = m_from;
 		}
@@ -36,7 +36,7 @@ namespace pellavel
 		public void Update(float dt)
 		{
 			m_time += dt;
-			float delta = Mathf.Clamp01(m_time * m_duration1);
+			float delta = Mathf.Clamp01(m_time * m_inverseDuration);
 			m_value = Vector3.Lerp(m_from, m_to, delta);
 		}
 

@@ -10,7 +10,7 @@ namespace pellavel
 		private Quaternion m_value = Quaternion.identity;
 		private float m_time = 0;
 		private float m_duration = 0;
-        private float m_duration1 = 0;
+        private float m_inverseDuration = 0;
 		#endregion fields
 		
 		#region properties
@@ -29,7 +29,7 @@ namespace pellavel
 			m_to = to;
 			// A duration of zero or less becomes 1 second, so it is not an instant jump.
 			m_duration = (duration > 0 ? duration : 1);
-			m_duration1 = 1f / m_duration;
+			m_inverseDuration = 1f / m_duration;
 			m_time = 0;
 			m_value = m_from;
 		}
@@ -45,7 +45,7 @@ namespace pellavel
 			// so the duration is 0 and onEnd is true at once.
 			float duration = Quaternion.Angle(from, to);
 			m_duration = duration / speed;
-			m_duration1 = m_duration > 0 ? 1f / m_duration : 1f; 
+			m_inverseDuration = m_duration > 0 ? 1f / m_duration : 1f; 
 			m_time = 0;
 			m_value = m_from;
 		}
@@ -62,7 +62,7 @@ namespace pellavel
 		public void Update(float dt)
 		{
 			m_time += dt;
-			float delta = Mathf.Clamp01(m_time * m_duration1);
+			float delta = Mathf.Clamp01(m_time * m_inverseDuration);
 			m_value = Quaternion.Slerp(m_from, m_to, delta);
 		} 
 		#endregion methods

@@ -313,9 +313,9 @@ namespace pellavel.input
             if (keyboard != null)
                 foreach (var key in keyboard)
                     action.AddDefaultBinding(key);
-            Action action1 = new Action(action);
-            action.UserData = action1;
-            return action1;
+            Action wrapper = new Action(action);
+            action.UserData = wrapper;
+            return wrapper;
         }
 
         public IOneAxisInputAction CreateAction(string name, 
@@ -323,9 +323,9 @@ namespace pellavel.input
         {
             // The name argument is not passed to the one-axis action.
             PlayerOneAxisAction action = m_playerActions.CreateOneAxisPlayerAction(GetPlayerAction(negativeAction), GetPlayerAction(positiveAction));
-            OneAxisAction action1 = new OneAxisAction(action);
-            action.UserData = action1;
-            return action1;
+            OneAxisAction wrapper = new OneAxisAction(action);
+            action.UserData = wrapper;
+            return wrapper;
         }
 
         public ITwoAxisInputAction CreateAction(string name, 
@@ -335,9 +335,9 @@ namespace pellavel.input
             PlayerTwoAxisAction action = m_playerActions.CreateTwoAxisPlayerAction(
                     GetPlayerAction(negativeXAction), GetPlayerAction(positiveXAction),
                     GetPlayerAction(negativeYAction), GetPlayerAction(positiveYAction));
-            TwoAxisAction action1 = new TwoAxisAction(action);
-            action.UserData = action1;
-            return action1;
+            TwoAxisAction wrapper = new TwoAxisAction(action);
+            action.UserData = wrapper;
+            return wrapper;
         }
 
         bool IInputProvider.AddDefaultEmptyBinding(IInputAction action)

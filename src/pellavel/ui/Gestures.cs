@@ -136,8 +136,8 @@ namespace pellavel.ui
 					// this move, using currentPos before it is updated. Example: other finger at
 					// x=0, this one moves from x=300 to x=280, giving -20 and so PinchIn with
 					// value 20/Screen.width.
-					float newPinchDist = ((pos - oPos).magnitude - (data.currentPos - oPos).magnitude);	
-					AddGesture(newPinchDist < 0 ? Gesture.Type.PinchIn : Gesture.Type.PinchOut, data.startPos, Mathf.Abs(newPinchDist) / Screen.width);
+					float pinchDelta = ((pos - oPos).magnitude - (data.currentPos - oPos).magnitude);	
+					AddGesture(pinchDelta < 0 ? Gesture.Type.PinchIn : Gesture.Type.PinchOut, data.startPos, Mathf.Abs(pinchDelta) / Screen.width);
 				}
 				// try swipe gesture
 				else if (Vector2.Distance(pos, data.startPos) >= m_swipeLength)

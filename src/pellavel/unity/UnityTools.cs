@@ -38,7 +38,7 @@ namespace pellavel.unity
 
         public static T[] GetAllObjects<T>() where T : Behaviour
         {
-            var goList = new List<T>();
+            var components = new List<T>();
 
             // Only the active scene is searched, not other loaded scenes.
             var rootGameObjects = SceneManager.GetActiveScene().GetRootGameObjects();
@@ -46,10 +46,10 @@ namespace pellavel.unity
             {
                 // true includes inactive objects and disabled components.
                 var scripts = go.GetComponentsInChildren<T>(true);
-                goList.AddRange(scripts);
+                components.AddRange(scripts);
             }
 
-            return goList.ToArray();
+            return components.ToArray();
         }
     }
 }
