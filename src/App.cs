@@ -950,25 +950,20 @@ public class App
 	{
 		if (!HasSave(index))
 			return null;
-		var save = m_dataProvider.Load<GameSaveInfo>(GetSavePath(index.ToString()) + "/" + SAVE_INFO_SUBPATH);
-		return save;
+		return m_dataProvider.Load<GameSaveInfo>(GetSavePath(index.ToString()) + "/" + SAVE_INFO_SUBPATH);
 	}
 
 	public static Hero LoadHeroFromSave(int index)
 	{
 		var saveProvider = m_dataProvider.GetSubprovider(GetSavePath(index.ToString()));
-		var hero = saveProvider.Load<Hero>(HERO_SUBPATH);
-		
-		return hero;
+		return saveProvider.Load<Hero>(HERO_SUBPATH);
 	}
 
 	public static string LoadLocationState(string locationID)
 	{
-		var state = m_zipProvider.Load<string>(
+		return m_zipProvider.Load<string>(
 			currentSavePath + "/locations/" + locationID + ".locationstate"
 		);
-
-		return state;
 	}
 
 	private static void LoadSave(int index, Action onGameLoaded = null)
@@ -1279,13 +1274,13 @@ public class App
 			loadingBackgroundName = string.Empty;
 		}
 
-        var loCEParam = new LoadCleanUpSceneParams();
-		loCEParam.param = param;
-		loCEParam.param.loading = ObjectCreator.CreateLoading(loadingBackgroundName);
-		if (loCEParam.param.loading)
-			Localization.LocalizeUI(loCEParam.param.loading.gameObject);
+        var cleanUpParams = new LoadCleanUpSceneParams();
+		cleanUpParams.param = param;
+		cleanUpParams.param.loading = ObjectCreator.CreateLoading(loadingBackgroundName);
+		if (cleanUpParams.param.loading)
+			Localization.LocalizeUI(cleanUpParams.param.loading.gameObject);
 
-        m_stateMachine.SetState(State.LoadCleanUpScene, loCEParam);
+        m_stateMachine.SetState(State.LoadCleanUpScene, cleanUpParams);
     }
 
 	private static void LoadCleanUpScene_Enter(LoadCleanUpSceneParams p)
@@ -1575,7 +1570,7 @@ public class App
 
 			// Loading screens stay up at least 2 real seconds. Started at 10.0, the game begins no
 			// earlier than 12.0.
-			if (GameTime.realTime - p.startTime < 2)
+			if (GameTime.realTime - p.startTime < SceneParams.MIN_LOADING_DURATION)
 				break;
 
 

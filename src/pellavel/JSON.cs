@@ -25,8 +25,7 @@ namespace pellavel
 			}
 			try
 			{
-				string msg = JsonConvert.SerializeObject(obj, Formatting.None, settings);
-				return msg;
+				return JsonConvert.SerializeObject(obj, Formatting.None, settings);
 			}
 			catch
 			{
@@ -45,8 +44,7 @@ namespace pellavel
 			}
 			try
 			{
-				var data = JsonConvert.DeserializeObject<T>(json, settings);
-				return data;
+				return JsonConvert.DeserializeObject<T>(json, settings);
 			}
 			catch
 			{

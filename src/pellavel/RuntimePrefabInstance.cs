@@ -23,7 +23,7 @@ namespace pellavel
       }
 
       pi.enabled = false;
-      var go = GameObject.Instantiate( pi._Prefab ) as GameObject;
+      var go = GameObject.Instantiate( pi._Prefab );
       go.transform.parent = pi.transform;
       go.transform.localPosition = Vector3.zero;
       go.transform.localScale = Vector3.one;

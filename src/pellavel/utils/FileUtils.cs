@@ -115,8 +115,7 @@ namespace pellavel.utils
 				{
 					return null;
 				}
-				var data = File.ReadAllText(fileName);
-				return data;
+				return File.ReadAllText(fileName);
 			}
 			catch (Exception e)
 			{

@@ -19,7 +19,7 @@ namespace pellavel.behaviordesigner.tasks.unity.helpers
             // The clone takes the operated object's pose, not the prefab's own.
             var transform = operatedObject.transform;
             _StoreResult.Value = Object.Instantiate (
-                _Prefab.Value, transform.position, transform.rotation) as GameObject;
+                _Prefab.Value, transform.position, transform.rotation);
             return TaskStatus.Success;
         }
 
