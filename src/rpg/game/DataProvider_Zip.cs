@@ -20,7 +20,7 @@ namespace rpg.game
 			/// The password is kept as bytes so it can be put back on the archive after Save
 			/// reloads it.
 			/// </summary>
-			public byte[] p;
+			public byte[] passwordBytes;
 		}
 
 		private ZipFileWrapper m_zip;
@@ -35,7 +35,7 @@ namespace rpg.game
 		}
 
 		//========================================================
-		public DataProvider_Zip(byte[] data, string p)
+		public DataProvider_Zip(byte[] data, string password)
 		{
 			// A null or unreadable archive leaves an empty archive, so the provider is always
 			// usable.
@@ -54,9 +54,9 @@ namespace rpg.game
 			
 			// Set after the archive is created, so it applies whether the archive was read or made
 			// new.
-			if (!string.IsNullOrEmpty(p)) {
-				m_zip.p = pellavel.utils.String.AsciiStringToBytes(p);
-				m_zip.zip.Password = p;
+			if (!string.IsNullOrEmpty(password)) {
+				m_zip.passwordBytes = pellavel.utils.String.AsciiStringToBytes(password);
+				m_zip.zip.Password = password;
 			}
 		}
 
@@ -69,8 +69,8 @@ namespace rpg.game
 				// The archive is read back from the saved bytes so later reads and updates work on
 				// the saved state; the reload loses the password, hence setting it again.
 				m_zip.zip = ZipFile.Read(new MemoryStream(data));
-				if (m_zip.p != null) {
-					m_zip.zip.Password = pellavel.utils.String.AsciiBytesToString(m_zip.p);
+				if (m_zip.passwordBytes != null) {
+					m_zip.zip.Password = pellavel.utils.String.AsciiBytesToString(m_zip.passwordBytes);
 				}
 				return data;
 			}

@@ -21,7 +21,7 @@ namespace rpg.game
         /// Not serialized; Init points it at the entry stored in m_variables so that changes
         /// persist.
         /// </summary>
-        private Variables m_globalGuestVariables = new Variables();
+        private Variables m_globalQuestVariables = new Variables();
 
         public GameVariables()
         {
@@ -39,11 +39,11 @@ namespace rpg.game
 
         private void Init()
         {
-            m_globalGuestVariables = m_variables.GetVariable_Variables(GLOBAL_QUEST_VARIABLES);
-            if (m_globalGuestVariables == null)
+            m_globalQuestVariables = m_variables.GetVariable_Variables(GLOBAL_QUEST_VARIABLES);
+            if (m_globalQuestVariables == null)
             {
-                m_globalGuestVariables = new Variables();
-                m_variables.SetVariable<Variables>(GLOBAL_QUEST_VARIABLES, m_globalGuestVariables);
+                m_globalQuestVariables = new Variables();
+                m_variables.SetVariable<Variables>(GLOBAL_QUEST_VARIABLES, m_globalQuestVariables);
             }
         }
 
@@ -71,11 +71,11 @@ namespace rpg.game
         }
         public string GetGlobalQuestVariable(string name)
         {
-            return m_globalGuestVariables.GetVariable_String(name);
+            return m_globalQuestVariables.GetVariable_String(name);
         }
         public void SetGlobalQuestVariable(string name, string value)
         {
-            m_globalGuestVariables.SetVariable_String(name, value);
+            m_globalQuestVariables.SetVariable_String(name, value);
         }
     }
 }

@@ -115,7 +115,7 @@ namespace rpg.gameitem
         /// </summary>
         public override int GetHashCode()                                   { return instanceID.GetHashCode(); }
         /// <summary>
-        /// Only a null check; lets code write `if (item)` or `giso ? ... : ...` as in
+        /// Only a null check; lets code write `if (item)` or `upgradable ? ... : ...` as in
         /// InstantiateGIObject.
         /// </summary>
         public static implicit operator bool(GameItem r)                    { return (object)r != null; }
@@ -148,8 +148,8 @@ namespace rpg.gameitem
         {
             // Upgradable items spawn the prefab for their current upgrade; all others use the
             // default (-1).
-            var giso = this as UpgradableGameItem;
-            return InstantiateGIObject<T>(loid, giso ? giso.upgradeIndex : -1, initialize);
+            var upgradable = this as UpgradableGameItem;
+            return InstantiateGIObject<T>(loid, upgradable ? upgradable.upgradeIndex : -1, initialize);
         }
         public T                InstantiateGIObject<T>(string loid, int upgradeIndex, bool initialize = true) where T : GameItemObject
         {
@@ -191,24 +191,24 @@ namespace rpg.gameitem
         /// </summary>
         private string  GetPrefabPath(int upgradeIndex)
         {
-            string dntype, dnupdat;
+            string typeFolder, upgradeSuffix;
             switch (type)
             {
-                case Type.Hero:         dntype = "Heroes/";         break;
-                case Type.Weapon:       dntype = "Weapons/";        break;
-                case Type.Hat:          dntype = "Hats/";           break;
-                case Type.Item:         dntype = "Items/";          break;
-                case Type.Interactable: dntype = "Interactables/";  break;
-                case Type.HP:           dntype = "HPs/";            break;
-                case Type.Enemy:        dntype = "Enemies/";        break;
-                case Type.LocObject:    dntype = "LocObjects/";     break;
+                case Type.Hero:         typeFolder = "Heroes/";         break;
+                case Type.Weapon:       typeFolder = "Weapons/";        break;
+                case Type.Hat:          typeFolder = "Hats/";           break;
+                case Type.Item:         typeFolder = "Items/";          break;
+                case Type.Interactable: typeFolder = "Interactables/";  break;
+                case Type.HP:           typeFolder = "HPs/";            break;
+                case Type.Enemy:        typeFolder = "Enemies/";        break;
+                case Type.LocObject:    typeFolder = "LocObjects/";     break;
                 // A type with no folder gives an empty path.
                 default:                return string.Empty;
             }
-                 if (upgradeIndex != -1)    dnupdat = "_" + upgradeIndex;
-            else                            dnupdat = string.Empty;
+                 if (upgradeIndex != -1)    upgradeSuffix = "_" + upgradeIndex;
+            else                            upgradeSuffix = string.Empty;
 
-            return dntype + prefabPath + dnupdat;
+            return typeFolder + prefabPath + upgradeSuffix;
         }
 
         /// <summary>
