@@ -399,8 +399,7 @@ namespace rpg.game
 					QHEvents.SendA2A_Die(p.target, p.damageType);
 					if (master && o.gameItem.type == GameItem.Type.Enemy)
 					{
-						rpg.gameitem.Enemy params_ = o.gameItem.asEnemy;
-						QHEvents.SendM2A_AddExperience(e.receiver, params_.experience);
+						QHEvents.SendM2A_AddExperience(e.receiver, o.gameItem.asEnemy.experience);
 					}
 				}
 			}
@@ -613,15 +612,15 @@ namespace rpg.game
 			
 			string heroID = e.receiver;
 			
-			ILocationObject pw = location.GetObject(e.receiver);
-			if (pw == null)
+			ILocationObject actorObject = location.GetObject(e.receiver);
+			if (actorObject == null)
 				return;
 			
-			ILocationObject w = location.GetObject(loid);
-			if (w == null || !w.active)
+			ILocationObject targetObject = location.GetObject(loid);
+			if (targetObject == null || !targetObject.active)
 				return;
 			
-			IInteractable i = w.behavior.asInteractable;
+			IInteractable i = targetObject.behavior.asInteractable;
 			if (i == null)
 				return;
 			
@@ -719,9 +718,9 @@ namespace rpg.game
 			drops.Values.ForEach((amount) => { totalAmount += amount; });
 			
 			
-			// Drops of more than 2 items in all get the extra effect; each item drops singly with
+			// Drops of more than 2 items in all play the drop sound; each item drops singly with
 			// its own sequence index.
-			bool funkyEffect = totalAmount > 2;
+			bool playSound = totalAmount > 2;
 			
 			int dropIndex = 0;
 			
@@ -731,7 +730,7 @@ namespace rpg.game
 				{
 					GameItem gi = GameItemManager.CreateGameItem(kv.Key);
 					
-					DropGameItem(e.receiver, gi, 1, p.position, funkyEffect, (dropIndex++));
+					DropGameItem(e.receiver, gi, 1, p.position, playSound, (dropIndex++));
 				}
 			}
 		}
@@ -1259,10 +1258,10 @@ namespace rpg.game
 			else
 				gi = GameItemManager.CreateGameItem(p.itemID);
 			
-			// Bit 2 marks a chest drop and bit 1 the extra effect.
-			bool chest = (p.flags & 2) != 0;
-			bool funkyEffect = (p.flags & 1) != 0;
-			DropGameItem(gi, p.amount, p.position, chest, funkyEffect, (int)p.dropSequenceIndex, e.receiver, p.downPos);
+			// Bit 2 marks a chest drop and bit 1 the drop sound.
+			bool chest = (p.flags & (byte)QHEvents.ItemDroppedParams.Flags.Chest) != 0;
+			bool playSound = (p.flags & (byte)QHEvents.ItemDroppedParams.Flags.PlaySound) != 0;
+			DropGameItem(gi, p.amount, p.position, chest, playSound, (int)p.dropSequenceIndex, e.receiver, p.downPos);
 		}
 		
 		void OnM2A_GameItemAdded(IEvent e)
@@ -1812,8 +1811,7 @@ namespace rpg.game
 		
 		private ITransformation GetHeroTransform(string loid)
 		{
-			var lo = location.GetObject(loid);
-			return lo.transform;
+			return location.GetObject(loid).transform;
 		}
 		
 		private Dictionary<string, int> GetHeroLoot(string heroID)

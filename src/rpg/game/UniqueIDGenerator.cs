@@ -13,8 +13,7 @@ namespace rpg.game
 	
 		public static string GenerateFullID()
 		{
-			var id = Convert.ToBase64String(Guid.NewGuid().ToByteArray());
-			return id;
+			return Convert.ToBase64String(Guid.NewGuid().ToByteArray());
 		}
 	}
 }

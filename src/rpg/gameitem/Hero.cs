@@ -636,7 +636,7 @@ namespace rpg.gameitem {
             }
 
             if (quickSkills == null) {
-                quickSkills = new SkillType[3];
+                quickSkills = new SkillType[QUICK_SKILL_SLOT_COUNT];
             }
 
             // Needs the level table built above, because heroParams reads from it.

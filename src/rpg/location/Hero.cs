@@ -63,8 +63,7 @@ namespace rpg.location
             if (aura != null && aura.onSkill)
                 armor += aura.value;
 
-            float result = GameUtils.CalculateDamage(damage, armor);
-            return result;
+            return GameUtils.CalculateDamage(damage, armor);
         }
         void ITarget.OnDamage(float damage, DamageType damageType)
         {

@@ -79,7 +79,7 @@ namespace rpg.location {
 
 			// The spawned entity's id arrives later as a message to this object, not from DoSpawn.
 			GameEvents.SubscribeForReceiver<Spawn>(me.loid, this, delegate(Spawn me, IEvent e) {
-				switch((QHEventType)e.eventType) {
+				switch(e.eventType) {
 				case QHEventType.M2M_Spawned:
 					me.spawnedLOID = e.asString;
 					break;
