@@ -312,7 +312,7 @@ namespace rpg.ui
 
 			// Slots 1 to 3 are for co-op partners. They stay hidden until RebuildPlayers fills
 			// them. This assumes _Players has at least 4 entries.
-			for (int i = 1; i < 4; ++i)
+			for (int i = 1; i < GlobalParams.MAX_PLAYERS; ++i)
 			{
 				_Players[i]._Object.SetActive(false);
 			}
@@ -836,7 +836,7 @@ namespace rpg.ui
 			}
 			// playersCount includes the local player, so slots from that count up to 3 are
 			// cleared. Their hero is set to null so ManualUpdate skips them.
-			for (int i = playersCount; i < 4; ++i)
+			for (int i = playersCount; i < GlobalParams.MAX_PLAYERS; ++i)
 			{
 				Player playerUI = _Players[i];
 				playerUI.hero = null;
@@ -990,10 +990,10 @@ namespace rpg.ui
 					// The direction is taken in camera space, so the pointer angle matches the
 					// screen orientation. Only x and y are kept.
 					Vector2 taskPoint = worldCamera.worldToCameraMatrix.MultiplyPoint(taskPosition);
-					Vector2 heroWorldPoint = worldCamera.worldToCameraMatrix.MultiplyPoint(hero.transform.position);
+					Vector2 heroCameraPoint = worldCamera.worldToCameraMatrix.MultiplyPoint(hero.transform.position);
 
 					float dist;
-					Vector2 dir = Helpers.GetDir2(heroWorldPoint, taskPoint, out dist);
+					Vector2 dir = Helpers.GetDir2(heroCameraPoint, taskPoint, out dist);
 					float ang = Vector2.Angle(dir, Vector2.right);
 					if (dir.y < 0.0f) ang = -ang;
 					float ang0 = ang * Mathf.Deg2Rad;
@@ -1120,7 +1120,7 @@ namespace rpg.ui
 		bool GetTaskPos(TaskNode task, out Vector3 pos)
 		{
 			pos = Vector3.zero;
-			return task != null ? GetGameItemPos(task.objectPointerID, out pos) : false;
+			return task != null ? GetLocationObjectPos(task.objectPointerID, out pos) : false;
 		}
 
 		/// <summary>
@@ -1135,7 +1135,7 @@ namespace rpg.ui
 
 			if (!string.IsNullOrEmpty(m_taskPointerObjectID))
 			{
-				hasTaskPos = GetGameItemPos(m_taskPointerObjectID, out taskPosition);
+				hasTaskPos = GetLocationObjectPos(m_taskPointerObjectID, out taskPosition);
 				return hasTaskPos;
 			}
 			else
@@ -1150,7 +1150,7 @@ namespace rpg.ui
 					{
 						if (lastNPC != null && lastNPC.pointer && !string.IsNullOrEmpty(lastNPC.npcID))
 						{
-							hasTaskPos = GetGameItemPos(lastNPC.npcID, out taskPosition);
+							hasTaskPos = GetLocationObjectPos(lastNPC.npcID, out taskPosition);
 							break;
 						}
 
@@ -1167,7 +1167,7 @@ namespace rpg.ui
 						lastNPC = null;
 						if (t.pointer && !string.IsNullOrEmpty(t.objectID))
 						{
-							hasTaskPos = GetGameItemPos(t.objectID, out taskPosition);
+							hasTaskPos = GetLocationObjectPos(t.objectID, out taskPosition);
 							break;
 						}
 					}
@@ -1176,14 +1176,14 @@ namespace rpg.ui
 				// Handles the last quest in the list, which has no following boundary.
 				if (lastNPC != null && lastNPC.pointer && !string.IsNullOrEmpty(lastNPC.npcID))
 				{
-					hasTaskPos = GetGameItemPos(lastNPC.npcID, out taskPosition);
+					hasTaskPos = GetLocationObjectPos(lastNPC.npcID, out taskPosition);
 				}
 			}
 
 			return hasTaskPos;
 		}
 
-		bool GetGameItemPos(string objectID, out Vector3 pos)
+		bool GetLocationObjectPos(string objectID, out Vector3 pos)
 		{
 			pos = Vector3.zero;
 			ILocationObject locationObject = App.game.location.GetObject(objectID);

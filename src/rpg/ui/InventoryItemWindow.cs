@@ -120,7 +120,7 @@ namespace rpg.ui
 
 			// Weapons and hats are the only equippable types. Both buttons start visible, and the
 			// switch below hides one of them.
-			bool hasUseButton = item.gameItem.type == GameItem.Type.Weapon || item.gameItem.type == GameItem.Type.Hat;
+			bool isEquippable = item.gameItem.type == GameItem.Type.Weapon || item.gameItem.type == GameItem.Type.Hat;
 			bool isQuestItem = Game.IsQuestItem(item.gameItem);
 
 			_ItemIcon.sprite = item.icon;
@@ -133,8 +133,8 @@ namespace rpg.ui
 			_Heal.SetActive(false);
 			_UseButton.gameObject.SetActive(false);
 			_UseValue.gameObject.SetActive(false);
-			_EquipButton.gameObject.SetActive(hasUseButton);
-			_UnequipButton.gameObject.SetActive(hasUseButton);
+			_EquipButton.gameObject.SetActive(isEquippable);
+			_UnequipButton.gameObject.SetActive(isEquippable);
 			_DropButton.gameObject.SetActive(!isQuestItem);
 			_QuickPanel.gameObject.SetActive(false);
 
@@ -254,7 +254,7 @@ namespace rpg.ui
 
 		void ShowHeal(int healValue)
 		{
-			bool isHealth = healValue < 0;
+			bool isPoison = healValue < 0;
 			// The limit is exclusive, so 999 is printed and 1000 is not.
 			bool showValue = Mathf.Abs(healValue) < 1000; // don't show 999999
 
@@ -262,7 +262,7 @@ namespace rpg.ui
 			_UseValue.text = healValue.ToString();
 			_UseValue.gameObject.SetActive(showValue);
 			// Negative values hide the _Heal object; zero and positive values show it.
-			_Heal.SetActive(!isHealth);
+			_Heal.SetActive(!isPoison);
 			_HealthBar.minValue = 0;
 			_HealthBar.maxValue = App.game.currentHero.maxHealth;
 			_HealthBar.value = App.game.currentHero.uiHealth;

@@ -910,9 +910,9 @@ namespace rpg.ui
         {
             var di = 0;
             var si = 1;
-            var ai = 3;
-            var ztn = size * size * 4;
-            while(di < ztn)
+            var ai = ALPHA_BYTE;
+            var byteCount = size * size * 4;
+            while(di < byteCount)
             {
                 // Each mask byte is a fog alpha, where 255 means fully dark and 0 means fully
                 // cleared. This factor is the inverse, so a cleared pixel passes the whole source
@@ -989,12 +989,12 @@ namespace rpg.ui
                 
                 while(alphaIndex < rwEnd)
                 {
-                    var destAlphaF = dest[alphaIndex];
-                    var sdestAlphaF = source[sourceAlphaIndex];
+                    var destAlpha = dest[alphaIndex];
+                    var sourceAlpha = source[sourceAlphaIndex];
                     // This multiplies the two alphas so that overlapping holes combine and a pixel
                     // never gets darker. Example: a dest of 255 and a hole alpha of 0 gives 0,
                     // fully cleared. A dest of 128 and a hole alpha of 128 gives about 64.
-                    var res = destAlphaF * sdestAlphaF * af;
+                    var res = destAlpha * sourceAlpha * af;
                     dest[alphaIndex] = (byte)(res);
 
                     alphaIndex += 4; sourceAlphaIndex += 4;

@@ -120,7 +120,7 @@ namespace rpg.ui
 				return;
 			}
 
-			var self = mode == Mode.Sell;
+			var sellMode = mode == Mode.Sell;
 			foreach(var p in price.prices)
 			{
 				var ip = ObjectCreator.CreateItemPrice();
@@ -131,7 +131,7 @@ namespace rpg.ui
 				{
 					continue;
 				}
-				ip.Init(g, p.amount, self);
+				ip.Init(g, p.amount, sellMode);
 				ip.transform.SetParent(_Prices, false);
 				m_prices.Add(ip);
 			}

@@ -40,7 +40,7 @@ namespace rpg.ui
         [SerializeField] private Animator _Animator;
         [SerializeField] private QuickPanel _QuickPanel;
 
-        private UIHeroSkillSlot m_skill;
+        private UIHeroSkillSlot m_skillSlot;
         private bool m_open;
 
         /// <summary>
@@ -73,8 +73,8 @@ namespace rpg.ui
                 AutoEffect.CreateParented(me._UpgradeEffectPrefab, me._UpgradeEffectPoint);
                 // Re-applies the current slot so costs, level and button state show the
                 // post-upgrade values.
-                me.SetSkill(me.m_skill);
-                STAT.OnHeroSkillUpgraded(me.m_skill.skillType);
+                me.SetSkill(me.m_skillSlot);
+                STAT.OnHeroSkillUpgraded(me.m_skillSlot.skillType);
             });
         }
 
@@ -96,12 +96,12 @@ namespace rpg.ui
         public void UI_UpgradeSkill()
         {
             // Only sends the request; the panel refreshes when the S2S_HeroSkillUpgraded event arrives.
-            QHEvents.SendS2S_UpgradeHeroSkill(App.game.currentHeroID, m_skill.skillType);
+            QHEvents.SendS2S_UpgradeHeroSkill(App.game.currentHeroID, m_skillSlot.skillType);
         }
 
         public void SetSkill(UIHeroSkillSlot uiSkill)
         {
-            m_skill = uiSkill;
+            m_skillSlot = uiSkill;
             var skill = App.game.currentHero.GetSkill(uiSkill.skillType);
             _SkillName.text = Localization.GetSubstitution(uiSkill.skillType.ToString());
             _SkillIcon.sprite = uiSkill.icon;
@@ -163,16 +163,16 @@ namespace rpg.ui
         private void OnQuickPanelSlot(int index)
         {
             // Unity's null check, so a destroyed slot also counts as none selected.
-            if (!m_skill)
+            if (!m_skillSlot)
                 return;
             var myHero = App.game.currentHero;
-            var skill = myHero.GetSkill(m_skill.skillType);
+            var skill = myHero.GetSkill(m_skillSlot.skillType);
             if (!skill.hasSkill)
                 return;
             // Acts as a toggle: a slot already holding this skill is cleared to None, otherwise it
             // gets this skill.
-            if(myHero.GetQuickSkill(index) != m_skill.skillType)
-                QHEvents.SendS2S_SetQuickPanelSkill(App.game.currentHeroID, new QHEvents.SetQuickPanelSkillParams() { slot = index, skillType = m_skill.skillType });
+            if(myHero.GetQuickSkill(index) != m_skillSlot.skillType)
+                QHEvents.SendS2S_SetQuickPanelSkill(App.game.currentHeroID, new QHEvents.SetQuickPanelSkillParams() { slot = index, skillType = m_skillSlot.skillType });
             else
                 QHEvents.SendS2S_SetQuickPanelSkill(App.game.currentHeroID, new QHEvents.SetQuickPanelSkillParams() { slot = index, skillType = Hero.SkillType.None });
             // The sound is optional and skipped when unassigned.

@@ -409,8 +409,8 @@ namespace rpg.ui
             if (!m_dungenLevel)
                 return null;
 
-            var doorBound = new Bounds(lo.transform.position.asVector, Vector3.one);
-            return m_dungenLevel.allTiles.Where(t => t.Placement.Bounds.Intersects(doorBound)).ToArray();
+            var objectBounds = new Bounds(lo.transform.position.asVector, Vector3.one);
+            return m_dungenLevel.allTiles.Where(t => t.Placement.Bounds.Intersects(objectBounds)).ToArray();
         }
     }
 }
