@@ -14,7 +14,7 @@ namespace rpg.ui
         {
             var item = ObjectCreator.CreateSlotItem();
             // The item has no parent of its own; the slot takes it in SetItem.
-            item.Init((RectTransform)null, gameItem, amount);
+            item.Init(null, gameItem, amount);
 
             var slot = ObjectCreator.CreateSlot();
             // false keeps the slot's local layout rather than its world position.

@@ -63,8 +63,8 @@ namespace rpg.ui
 			}
 			if(_SkillSlots)
 			{
-				m_skillSlots = new UISkillSlot[3];
-				for(var i = 0; i < 3; ++i)
+				m_skillSlots = new UISkillSlot[Hero.QUICK_SKILL_SLOT_COUNT];
+				for(var i = 0; i < Hero.QUICK_SKILL_SLOT_COUNT; ++i)
 				{
 					var slot = ObjectCreator.CreateSkillSlot();
 					slot.onPress = OnPressSkillSlot;
@@ -131,14 +131,14 @@ namespace rpg.ui
 						// the amount is refreshed, keeping the existing view.
 						if(qpSlot.empty || qpSlot.item.gameItem.instanceID != entity)
 						{
-							var slot = ObjectCreator.CreateSlotItem();
-							slot.Init(_DragParent, GameItemManager.CreateGameItem(entity), amount);
+							var item = ObjectCreator.CreateSlotItem();
+							item.Init(_DragParent, GameItemManager.CreateGameItem(entity), amount);
 							qpSlot.ClearSlot();
 							// If the slot rejects the item, the new view is destroyed so it does
 							// not linger unparented.
-							if(!qpSlot.SetItem(slot))
+							if(!qpSlot.SetItem(item))
 							{
-								ObjectHelper.Destroy(slot, 0);
+								ObjectHelper.Destroy(item, 0);
 							}
 						}
 						else

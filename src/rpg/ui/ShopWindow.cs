@@ -108,8 +108,7 @@ namespace rpg.ui
             m_toggles = new Toggle[] { _BuyToggle, _SellToggle, _UpgradeToggle };
 
             npcIcon = "UI/Icons/" + npcIcon + "_full";
-            var icon = GameHelpers.LoadUIIcon(npcIcon, _NPCIcon);
-            m_toDestroy.Add(icon);
+            m_toDestroy.Add(GameHelpers.LoadUIIcon(npcIcon, _NPCIcon));
             _NPCName.text = npcName;
 
             // The tab is moved to Buy before Upgrade or Sell is hidden, so the active tab is never
@@ -185,8 +184,7 @@ namespace rpg.ui
 
         private ShopSlot CreateShopSlot(string itemID, ShopSlot.Mode mode, System.Action<ShopSlot> action, RectTransform parent)
         {
-            var go = Shop.GetStoreGameItem(itemID);
-            return CreateShopSlot(go, mode, action, parent);
+            return CreateShopSlot(Shop.GetStoreGameItem(itemID), mode, action, parent);
         }
 
         private ShopSlot CreateShopSlot(GameItem item, ShopSlot.Mode mode, System.Action<ShopSlot> action, RectTransform parent)
@@ -490,14 +488,14 @@ namespace rpg.ui
             float f = 0;
             for (int i = 0; i < iterations; i++)
             {
-                var tran = ObjectCreator.CreateHUDSpriteResource();
-                tran.sprite = icon;
-                tran.gameObject.SetActive(false);
-                tran.transform.SetParent(p, true);
-                tran.transform.localScale = Vector3.one;
+                var iconImage = ObjectCreator.CreateHUDSpriteResource();
+                iconImage.sprite = icon;
+                iconImage.gameObject.SetActive(false);
+                iconImage.transform.SetParent(p, true);
+                iconImage.transform.localScale = Vector3.one;
 
                 var anim = new ResourceAnim();
-                anim.obj = tran.transform;
+                anim.obj = iconImage.transform;
                 anim.fromPos = startPos;
                 anim.to = endPos;
                 // The wobble axis is the flight direction rotated 90 degrees about the screen

@@ -277,8 +277,7 @@ namespace rpg.ui
                     }
 
                     slot.ClearSlot();
-                    UIItem o = CreateItem(GameItemManager.CreateGameItem(item), 1);
-                    slot.SetItem(o);
+                    slot.SetItem(CreateItem(GameItemManager.CreateGameItem(item), 1));
                 }
             }
 
@@ -430,8 +429,7 @@ namespace rpg.ui
 
             // Use is sent by slot index. m_currentSlot is only ever assigned a backpack slot, so
             // the index is found in m_inventorySlots.
-            int slot = GetSlotIndex(m_currentSlot);
-            QHEvents.SendS2S_UseItem(App.game.currentHeroID, new QHEvents.UseItemParams(){slot = slot, backpack = true});
+            QHEvents.SendS2S_UseItem(App.game.currentHeroID, new QHEvents.UseItemParams(){slot = GetSlotIndex(m_currentSlot), backpack = true});
         }
 
         //NETWORK

@@ -135,8 +135,7 @@ namespace rpg.ui
                 return;
             }
 
-            GameItem gi = m_gameItem;
-            UpgradableGameItem upItem = gi as UpgradableGameItem;
+            UpgradableGameItem upItem = m_gameItem as UpgradableGameItem;
             bool upgradable = upItem;
             // Stackable items show the count only above 1. A zero amount dims the icon to
             // _ZeroAmountAlpha.

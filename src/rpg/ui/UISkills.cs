@@ -50,11 +50,10 @@ namespace rpg.ui
                 _HeroIcon.sprite = GameHelpers.LoadHeroFullIcon(App.coop.player.coopID);
             }
 
-            // These texts are fixed labels for how much one point adds; they are only shown here
-            // and are not read from the hero.
-            _AddHealthAmount.text = 5.ToString();
-            _AddDamageAmount.text = 1.ToString();
-            _AddArmorAmount.text = 1.ToString();
+            // These texts show how much one point adds.
+            _AddHealthAmount.text = rpg.gameitem.Hero.HEALTH_POINT_COST.ToString();
+            _AddDamageAmount.text = rpg.gameitem.Hero.DAMAGE_POINT_COST.ToString();
+            _AddArmorAmount.text = rpg.gameitem.Hero.ARMOR_POINT_COST.ToString();
 
             m_skills = _Skills.GetComponentsInChildren<UIHeroSkillSlot>();
             m_skills.ForEach(s => s.onClick = ShowSkillWindow);
@@ -101,13 +100,13 @@ namespace rpg.ui
 
             // Read before UpdateSkills, which clears the new-level flag; reading it afterwards
             // would always give false.
-            bool firstState = App.game.currentHero.newLevel;
+            bool hadNewLevel = App.game.currentHero.newLevel;
 
             UpdateSkills();
 
             // After a level-up the first point button gets focus; otherwise the first skill slot
             // does, so at least one skill slot must exist.
-            NavigationBuilder.Select(firstState ? _FirstUsePointButton : m_skills[0].selectable);
+            NavigationBuilder.Select(hadNewLevel ? _FirstUsePointButton : m_skills[0].selectable);
         }
 
         /// <summary>
