@@ -360,8 +360,8 @@ namespace rpg
 						return ReadAsciiString(len, data, ref offset, ref length);
 					}
 				case Type.String: {
-						// This length is in bytes and is two per character, matching the value
-						// written at line 579.
+						// This length is in bytes and is two per character, matching the length
+						// Write stores in its Type.String case.
 						int len = ReadIntInt(data, ref offset, ref length);
 						return ReadString(len, data, ref offset, ref length);
 					}
@@ -395,7 +395,7 @@ namespace rpg
 						int len = ReadIntInt(data, ref offset, ref length);
 						float[] fs = ReadFloatArray(len, data, ref offset, ref length);
 						// The seven floats are read in this order: position x,y,z, then rotation
-						// x,y,z,w. This must stay in step with the write order at lines 674-676.
+						// x,y,z,w. This must stay in step with the write order in Write's Type.Transformation case.
 						Transformation t = new Transformation();
 						t.position = new Position(fs[0], fs[1], fs[2]);
 						t.rotation = new Rotation(fs[3], fs[4], fs[5], fs[6]);
@@ -544,7 +544,7 @@ namespace rpg
 		/// already placed in the buffer stay there, but the caller's cursor does not move.
 		/// </summary>
 		private static int Write(Type type, object value, byte[] buffer, int offset, int length) {
-			int eff = offset;
+			int startOffset = offset;
 
 			// Strings that pass IsAsciiString are stored one byte per character. Other strings use
 			// two bytes per character.
@@ -694,7 +694,7 @@ namespace rpg
 					throw new Exception("ByteStream.GetBytes: unknown type=" + type + " object type=" + value.GetType().FullName);
 			}
 
-			return offset - eff;
+			return offset - startOffset;
 		}
 
 		static Type GetType(object value) {
@@ -708,8 +708,8 @@ namespace rpg
 				return Type.Float;
 			if (value is byte[])
 				return Type.ByteArray;
-			// The string check must pick the same ASCII/Unicode form as the typed path at line
-			// 553, so readers see consistent tags.
+			// The string check must pick the same ASCII/Unicode form as the typed Type.String
+			// path in Write, so readers see consistent tags.
 			if (value is string)
 				return pellavel.utils.String.IsAsciiString((string)value) ? Type.AsciiString : Type.String;
 			if (value is int)

@@ -56,12 +56,12 @@ namespace rpg
 				List<Event> cache = new List<Event>(4);
 				list.Add(ev, cache);
 
-				List<List<Event>> newEventList;
-				if (!m_events.TryGetValue(ev, out newEventList)) {
-					newEventList = new List<List<Event>>(4);
-					m_events.Add(ev, newEventList);
+				List<List<Event>> subscriberQueues;
+				if (!m_events.TryGetValue(ev, out subscriberQueues)) {
+					subscriberQueues = new List<List<Event>>(4);
+					m_events.Add(ev, subscriberQueues);
 				}
-				newEventList.Add(cache);
+				subscriberQueues.Add(cache);
 			}
 		}
 
@@ -120,7 +120,7 @@ namespace rpg
 			foreach (var kv in m_newEvents) {
 				string eventName = kv.Key;
 				List<List<Event>> subs;
-				// Events sent before anyone subscribes to that name are discarded at line 1038.
+				// Events sent before anyone subscribes to that name are discarded here.
 				if (!m_events.TryGetValue(eventName, out subs))
 					continue;
 				foreach (var e in kv.Value) {

@@ -177,7 +177,7 @@ namespace rpg
 				}
 			}
 
-			var currHero					= App.game.currentHero.weapon;
+			var currWeapon					= App.game.currentHero.weapon;
 			var currHat						= App.game.currentHero.hat;
 			var objs						= App.game.GetCurrentLocation().GetAllLocationObjects();
 			foreach (var obj in objs)
@@ -185,7 +185,7 @@ namespace rpg
 				if (currGIs.Contains(obj.loid)) continue;
 
 				var gi						= obj.gameItem;
-				if (gi == currHero || gi == currHat) continue;
+				if (gi == currWeapon || gi == currHat) continue;
 
 				var go						= gi.InstantiateGIObject(obj.loid, false);
 				if (!go) 
@@ -321,11 +321,11 @@ namespace rpg
 				buffer.Clear();
 				if (!src.CreateNavMeshBuildSource(buffer)) continue;
 
-				for (int db = 0; db < buffer.Count; ++db)
+				for (int i = 0; i < buffer.Count; ++i)
 				{
 					var s					= new NMSource();
 					s.navMeshSource			= src;
-					s.data					= buffer[db];
+					s.data					= buffer[i];
 					m_navMeshSources.Add(s);
 				}
 			}

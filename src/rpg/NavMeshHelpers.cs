@@ -66,9 +66,9 @@ namespace rpg
 			point = fromPos;
 			// Distance scales direction, so direction should be normalized for the target to lie
 			// that far from fromPos.
-			Vector3 to = direction * distance;
+			Vector3 offset = direction * distance;
 			NavMeshHit hit;
-			if(!NavMesh.SamplePosition(to + fromPos, out hit, seekArea, mask))
+			if(!NavMesh.SamplePosition(offset + fromPos, out hit, seekArea, mask))
 			{
 				return false;
 			}

@@ -98,7 +98,7 @@ namespace rpg
 		}
 
 		// ----------------------------------------------------------------
-		private bool AddBoxCollider(BoxCollider box,  List<Data> nmbs)
+		private bool AddBoxCollider(BoxCollider box,  List<Data> datas)
 		{
 			Data data = new Data();
 			data.buildSource.area = areaIndex;
@@ -110,7 +110,7 @@ namespace rpg
 			data.localRotation = Quaternion.identity;
 
 			UpdateTransform(data);
-			nmbs.Add(data);
+			datas.Add(data);
 		
 			return true;
 		}
@@ -118,7 +118,7 @@ namespace rpg
 		// ----------------------------------------------------------------
 		private void AddModifierBox(Vector3 center, Vector3 size,
             float yAngle,
-			List<Data> nmbs)
+			List<Data> datas)
 		{
 			Data data = new Data();
 			// Set again below with the same value, so only the later assignment matters.
@@ -131,11 +131,11 @@ namespace rpg
 			data.localScale = Vector3.one;
 			data.localRotation = Quaternion.AngleAxis(yAngle, Vector3.up);
 			UpdateTransform(data);
-			nmbs.Add(data);
+			datas.Add(data);
 		}
 
 		// ----------------------------------------------------------------
-		private bool AddCapsuleCollider(CapsuleCollider capsule,  List<Data> nmbs)
+		private bool AddCapsuleCollider(CapsuleCollider capsule,  List<Data> datas)
 		{
 			Data data = new Data();
 			data.buildSource.area = areaIndex;
@@ -147,12 +147,12 @@ namespace rpg
 			data.localScale = Vector3.one;
 			data.localRotation = Quaternion.identity;
 			UpdateTransform(data);
-			nmbs.Add(data);
+			datas.Add(data);
 
 			return true;
 		}
 		// ----------------------------------------------------------------
-		private bool AddSphereCollider(SphereCollider sphere, List<Data> nmbs)
+		private bool AddSphereCollider(SphereCollider sphere, List<Data> datas)
 		{
 			Data data = new Data();
 			data.buildSource.area = areaIndex;
@@ -164,7 +164,7 @@ namespace rpg
 			data.localScale = Vector3.one;
 			data.localRotation = Quaternion.identity;
 			UpdateTransform(data);
-			nmbs.Add(data);
+			datas.Add(data);
 		
 			return true;
 		}
@@ -223,8 +223,8 @@ namespace rpg
 
 			// The outer ring is one unit wider in x and z and is marked as the light-area
 			// extension.
-			size.x += 1;
-			size.z += 1;
+			size.x += LIGHT_AREA_SIZE_EXTENT;
+			size.z += LIGHT_AREA_SIZE_EXTENT;
 			for(int i = 0; i < STEPS; ++i)
 			{
 				AddModifierBox(center,
