@@ -81,7 +81,7 @@ namespace rpg
 
         public static AutoEffectRPG Create(AutoEffectRPG autoEffect, Vector3 pos, Quaternion rot)
         {
-            return autoEffect ? (GameObject.Instantiate<AutoEffectRPG>(autoEffect, pos, autoEffect._IgnoreRotation ? Quaternion.identity : rot) as AutoEffectRPG) : null;
+            return autoEffect ? GameObject.Instantiate<AutoEffectRPG>(autoEffect, pos, autoEffect._IgnoreRotation ? Quaternion.identity : rot) : null;
         }
 
         ///////////////////////////////////////////////////////////////////////

@@ -264,13 +264,13 @@ public class Coop : IDisposable
 				{
 					if (!onGame) // prevent flood server
 						return;
-					if (m_players.Count >= 4)
+					if (m_players.Count >= GlobalParams.MAX_PLAYERS)
 						continue;
 					var hero = Serializer.Deserialize<Hero>((string)e.obj);
 					if (!hero)
 						continue;
 					var coopID = 0;
-					for (var i=1; i<4; ++i)
+					for (var i=1; i<GlobalParams.MAX_PLAYERS; ++i)
 					{
 						if (m_players.Any((KeyValuePair<int, Player> kv) => kv.Value.coopID == i))
 							continue;
@@ -749,8 +749,7 @@ public class Coop : IDisposable
 	#region SEND
 	private void SendConnect(Hero hero)
 	{
-		var heroID = Serializer.Serialize<Hero>(hero);
-		m_server.SendEvent((byte)Events.Connect, heroID, PUNServer.ReceiverGroup.MasterClient, null);
+		m_server.SendEvent((byte)Events.Connect, Serializer.Serialize<Hero>(hero), PUNServer.ReceiverGroup.MasterClient, null);
 	}
 	private void SendLoadGame(int playerID, byte[] data)
 	{
@@ -980,20 +979,20 @@ public class Coop : IDisposable
 					break;
 				while (!data.end)
 				{
-					var groupStr = data.ReadString();
-					var groupValue = data.ReadObject();
-					if (groupValue is int)
+					var paramName = data.ReadString();
+					var paramValue = data.ReadObject();
+					if (paramValue is int)
 					{
-						pl.m_params[groupStr] = (int)groupValue;
+						pl.m_params[paramName] = (int)paramValue;
 					}
-					else if (groupValue is byte)
+					else if (paramValue is byte)
 					{
-						pl.m_params[groupStr] = (int)(byte)groupValue;
+						pl.m_params[paramName] = (int)(byte)paramValue;
 					}
 					else
 					{
 						LOG.ErrorF("Coop.ProcessEvent invalid parameter type={0} event={1}",
-							groupValue.GetType().FullName, (Events)e.eventCode);
+							paramValue.GetType().FullName, (Events)e.eventCode);
 					}
 				}
 			}

@@ -19,8 +19,7 @@ namespace rpg
 		/// </summary>
 		private static GameEvents.EventHandler<DecorationEventActions> OnIEvent = (me, e)=>
 		{
-			var evStr = e.asString;
-			if (evStr == me._EventName) me._Actions.Invoke();
+			if (e.asString == me._EventName) me._Actions.Invoke();
 		};
 
 		private void Awake()

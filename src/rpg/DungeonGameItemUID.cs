@@ -68,9 +68,7 @@ namespace rpg
 			if (m_overrided) return;
 			m_overrided = true;
 
-			var uid = GetComponent<DungeonGameItemUID>();
-			
-			uid.SetID(_ID);
+			GetComponent<DungeonGameItemUID>().SetID(_ID);
 		}
 	}
 }

@@ -234,8 +234,7 @@ namespace rpg
 
 			if(_TargetSign)
 			{
-				GameObject to = Instantiate(_TargetSign) as GameObject;
-				m_targetSign = to.transform;
+				m_targetSign = Instantiate(_TargetSign).transform;
 				m_targetSign.position = HIDE_TARGET_POINT;
 			}
 
@@ -243,7 +242,7 @@ namespace rpg
 			m_hero = gameobject.GameItemObject.GetByLOID<gameobject.Hero>(App.game.currentHeroID);
 
 			//
-			m_heroCamera = Instantiate(_HeroCamera) as HeroCamera;
+			m_heroCamera = Instantiate(_HeroCamera);
 			m_heroCamera.Reset(m_hero.transform.position);
 
 			// setup worldcanvas camera
@@ -304,7 +303,7 @@ namespace rpg
 				if(go)
 					go.DestroyImmediate();  // remove object immediately
 
-				GameObjectNavMeshAreaMask.Remove(e.receiver); // clean temp 11.09.2016
+				GameObjectNavMeshAreaMask.Remove(e.receiver); // clean temp
 			});
 			
 			GameEvents.SubscribeForEvent(QHEventType.M2A_CreatePit, this, (me, e) => 
@@ -577,7 +576,7 @@ namespace rpg
 			}
 			
 			gameobject.GameItemObject item = gameobject.GameItemObject.GetByLOID(e.receiver);
-			if(!item)  // that's dumb strategy, it could be normal situation, item still does not create (it is long process to create item and add it to location, bugfix 11.03.2015)
+			if(!item)  // that's dumb strategy, it could be normal situation, item still does not create (it is long process to create item and add it to location)
 				return;
 
 			BonusDrop drop = Drop(item, obj.transform.position.asVector, pellavel.unity.RandomExtension.NextDir3(pellavel.math.Random.Default), distanceMul, p.downPos.asVector);
@@ -698,7 +697,7 @@ namespace rpg
 			// Vertical speed chosen so the arc climbs and comes back to start height at exactly
 			// BONUS_DROP_FLY_TIME: -g*T/2 = 25*0.8/2 = 10, peak is 10*0.4 - 12.5*0.16 = 2 units
 			// above start at half time.
-			velo.y = -g*BONUS_DROP_FLY_TIME/2f;
+			velo.y = -g*BONUS_DROP_HALF_FLY_TIME;
 			dropPos.y = BONUS_DROP_DROP_HEIGHT;
 			
 			BonusDrop res = new BonusDrop();

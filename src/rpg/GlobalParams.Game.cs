@@ -128,11 +128,11 @@ namespace rpg
 			/// cause an out-of-range index.
 			/// </summary>
 			[SerializeField]
-			private float[] _EnemyHealthMultiplier = new float[4];
+			private float[] _EnemyHealthMultiplier = new float[MAX_PLAYERS];
 			[SerializeField]
-			private float[] _EnemyDamageMultiplier = new float[4];
+			private float[] _EnemyDamageMultiplier = new float[MAX_PLAYERS];
 			[SerializeField]
-			private float[] _SpawnMultiplier = new float[4];
+			private float[] _SpawnMultiplier = new float[MAX_PLAYERS];
 			/// <summary>
 			/// Navigation mesh grid settings: a tile of 32 at voxel size 0.5 spans 16 world units.
 			/// </summary>

@@ -18,7 +18,7 @@ namespace rpg
 		public const string introSceneName = "intro";
 		public const string MAP_PARAMS_SAVE_NAME = "world_map";
 		/// <summary>
-		/// Several tuning arrays in Game are sized 4 and appear to be indexed by player count.
+		/// The most players in a co-op game; the per-player-count tuning arrays in Game have this size.
 		/// </summary>
 		public const int MAX_PLAYERS = 4;
 

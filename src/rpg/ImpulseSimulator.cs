@@ -38,8 +38,7 @@ namespace rpg
 
             float cur = Calculate(m_time);
 
-            var v = m_direction * (cur - prev);
-            return v;
+            return m_direction * (cur - prev);
         }
 
         float Calculate(float t)

@@ -332,16 +332,14 @@ namespace rpg
 					#region Merged GameEvents
 
 					case Events.EventArray :
-						var buf = new ByteStreamBuffer((byte[])content);
-						ParseEventArray(buf, senderID);
+						ParseEventArray(new ByteStreamBuffer((byte[])content), senderID);
 						break;
 
 					case Events.EventArray_Compressed:
 						int length;
 						if(!Zip.DecompressInplace((byte[])content, m_buffer, out length))
 							return;
-						var buf2 = new ByteStreamBuffer(m_buffer, 0, length);
-						ParseEventArray(buf2, senderID);
+						ParseEventArray(new ByteStreamBuffer(m_buffer, 0, length), senderID);
 						break;
 					#endregion
 				};
@@ -363,7 +361,7 @@ namespace rpg
 					switch((Events)eventCode)
 					{
 						case Events.GameEvent:
-							m_receivedEvents.Enqueue(new Event((byte)eventCode, DeserializeGameEvent(buf, false), senderID));
+							m_receivedEvents.Enqueue(new Event(eventCode, DeserializeGameEvent(buf, false), senderID));
 							break;
 						
 						case Events.GameEvent_Complex:
@@ -372,7 +370,7 @@ namespace rpg
 						
 						default:
 							var content = buf.ReadObject();
-							m_receivedEvents.Enqueue(new Event((byte)eventCode, content, senderID));
+							m_receivedEvents.Enqueue(new Event(eventCode, content, senderID));
 							break;
 					}
 				}
@@ -387,12 +385,12 @@ namespace rpg
 		private void SerializeGameEvent(GameEvents.Event e, ByteStreamBuffer buf)
 		{
 			var token = QHEvents.GetSerializationToken(e.data);
-			var simple = token != -1;
-			buf.WriteByte(simple ? (byte)Events.GameEvent_Complex : (byte)Events.GameEvent);
+			var complex = token != -1;
+			buf.WriteByte(complex ? (byte)Events.GameEvent_Complex : (byte)Events.GameEvent);
 			buf.WriteByte((byte)e.eventType);
 			buf.WriteString(e.receiver);
 
-			if(simple)
+			if(complex)
 			{
 				QHEvents.SerializeParameter(token, e.data, buf);
 			}

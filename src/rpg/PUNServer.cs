@@ -192,7 +192,7 @@ namespace rpg
 						{passwordPropertyName, passwordHash},
 					},
 				CustomRoomPropertiesForLobby = new [] { playerIDPropertyName, gameNamePropertyName, playerNamePropertyName, passwordPropertyName },
-				MaxPlayers = 4,
+				MaxPlayers = GlobalParams.MAX_PLAYERS,
 				PublishUserId = false,
 				IsVisible = true
 			};
@@ -206,8 +206,7 @@ namespace rpg
 
 		public bool CreateGameOffline()
 		{
-			var result = PhotonNetwork.CreateRoom("offline");
-			return result;
+			return PhotonNetwork.CreateRoom("offline");
 		}
 
 		public bool CheckPassword(string gameID, string password)
@@ -490,22 +489,22 @@ namespace rpg
                    !(customData is string))
 					continue;
                 
-                object customD;
+                object property;
                 string ownerID = null;
                 string ownerName = null;
                 string pw = null;
 
-                if (room.CustomProperties.TryGetValue(playerIDPropertyName, out customD))
+                if (room.CustomProperties.TryGetValue(playerIDPropertyName, out property))
                 {
-                    ownerID = customD as string;
+                    ownerID = property as string;
                 }
-                if(room.CustomProperties.TryGetValue(playerNamePropertyName, out customD))
+                if(room.CustomProperties.TryGetValue(playerNamePropertyName, out property))
                 {
-                    ownerName = customD as string;
+                    ownerName = property as string;
                 }
-                if (room.CustomProperties.TryGetValue(passwordPropertyName, out customD))
+                if (room.CustomProperties.TryGetValue(passwordPropertyName, out property))
                 {
-                    pw = customD as string;
+                    pw = property as string;
                 }
 
 				var game = new Game();

@@ -91,8 +91,7 @@ namespace rpg
 				#else
 					Formatting.None;
 				#endif
-				string json = JsonConvert.SerializeObject( obj, formatting, settings );
-				return json;
+				return JsonConvert.SerializeObject( obj, formatting, settings );
 			}
 			catch( System.Exception ex )
 			{
@@ -108,8 +107,7 @@ namespace rpg
 
 			try
 			{
-				T obj = JsonConvert.DeserializeObject<T>(json,settings);
-				return obj;
+				return JsonConvert.DeserializeObject<T>(json,settings);
 			}
 			catch( System.Exception ex )
 			{
@@ -125,8 +123,7 @@ namespace rpg
 
 			try
 			{
-				var obj = JsonConvert.DeserializeObject(json,settings);
-				return obj;
+				return JsonConvert.DeserializeObject(json,settings);
 			}
 			catch( System.Exception ex )
 			{

@@ -79,8 +79,7 @@ namespace rpg
 
         public static AudioSource CreateDefaulAudioSource()
         {
-            var aso = UnityEngine.Object.Instantiate(m_defaulAudioSource);
-            return aso;
+            return UnityEngine.Object.Instantiate(m_defaulAudioSource);
         }
 
 		private static float GetVolume(string paramName)
