@@ -99,11 +99,13 @@ namespace Game.Tests
 			Assert.Equal(60, App.game.currentHero.levelExperience);
 		}
 
-		/// <summary>Lighting the torch saves the camp to the cloud with the hero there; a later run continues at the torch, lit.</summary>
+		/// <summary>Lighting the torch saves the camp to the cloud with the hero there and a hurt wolf's health; a later run continues at the torch, lit.</summary>
 		[Fact]
 		public void TorchCheckpoint_SavesTheCampWithTheHeroThere_AContinueStartsThere()
 		{
 			var hero = InCamp();
+			var wolf = App.game.AddToLocation(GameItemManager.CreateGameItem("enemy_wolf"), new Transformation(hero.transform.position + new Vector3(0, 0, 30), Quaternion.identity));
+			((rpg.location.ITarget)wolf.behavior).OnDamage(10, DamageType.Attack);
 			Act(hero, "torch_1");
 			var place = hero.transform.position;
 			GameHost.Frames(3);
@@ -113,6 +115,7 @@ namespace Game.Tests
 			hero = GameFlow.WaitForPlay("level_camp");
 			Assert.True(Vector3.Distance(place, hero.transform.position) < 0.1f, "hero at " + hero.transform.position);
 			Assert.True(App.game.location.GetBehavior<rpg.location.Interactable_Torch>("torch_1").interacted);
+			Assert.Equal(20f, App.game.location.GetBehavior<rpg.location.Enemy>(wolf.loid).health);
 		}
 
 		/// <summary>Walking into the camp's exit opens the level-complete window; its exit button leaves for the world map.</summary>

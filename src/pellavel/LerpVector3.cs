@@ -16,8 +16,8 @@ namespace pellavel
 		#region properties
 		public Vector3 value { get { return m_value; } }
 		/// <summary>
-		/// When duration is 0 or less, onEnd is true right away, but value stays at from, because
-		/// m_inverseDuration is 0.
+		/// When duration is 0 or less, onEnd is true right away, and the next Update sets value to
+		/// the target.
 		/// </summary>
 		public bool onEnd { get { return m_time >= m_duration; } }
 		#endregion properties
@@ -36,7 +36,7 @@ namespace pellavel
 		public void Update(float dt)
 		{
 			m_time += dt;
-			float delta = Mathf.Clamp01(m_time * m_inverseDuration);
+			float delta = onEnd ? 1f : Mathf.Clamp01(m_time * m_inverseDuration);
 			m_value = Vector3.Lerp(m_from, m_to, delta);
 		}
 

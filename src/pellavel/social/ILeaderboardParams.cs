@@ -1,9 +1,10 @@
 namespace pellavel.social
 {
 	/// <summary>
-	/// A leaderboard's settings (PellaVelLeaderboard). Nothing reads them through this interface.
+	/// A leaderboard's settings (PellaVelLeaderboard): its id.
 	/// </summary>
 	public interface ILeaderboardParams
 	{
+		string id { get; }
 	}
 }

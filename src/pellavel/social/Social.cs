@@ -78,6 +78,11 @@ namespace pellavel.social
 				private set;
 			}
 
+			internal LeaderboardData(string id)
+			{
+				m_id = id;
+			}
+
 			/// <summary>
 			/// A server value below the local one is ignored and marks the entry as still needing
 			/// upload.
@@ -272,6 +277,16 @@ namespace pellavel.social
 						achievement.value = achievementParams.value;
 						m_achievements.Add(achievement.id, achievement);
 						Submit(achievement);
+					}
+				}
+				if (leaderboards != null)
+				{
+					foreach (ILeaderboardParams leaderboardParams in leaderboards)
+					{
+						if (!m_leaderboards.ContainsKey(leaderboardParams.id))
+						{
+							m_leaderboards.Add(leaderboardParams.id, new LeaderboardData(leaderboardParams.id));
+						}
 					}
 				}
 				// Saved progress is applied only to achievements still configured; unknown saved

@@ -13,7 +13,7 @@ namespace rpg.location
     public class Enemy : Behavior, ITarget
     {
         private double m_creationTime;
-        private float m_health;
+        [DataMember] private float m_health = 1f;
         /// <summary>
         /// Seconds after creation during which the enemy takes no damage.
         /// </summary>
@@ -48,7 +48,6 @@ namespace rpg.location
         protected override void OnInit(LocationObjectParams param)
         {
             enemy = me.gameItem.asEnemy;
-            m_health = 1f;
             m_creationTime = GameTime.gameTime;
         }
 

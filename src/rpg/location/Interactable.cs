@@ -68,7 +68,7 @@ namespace rpg.location
             ClearInteraction();
         }
 
-        void IUpdatable.Update(float dt)
+        public virtual void Update(float dt)
         {
             if (!onInteraction) return;
 

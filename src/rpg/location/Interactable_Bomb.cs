@@ -45,8 +45,9 @@ namespace rpg.location
             base.OnDeinit();
         }
 
-        void IUpdatable.Update(float dt)
+        public override void Update(float dt)
         {
+            base.Update(dt);
             // Before the drop, and after the explosion, the fuse is frozen.
             if (!dropped || exploded) return;
             timeToExplode -= dt;
